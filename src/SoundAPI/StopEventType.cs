@@ -1,0 +1,10 @@
+namespace ExpandBosses.SoundAPI
+{
+    public enum StopEventType
+    {
+        None,
+        Music,
+        Weapon,
+        Object
+    }
+}
