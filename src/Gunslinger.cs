@@ -5,7 +5,6 @@ using System.Linq;
 using SGUI;
 using UnityEngine;
 using Gungeon;
-using ETGMod;
 using Alexandria;
 using Alexandria.EnemyAPI;
 using Alexandria.PrefabAPI;
@@ -575,7 +574,7 @@ namespace ExpandBosses
                 }
                 t = 0f;
 
-                Toolbox.SpawnDebris(aiActor, new ShardCluster[1] { new ShardCluster { clusterObjects = RoomObjects.Leaves_Burnt_Debris.ToArray(), forceMultiplier = 3, maxFromCluster = 16, minFromCluster = 12 } }, Vector2.zero, -45, 45, 3f, 10);
+                Toolbox.SpawnDebris(aiActor, new ShardCluster[1] { new ShardCluster { clusterObjects = RoomObjects.Leaves_Burnt_Debris.ToArray(), forceMultiplier = 3, maxFromCluster = 16, minFromCluster = 12 } }, Vector2.zero, -45, 45, 3f, 10, 0.1f);
 
                 while (t < 2f)
                 {

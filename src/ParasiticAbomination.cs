@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Alexandria;
 using Alexandria.Misc;
 using ExpandTheGungeon.ModdedPickups.BossKeys;
 using ItemAPI;

@@ -120,7 +120,7 @@ namespace ExpandBosses
         /// first is applied. Passing the same list to later calls carries this guard across those
         /// calls.
         /// </summary>
-        public static void AddOffsetToFrames(tk2dSpriteAnimator animator, string animationName, Dictionary<int, Vector3> Offset, List<int> idListfallback = null)
+        public static void AddOffsetToFrames(this tk2dSpriteAnimator animator, string animationName, Dictionary<int, Vector3> Offset, List<int> idListfallback = null)
         {
             var clip = animator.GetClipByName(animationName);
             var idList = idListfallback ?? new List<int>();
@@ -161,7 +161,7 @@ namespace ExpandBosses
         /// Creates a named child of attacher and places it at attachpoint in world coordinates, not
         /// local ones. The point is then looked up again by name through Find.
         /// </summary>
-        public static GameObject GenerateTransformPoint(GameObject attacher, Vector2 attachpoint, string name = "shootPoint")
+        public static GameObject GenerateTransformPoint(this GameObject attacher, Vector2 attachpoint, string name = "shootPoint")
         {
             GameObject point = PrefabBuilder.BuildObject(name);
             point.transform.parent = attacher.transform;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using ExpandBosses.Code.Enemies.Behaviors;
 using ExpandBosses.Code.Objects;
-using ParasiticAbomination;
+using static ExpandBosses.ParasiticAbomination;
 using UnityEngine;
 
 namespace ExpandBosses.Code.Enemies.Abomination
