@@ -28,51 +28,37 @@ namespace Alexandria.DungeonAPI
 
         /// <summary>
         /// Reads the room file embedded in the calling assembly (the manifest name is the path
-        /// with '/' as '.'; other loaded assemblies are searched if the caller lacks it) and builds
-        /// its room.
+        /// with '/' as '.') and builds its room.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static RoomData BuildNewRoomFromResource(string resourcePath)
         {
-            return BuildNewRoomFromResource(resourcePath, Assembly.GetCallingAssembly());
-        }
-
-        public static RoomData BuildNewRoomFromResource(string resourcePath, Assembly assembly)
-        {
-            string manifestName = resourcePath.Replace('/', '.').Replace('\\', '.');
-            var candidates = new[] { assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies().Where(a => a != assembly && !a.IsDynamic));
-            foreach (var a in candidates)
+            Assembly assembly = Assembly.GetCallingAssembly();
+            string manifestName = resourcePath.Replace('/', '.');
+            using (var stream = assembly.GetManifestResourceStream(manifestName))
             {
-                if (a == null || !a.GetManifestResourceNames().Contains(manifestName)) continue;
-                using (var stream = a.GetManifestResourceStream(manifestName))
+                if (stream == null) throw new FileNotFoundException("No embedded room resource " + manifestName, resourcePath);
                 using (var reader = new StreamReader(stream))
                 {
                     return BuildRoomFromText(reader.ReadToEnd(), Path.GetFileNameWithoutExtension(resourcePath));
                 }
             }
-            throw new FileNotFoundException("No embedded room resource " + manifestName, resourcePath);
         }
 
         /// <summary>
         /// Builds a room from the JSON text of a room file: roomSize, category, enemyPositions
         /// with enemyGUIDs, and placeablePositions with placeableGUIDs (resolved through
         /// StaticReferences.customObjects; an unknown key places nothing). Positions are in cells
-        /// from the room's bottom-left corner, as {"x":..,"y":..} or [x, y].
+        /// from the room's bottom-left corner, as {"x":..,"y":..}.
         /// </summary>
-        public static RoomData BuildRoomFromText(string json, string name = "room")
+        static RoomData BuildRoomFromText(string json, string name)
         {
             JObject o = JObject.Parse(json);
             var room = new PrototypeDungeonRoom { name = name };
             Vector2 size = ReadVector(o["roomSize"]);
             room.Width = (int)size.x;
             room.Height = (int)size.y;
-            JToken category = o["category"];
-            if (category != null && category.Type != JTokenType.Null)
-            {
-                room.category = category.Type == JTokenType.Integer
-                    ? (PrototypeDungeonRoom.RoomCategory)(int)category
-                    : (PrototypeDungeonRoom.RoomCategory)Enum.Parse(typeof(PrototypeDungeonRoom.RoomCategory), (string)category, true);
-            }
+            room.category = (PrototypeDungeonRoom.RoomCategory)Enum.Parse(typeof(PrototypeDungeonRoom.RoomCategory), (string)o["category"], true);
             List<Vector2> enemyPositions = ReadVectors(o["enemyPositions"]);
             List<string> enemyGuids = ReadStrings(o["enemyGUIDs"]);
             for (int i = 0; i < Math.Min(enemyPositions.Count, enemyGuids.Count); i++)
@@ -92,8 +78,6 @@ namespace Alexandria.DungeonAPI
 
         static Vector2 ReadVector(JToken t)
         {
-            if (t == null || t.Type == JTokenType.Null) return Vector2.zero;
-            if (t is JArray a) return new Vector2((float)a[0], (float)a[1]);
             return new Vector2((float)t["x"], (float)t["y"]);
         }
 

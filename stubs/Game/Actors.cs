@@ -18,7 +18,6 @@ public class GameActor : BraveBehaviour
 
     public void ApplyEffect(GameActorEffect effect, float sourcePartialAmount = 1f, Projectile sourceProjectile = null) { m_activeEffects.Add(effect); }
 
-    public bool IsFlying { get { return m_flyingReasons.Count > 0; } }
     public List<string> m_flyingReasons = new List<string>();
 
     /// <summary>Flying is kept per reason, as the game does: the actor flies while any reason is set.</summary>
@@ -181,7 +180,6 @@ public class GameStatsManager
     public Dictionary<GungeonFlags, bool> flags = new Dictionary<GungeonFlags, bool>();
 
     public bool GetFlag(GungeonFlags flag) { return flags.TryGetValue(flag, out var v) && v; }
-    public void SetFlag(GungeonFlags flag, bool value) { flags[flag] = value; }
 }
 
 public enum GungeonFlags { NONE = 0, ITEMSPECIFIC_GLOWING_HAND }
@@ -228,9 +226,7 @@ public class HealthHaver : BraveBehaviour
     public BulletScriptSelector bulletScript;
 
     public bool IsDead { get { return m_isDead; } }
-    public bool IsAlive { get { return !m_isDead; } }
 
-    public float GetCurrentHealth() { return currentHealth; }
     public float GetMaxHealth() { return maximumHealth; }
 
     public void Awake() { if (!StaticReferenceManager.AllHealthHavers.Contains(this)) StaticReferenceManager.AllHealthHavers.Add(this); }
@@ -302,8 +298,6 @@ public class KnockbackDoer : BraveBehaviour
     public float knockbackMultiplier = 1f;
     public List<string> m_immobileReasons = new List<string>();
 
-    public bool IsImmobile { get { return m_immobileReasons.Count > 0; } }
-
     public void SetImmobile(bool value, string reason)
     {
         if (value) { if (!m_immobileReasons.Contains(reason)) m_immobileReasons.Add(reason); }
@@ -332,9 +326,6 @@ public class AIShooter : BraveBehaviour
     public List<string> m_gunHiddenReasons = new List<string>();
     public List<string> m_handHiddenReasons = new List<string>();
 
-    public bool GunRenderersVisible { get { return m_gunHiddenReasons.Count == 0; } }
-    public bool HandRenderersVisible { get { return m_handHiddenReasons.Count == 0; } }
-
     public void ToggleGunRenderers(bool value, string reason) { Toggle(m_gunHiddenReasons, value, reason); }
 
     public void ToggleGunAndHandRenderers(bool value, string reason)
@@ -357,8 +348,6 @@ public class GunInventory
     public OverridableBool GunLocked = new OverridableBool(false);
     public List<Gun> AllGuns = new List<Gun>();
     public Gun m_currentGun;
-
-    public Gun CurrentGun { get { return m_currentGun; } }
 
     /// <summary>Adds a copy of the gun prefab; makeActive makes it the current gun.</summary>
     public Gun AddGunToInventory(Gun gun, bool makeActive = false)

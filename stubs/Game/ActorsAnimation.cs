@@ -85,9 +85,6 @@ public class AIAnimator : BraveBehaviour
     public List<string> m_playedNames = new List<string>();
     public List<string> m_activeVfx = new List<string>();
 
-    /// <summary>The name of the animation being played (null when none).</summary>
-    public string CurrentAnimationName { get { return m_currentState != null ? m_currentState.Name : null; } }
-
     public void Start()
     {
         if (m_currentState == null) PlayIdle();
@@ -117,11 +114,6 @@ public class AIAnimator : BraveBehaviour
     public void PlayUntilCancelled(string name, bool suppressHitStates = false, string overrideHitState = null, float warpClipDuration = -1f, bool skipChildAnimators = false)
     {
         Play(name, AnimatorState.StateEndType.UntilCancelled, -1f, warpClipDuration, skipChildAnimators);
-    }
-
-    public void PlayForDuration(string name, float duration, bool suppressHitStates = false, string overrideHitState = null, float warpClipDuration = -1f, bool skipChildAnimators = false)
-    {
-        Play(name, AnimatorState.StateEndType.Duration, duration, warpClipDuration, skipChildAnimators);
     }
 
     /// <summary>Ends the current animation and goes back to idle.</summary>

@@ -57,8 +57,6 @@ public abstract class BehaviorBase
     public BehaviorSpeculator m_behaviorSpeculator;
     public bool m_updateEveryFrame;
 
-    public bool UpdateEveryFrame { get { return m_updateEveryFrame; } }
-
     public virtual void Start() { }
     public virtual void Upkeep() { }
     public virtual bool IsOverridable() { return true; }

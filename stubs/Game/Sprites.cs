@@ -149,7 +149,6 @@ public class tk2dBaseSprite : BraveBehaviour
     {
         return collection != null && collection.IsValidSpriteId(_spriteId) ? collection.spriteDefinitions[_spriteId] : null;
     }
-    public tk2dSpriteDefinition CurrentSprite { get { return GetCurrentSpriteDef(); } }
 
     /// <summary>The shown sprite's box in local space, scaled; an empty box with no sprite.</summary>
     public Bounds GetBounds()
@@ -173,10 +172,7 @@ public class tk2dBaseSprite : BraveBehaviour
     public Vector2 WorldCenter { get { return WorldPoint(0.5f, 0.5f); } }
     public Vector2 WorldBottomLeft { get { return WorldPoint(0f, 0f); } }
     public Vector2 WorldBottomCenter { get { return WorldPoint(0.5f, 0f); } }
-    public Vector2 WorldBottomRight { get { return WorldPoint(1f, 0f); } }
-    public Vector2 WorldTopLeft { get { return WorldPoint(0f, 1f); } }
     public Vector2 WorldTopCenter { get { return WorldPoint(0.5f, 1f); } }
-    public Vector2 WorldTopRight { get { return WorldPoint(1f, 1f); } }
 
     /// <summary>Makes the other sprite drawn with this one: it becomes its attach parent.</summary>
     public void AttachRenderer(tk2dBaseSprite attachment)
@@ -291,8 +287,6 @@ public class tk2dSpriteAnimator : BraveBehaviour
     public int DefaultClipId { get { return defaultClipId; } set { defaultClipId = value; } }
     public tk2dSpriteAnimationClip DefaultClip { get { return library == null ? null : library.GetClipById(defaultClipId); } }
     public tk2dSpriteAnimationClip CurrentClip { get { return currentClip; } }
-    public int CurrentFrame { get { return currentFrame; } }
-    public bool Playing { get { return playing; } }
     public bool IsPlaying(string name) { return playing && currentClip != null && currentClip.name == name; }
     public bool IsPlaying(tk2dSpriteAnimationClip clip) { return playing && currentClip == clip && clip != null; }
 

@@ -33,9 +33,6 @@ public struct IntVector2 : IEquatable<IntVector2>
     public static bool operator !=(IntVector2 a, IntVector2 b) { return !(a == b); }
 
     public Vector2 ToVector2() { return new Vector2(x, y); }
-    public Vector3 ToVector3(float z = 0f) { return new Vector3(x, y, z); }
-    /// <summary>The centre of this cell: the position plus half a unit on each axis.</summary>
-    public Vector2 ToCenterVector2() { return new Vector2(x + 0.5f, y + 0.5f); }
     public Vector3 ToCenterVector3(float z) { return new Vector3(x + 0.5f, y + 0.5f, z); }
 
     public bool Equals(IntVector2 other) { return this == other; }
@@ -132,9 +129,7 @@ public class CollisionData
 
     public CollisionType collisionType;
     public SpeculativeRigidbody MyRigidbody;
-    public PixelCollider MyPixelCollider;
     public SpeculativeRigidbody OtherRigidbody;
-    public PixelCollider OtherPixelCollider;
     public IntVector2 NewPixelsToMove;
 }
 
@@ -146,8 +141,6 @@ public class CollisionData
 public class SpeculativeRigidbody : BraveBehaviour
 {
     public delegate void OnPreRigidbodyCollisionDelegate(SpeculativeRigidbody myRigidbody, PixelCollider myPixelCollider, SpeculativeRigidbody otherRigidbody, PixelCollider otherPixelCollider);
-    public delegate void OnRigidbodyCollisionDelegate(CollisionData rigidbodyCollision);
-    public delegate void OnTileCollisionDelegate(CollisionData tileCollision);
 
     public List<PixelCollider> PixelColliders = new List<PixelCollider>();
     public bool CollideWithOthers = true;
@@ -155,8 +148,6 @@ public class SpeculativeRigidbody : BraveBehaviour
     public Vector2 Velocity;
 
     public OnPreRigidbodyCollisionDelegate OnPreRigidbodyCollision;
-    public OnRigidbodyCollisionDelegate OnRigidbodyCollision;
-    public OnTileCollisionDelegate OnTileCollision;
     public Action<CollisionData> OnCollision;
 
     /// <summary>Bodies this one no longer collides with (RegisterSpecificCollisionException).</summary>
@@ -221,11 +212,6 @@ public class SpeculativeRigidbody : BraveBehaviour
         if (!SpecificCollisionExceptions.Contains(specRigidbody)) SpecificCollisionExceptions.Add(specRigidbody);
     }
 
-    public void DeregisterSpecificCollisionException(SpeculativeRigidbody specRigidbody)
-    {
-        SpecificCollisionExceptions.Remove(specRigidbody);
-    }
-
     public void AddCollisionLayerIgnoreOverride(int mask) { CollisionLayerIgnoreOverrides.Add(mask); }
     public void RemoveCollisionLayerIgnoreOverride(int mask) { CollisionLayerIgnoreOverrides.Remove(mask); }
 }
@@ -234,7 +220,6 @@ public class SpeculativeRigidbody : BraveBehaviour
 public class RaycastResult
 {
     public float Distance;
-    public Vector2 Contact;
     public Vector2 Normal;
     public SpeculativeRigidbody SpeculativeRigidbody;
 
@@ -522,19 +507,10 @@ public class SpawnManager : BraveBehaviour
 /// <summary>Turns a scene object into a template: inactive, kept across loads.</summary>
 public static class FakePrefab
 {
-    static readonly HashSet<GameObject> prefabs = new HashSet<GameObject>();
-
     public static void MarkAsFakePrefab(GameObject obj)
     {
         obj.SetActive(false);
-        prefabs.Add(obj);
         UnityEngine.Object.DontDestroyOnLoad(obj);
-    }
-
-    public static bool IsFakePrefab(UnityEngine.Object obj)
-    {
-        GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
-        return go != null && prefabs.Contains(go);
     }
 }
 

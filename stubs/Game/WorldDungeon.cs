@@ -159,11 +159,6 @@ namespace Dungeonator
             return null;
         }
 
-        public IntVector2 GetCenterCell()
-        {
-            return area.basePosition + new IntVector2(area.dimensions.x / 2, area.dimensions.y / 2);
-        }
-
         /// <summary>The components of type T on active objects standing in the room.</summary>
         public List<T> GetComponentsInRoom<T>()
         {
@@ -179,8 +174,6 @@ namespace Dungeonator
         {
             if (enemy && !activeEnemies.Contains(enemy)) activeEnemies.Add(enemy);
         }
-
-        public void DeregisterEnemy(AIActor enemy) { activeEnemies.Remove(enemy); }
 
         /// <summary>The registered enemies that still exist (both kinds give the same list).</summary>
         public List<AIActor> GetActiveEnemies(ActiveEnemyType type)

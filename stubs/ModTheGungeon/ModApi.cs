@@ -68,7 +68,6 @@ public static class ETGMod
 
     public class StringDB
     {
-        public readonly StringTable Core = new StringTable();
         public readonly StringTable Items = new StringTable();
         public readonly StringTable Enemies = new StringTable();
     }
@@ -79,11 +78,6 @@ public static class ETGMod
 
         public void Set(string key, string value) { Entries[key] = value; }
 
-        /// <summary>The text for the key, or null.</summary>
-        public string Get(string key)
-        {
-            return Entries.TryGetValue(key, out var value) ? value : null;
-        }
     }
 }
 
@@ -162,11 +156,6 @@ public static class ETGModConsole
             return this;
         }
 
-        /// <summary>The group of that name, or null.</summary>
-        public CommandGroup GetGroup(string name)
-        {
-            return Groups.TryGetValue(name, out var group) ? group : null;
-        }
     }
 }
 
@@ -218,8 +207,6 @@ namespace Gungeon
         }
 
         public void Add(string id, T value) { Entries[id] = value; }
-
-        public bool ContainsID(string id) { return Entries.ContainsKey(id); }
 
         public bool Contains(T value) { return Entries.Values.Any(v => ReferenceEquals(v, value)); }
 

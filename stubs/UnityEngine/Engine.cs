@@ -59,19 +59,11 @@ namespace UnityEngine
         }
         internal Material() { }
 
-        public string[] shaderKeywords
-        {
-            get { return shaderKeywordList.ToArray(); }
-            set { shaderKeywordList.Clear(); if (value != null) shaderKeywordList.AddRange(value); }
-        }
         public void EnableKeyword(string keyword) { if (!shaderKeywordList.Contains(keyword)) shaderKeywordList.Add(keyword); }
         public void DisableKeyword(string keyword) { shaderKeywordList.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return shaderKeywordList.Contains(keyword); }
 
         public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { return floats.TryGetValue(name, out var v) ? v : 0f; }
         public void SetColor(string name, Color value) { colors[name] = value; }
-        public Color GetColor(string name) { return colors.TryGetValue(name, out var v) ? v : Color.clear; }
         public void SetTexture(string name, Texture value) { textures[name] = value; }
         public Texture GetTexture(string name) { return textures.TryGetValue(name, out var v) ? v : null; }
 
@@ -82,7 +74,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material sharedMaterial;
-        public int sortingOrder;
         // Which material is this renderer's own copy: kept outside its fields, so that a copy made
         // by Instantiate makes its own copy again.
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Renderer, Material> ownInstances =
@@ -211,7 +202,6 @@ namespace UnityEngine
         public static void Log(object message) { Console.WriteLine(message); }
         public static void LogFormat(string format, params object[] args) { Console.WriteLine(format, args); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogError(object message) { Console.WriteLine("Error: " + message); }
     }
 
     /// <summary>

@@ -69,7 +69,6 @@ namespace UnityEngine
             return type.IsInstanceOfType(asset) ? asset : null;
         }
         public bool Contains(string name) { return name != null && assets.ContainsKey(name); }
-        public string[] GetAllAssetNames() { return assets.Keys.ToArray(); }
 
         sealed class BundleReader
         {

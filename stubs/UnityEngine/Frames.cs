@@ -60,7 +60,6 @@ namespace UnityEngine
         public static float deltaTime = 1f / 60f;
         public static float time;
         public static int frameCount;
-        public static float timeScale = 1f;
     }
 
     internal static class Lifecycle
@@ -108,8 +107,6 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-
-    public class WaitForEndOfFrame : YieldInstruction { }
 
     public class Coroutine : YieldInstruction
     {
