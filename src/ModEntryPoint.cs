@@ -130,7 +130,10 @@ namespace ExpandBosses
             // effect.
             ETGModConsole.Commands.AddGroup("exb", args =>
             {
-            });
+            })
+            .AddUnit("crate", Crate)
+            .AddUnit("ca", CA)
+            .AddUnit("fleshfalfl", FleshFalfl);
 
             // Copies the two icon sprite definitions into the ammonomicon collection, where
             // entries can find them by name; this needs InitCollections to have run.

@@ -155,7 +155,6 @@ public static class ETGModConsole
             Units[name] = action;
             return this;
         }
-
     }
 }
 
