@@ -1,6 +1,7 @@
 // Stand-in for ExpandTheGungeon, another mod this plug-in depends on: the dungeon prefabs whose
 // flows RoomProcess edits, the jungle tree prefab whose break effects the plug-in reuses, the old
-// key's pickup id, and the namespaces the plug-in imports. Their content is set by the host.
+// key's pickup id, and the namespaces the plug-in imports. Their content is set by the stand-in's
+// base content (Game/BaseContent.cs).
 using UnityEngine;
 
 namespace ExpandTheGungeon.ExpandPrefab

@@ -135,7 +135,12 @@ public class GameManager : BraveBehaviour
     public Dungeon Dungeon;
     public DungeonMusicController DungeonMusicController = new DungeonMusicController();
 
-    public void Awake() { if (Instance == null) Instance = this; }
+    /// <summary>Waking, the game has its base content (items, enemies, resources) registered.</summary>
+    public void Awake()
+    {
+        BaseContent.Register();
+        if (Instance == null) Instance = this;
+    }
 
     /// <summary>Once started, the modding API runs what waits for the game manager.</summary>
     public void Start() { ETGModMainBehaviour.OnGameManagerStarted(this); }
