@@ -81,6 +81,7 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 /// A sprite: which definition of which collection it shows, where it stands and how it is drawn.
 /// Its world points are the shown definition's corners through its scale and the transform.
 /// </summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dBaseSprite : BraveBehaviour
 {
     public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
@@ -98,7 +99,7 @@ public class tk2dBaseSprite : BraveBehaviour
     public List<tk2dBaseSprite> attachedRenderers = new List<tk2dBaseSprite>();
     public Color color = Color.white;
 
-    public tk2dSpriteCollectionData Collection { get { return collection; } set { collection = value; EnsureRenderer(); } }
+    public tk2dSpriteCollectionData Collection { get { return collection; } set { collection = value; } }
     public int spriteId { get { return _spriteId; } set { SetSprite(value); } }
     public Vector3 scale { get { return _scale; } set { _scale = value; } }
     public bool FlipX { get { return _scale.x < 0; } set { if (value != FlipX) _scale.x = -_scale.x; } }
@@ -112,7 +113,6 @@ public class tk2dBaseSprite : BraveBehaviour
 
     public void Awake()
     {
-        EnsureRenderer();
         ApplyMaterial();
     }
 
@@ -125,7 +125,6 @@ public class tk2dBaseSprite : BraveBehaviour
             return;
         }
         _spriteId = newSpriteId;
-        EnsureRenderer();
         ApplyMaterial();
     }
     public void SetSprite(string spriteName)
@@ -184,11 +183,6 @@ public class tk2dBaseSprite : BraveBehaviour
 
     /// <summary>Depth sorting: nothing is drawn, so nothing to do.</summary>
     public void UpdateZDepth() { }
-
-    void EnsureRenderer()
-    {
-        if (gameObject != null && gameObject.GetComponent<Renderer>() == null) gameObject.AddComponent<MeshRenderer>();
-    }
 
     /// <summary>Gives the renderer the shown sprite's material, unless the sprite keeps its own.</summary>
     void ApplyMaterial()

@@ -76,6 +76,8 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (GetComponent(r.type) == null) AddComponent(r.type);
             var c = (Component)Activator.CreateInstance(type, true);
             c.owner = this;
             c.name = name;
@@ -243,5 +245,11 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
+    /// <summary>AddComponent adds the required component first when the object lacks it.</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class RequireComponent : Attribute
+    {
+        public readonly Type type;
+        public RequireComponent(Type type) { this.type = type; }
+    }
 }
