@@ -348,7 +348,54 @@ public class GenericIntroDoer : BraveBehaviour
     public bool SkipFinalizeAnimation;
     public int cacheRegenerations;
 
+    public bool IsIntroPlaying { get; private set; }
+    bool m_triggered;
+
     public void RegenerateCache() { cacheRegenerations++; }
+
+    public void Start()
+    {
+        if (triggerType == TriggerType.PlayerEnteredRoom)
+        {
+            var room = aiActor ? aiActor.ParentRoom : null;
+            if (room != null) room.Entered += TriggerSequence;
+        }
+    }
+
+    /// <summary>
+    /// Runs the intro once, as the game does when its trigger fires: the specific intro doers hear
+    /// the player walk in, the pre-intro plays for initialDelay, then the camera intro, the boss
+    /// music and the intro animation; when it has played, the intro ends and the boss bar shows.
+    /// </summary>
+    public void TriggerSequence(PlayerController player)
+    {
+        if (m_triggered) return;
+        m_triggered = IsIntroPlaying = true;
+        StartCoroutine(Sequence(player));
+    }
+
+    IEnumerator Sequence(PlayerController player)
+    {
+        var specifics = GetComponents<SpecificIntroDoer>();
+        var animators = new List<tk2dSpriteAnimator>();
+        var animator = specifyIntroAiAnimator ? specifyIntroAiAnimator : aiAnimator;
+        foreach (var s in specifics) s.PlayerWalkedIn(player, animators);
+        if (!string.IsNullOrEmpty(preIntroAnim)) animator.PlayUntilCancelled(preIntroAnim);
+        yield return new WaitForSeconds(initialDelay);
+        foreach (var s in specifics) s.OnCameraIntro();
+        foreach (var s in specifics) s.StartIntro(animators);
+        if (!PreventBossMusic && !string.IsNullOrEmpty(BossMusicEvent)) AkSoundEngine.PostEvent(BossMusicEvent, gameObject);
+        if (!string.IsNullOrEmpty(introAnim))
+        {
+            animator.PlayUntilFinished(introAnim);
+            while (animator.IsPlaying(introAnim)) yield return null;
+        }
+        foreach (var s in specifics) s.EndIntro();
+        animator.EndAnimation();
+        if (aiActor) aiActor.HasBeenEngaged = true;
+        GameUIRoot.Instance.bossController.RegisterBossHealthHaver(healthHaver);
+        IsIntroPlaying = false;
+    }
 }
 
 /// <summary>What the boss card shows.</summary>

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Dungeonator;
 
@@ -85,13 +84,6 @@ namespace Dungeonator
 
         public static readonly List<RoomHandler> AllRooms = new List<RoomHandler>();
 
-        /// <summary>
-        /// Turns an enemy GUID into the prefab a room places. By default it asks
-        /// EnemyDatabase.GetOrLoadByGuid (looked up by name, so the dungeon does not depend on
-        /// the enemy database being built first); the host may replace it.
-        /// </summary>
-        public static Func<string, GameObject> EnemyPrefabResolver = DefaultEnemyPrefab;
-
         public CellArea area;
         public VisibilityStatus visibility = VisibilityStatus.OBSCURED;
         public readonly List<AIActor> activeEnemies = new List<AIActor>();
@@ -117,10 +109,14 @@ namespace Dungeonator
                 Vector3 at = basePosition.ToVector2() + data.position;
                 if (!string.IsNullOrEmpty(data.enemyGuid))
                 {
-                    GameObject enemyPrefab = EnemyPrefabResolver != null ? EnemyPrefabResolver(data.enemyGuid) : null;
-                    GameObject enemy = Place(enemyPrefab, at);
+                    AIActor enemyPrefab = EnemyDatabase.GetOrLoadByGuid(data.enemyGuid);
+                    GameObject enemy = Place(enemyPrefab ? enemyPrefab.gameObject : null, at);
                     AIActor actor = enemy ? enemy.GetComponent<AIActor>() : null;
-                    if (actor) room.RegisterEnemy(actor);
+                    if (actor)
+                    {
+                        actor.ParentRoom = room;
+                        room.RegisterEnemy(actor);
+                    }
                 }
                 else
                 {
@@ -139,11 +135,15 @@ namespace Dungeonator
             return copy;
         }
 
-        static GameObject DefaultEnemyPrefab(string guid)
+        /// <summary>Raised when a player enters the room.</summary>
+        public Action<PlayerController> Entered;
+
+        /// <summary>The game's call when a player walks in: the room becomes the player's and is raised as entered.</summary>
+        public void OnEntered(PlayerController player)
         {
-            MethodInfo get = typeof(EnemyDatabase).GetMethod("GetOrLoadByGuid", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(string) }, null);
-            var found = get != null ? get.Invoke(null, new object[] { guid }) as Component : null;
-            return found ? found.gameObject : null;
+            player.CurrentRoom = this;
+            visibility = VisibilityStatus.CURRENT;
+            if (Entered != null) Entered(player);
         }
 
         /// <summary>Takes the room out of AllRooms.</summary>

@@ -169,7 +169,7 @@ namespace UnityEngine
         static Object CloneAsset(Object original)
         {
             var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+            CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), true);
             copy.name = original.name + "(Clone)";
             return copy;
         }
@@ -201,16 +201,20 @@ namespace UnityEngine
             return copy;
         }
 
-        static IEnumerable<FieldInfo> Fields(Type t)
+        /// <summary>
+        /// The fields a copy takes. A component's readonly fields keep what its constructor made;
+        /// a plain object is made without its constructor, so it takes them all.
+        /// </summary>
+        static IEnumerable<FieldInfo> Fields(Type t, bool withReadonly)
         {
             for (; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsLiteral) yield return f;
+                    if (withReadonly || !f.IsInitOnly) yield return f;
         }
 
-        static void CopyFields(object src, object dst, Dictionary<object, object> map)
+        static void CopyFields(object src, object dst, Dictionary<object, object> map, bool withReadonly = false)
         {
-            foreach (var f in Fields(src.GetType()))
+            foreach (var f in Fields(src.GetType(), withReadonly))
             {
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                 if (f.DeclaringType == typeof(MonoBehaviour) || f.DeclaringType == typeof(Component)) continue;
@@ -239,17 +243,16 @@ namespace UnityEngine
                 foreach (var e in list) copy.Add(CopyValue(e, map));
                 return copy;
             }
-            if (v is IDictionary || t.IsValueType && t.IsPrimitive) return v;
+            if (v is IDictionary) return v;
             if (t.IsValueType)
             {
-                object boxed = v;
-                foreach (var f in Fields(t)) f.SetValue(boxed, CopyValue(f.GetValue(v), map));
-                return boxed;
+                foreach (var f in Fields(t, true)) f.SetValue(v, CopyValue(f.GetValue(v), map));
+                return v;
             }
             if (!t.IsSerializable && t.Assembly == typeof(Cloner).Assembly) return v;
-            var obj = Activator.CreateInstance(t, true);
+            var obj = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(t);
             map[v] = obj;
-            CopyFields(v, obj, map);
+            CopyFields(v, obj, map, true);
             return obj;
         }
 

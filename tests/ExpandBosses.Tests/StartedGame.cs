@@ -1,4 +1,4 @@
-using System.Linq;
+using Dungeonator;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +22,22 @@ namespace ExpandBosses.Tests
             Frames.Step();
             LogLinesAtStart = ETGModConsole.Lines.Count;
         }
+
+        /// <summary>
+        /// Makes a room from the prototype, as the dungeon does, runs a frame so its objects start,
+        /// then walks the player in at the given cell of the room.
+        /// </summary>
+        public RoomHandler EnterRoom(PrototypeDungeonRoom prototype, Vector2 playerCell)
+        {
+            var basePosition = new IntVector2(1000 * ++roomsMade, 0);
+            RoomHandler room = RoomHandler.Create(prototype, basePosition);
+            Frames.Step();
+            Player.transform.position = basePosition.ToVector2() + playerCell;
+            room.OnEntered(Player);
+            return room;
+        }
+
+        private int roomsMade;
     }
 
     [CollectionDefinition("game")]
