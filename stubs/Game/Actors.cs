@@ -114,6 +114,9 @@ public class PlayerController : GameActor
     public RoomHandler CurrentRoom { get; set; }
     public bool IsInCombat;
     public int roomExtraDataUpdates;
+    /// <summary>The guns the player holds; CurrentGun is the one in hand.</summary>
+    public GunInventory inventory = new GunInventory();
+    public Gun CurrentGun { get { return inventory.m_currentGun; } }
 
     public RoomHandler GetAbsoluteParentRoom() { return CurrentRoom; }
     public void HandleCurrentRoomExtraData() { roomExtraDataUpdates++; }

@@ -152,8 +152,9 @@ public class BulletScriptSettings
 }
 
 /// <summary>
-/// A projectile's data and state. Flying and hitting are the host's part: it moves the projectile
-/// along Direction at Speed and raises the hits; DieInAir ends it.
+/// A projectile's data and state. Started, it sets off the way it faces and flies along Direction
+/// at Speed (baseData's speed, times its custom acceleration curve at the seconds flown), unless a
+/// bullet script moves it. Hitting is the host's part: it raises the hits; DieInAir ends it.
 /// </summary>
 public class Projectile : BraveBehaviour
 {
@@ -188,6 +189,23 @@ public class Projectile : BraveBehaviour
     public event Action<Projectile> OnDestruction;
     /// <summary>Raised when the projectile hits an enemy: the enemy's rigidbody, and whether the hit killed it.</summary>
     public Action<Projectile, SpeculativeRigidbody, bool> OnHitEnemy;
+
+    /// <summary>Seconds flown since Start.</summary>
+    public float ElapsedTime;
+
+    public void Start()
+    {
+        Direction = transform.right;
+        if (!HasSpawned) OnSpawned();
+    }
+
+    public void Update()
+    {
+        if (GetComponent<BulletScriptRunner>()) return;
+        ElapsedTime += Time.deltaTime;
+        if (baseData.UsesCustomAccelerationCurve && baseData.AccelerationCurve != null) Speed = baseData.speed * baseData.AccelerationCurve.Evaluate(ElapsedTime);
+        transform.position += (Vector3)(Direction * Speed * Time.deltaTime);
+    }
 
     public void OnSpawned()
     {

@@ -158,6 +158,19 @@ public static class LootEngine
         return spawnedItem.GetComponent<DebrisObject>();
     }
 
+    /// <summary>
+    /// Gives the player a copy of the item prefab, as the console's give does; a gun is held: it
+    /// becomes the current gun, a child of the player at its position, active.
+    /// </summary>
+    public static void TryGivePrefabToPlayer(GameObject item, PlayerController player, bool skipGunCheck = false)
+    {
+        Calls.Add("TryGivePrefabToPlayer " + item.name);
+        Gun gun = player.inventory.AddGunToInventory(item.GetComponent<Gun>(), true);
+        if (!gun) return;
+        gun.transform.SetParent(player.transform, false);
+        gun.gameObject.SetActive(true);
+    }
+
     public static void DoDefaultItemPoof(Vector2 position, bool isSynergy = false)
     {
         Calls.Add("DoDefaultItemPoof " + position);

@@ -192,5 +192,6 @@ namespace UnityEngine
         /// <summary>Excludes max, as Unity does; an empty range gives min.</summary>
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
         public static float value { get { return (float)rng.NextDouble(); } }
+        public static void InitState(int seed) { rng = new System.Random(seed); }
     }
 }
