@@ -1,5 +1,5 @@
 // Stand-in for the game's explosions, goop and loot: the calls are kept in readable static lists
-// (nothing is drawn or simulated), and loot is placed where it is spawned.
+// (nothing is drawn or simulated), and loot is placed where it is spawned or given to the player.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Dungeonator;
-using ExpandBosses.Code.Weapons;
 using UnityEngine;
 using Xunit;
 
@@ -33,6 +32,7 @@ namespace ExpandBosses.Tests
                 hits++;
             }
 
+            // A Gunslinger's 45 health takes ten shots of 4.5: ten sticks, of which six count.
             Assert.Equal(10, hits);
             Assert.Equal(hits, enemy.transform.Cast<Transform>().Count(t => t.name.EndsWith("(stuck)")));
             var burst = room.GetComponentsInRoom<Projectile>().Where(p => p.specRigidbody.SpecificCollisionExceptions.Contains(enemy.specRigidbody)).ToList();
@@ -82,6 +82,7 @@ namespace ExpandBosses.Tests
             Assert.Equal(425f, charged.healthHaver.currentHealth);
             Assert.Equal(30f, near.healthHaver.currentHealth);
 
+            // The fourth hit releases 20 to both, then deals its own 25.
             Hit(Fire(gun), charged);
 
             Assert.Equal(380f, charged.healthHaver.currentHealth);
