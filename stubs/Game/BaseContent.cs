@@ -110,7 +110,7 @@ public static class BaseContent
         // The material the abomination's parts copy.
         var lit = Enemy("ec8ea75b557d4e7b8ceeaacdf6f8238c");
         lit.gameObject.AddComponent<tk2dSprite>();
-        lit.gameObject.AddComponent<MeshRenderer>().sharedMaterial =
+        lit.gameObject.GetComponent<MeshRenderer>().sharedMaterial =
             new Material(Shader.Find("Brave/LitTk2dCustomFalloffTintableTiltedCutoutEmissive")) { name = "enemy material" };
 
         // The explosion on death the plug-in's enemies reuse.
@@ -148,7 +148,6 @@ public static class BaseContent
     {
         var laser = MakePrefab("VFX_LaserSight_Enemy");
         laser.AddComponent<tk2dTiledSprite>();
-        laser.AddComponent<MeshRenderer>();
         Resources.Registry["Global VFX/VFX_LaserSight_Enemy"] = laser;
 
         Resources.Registry["Global VFX/VFX_BlackPhantomDeath"] = Effect("VFX_BlackPhantomDeath");
@@ -158,7 +157,6 @@ public static class BaseContent
         var rocketSprite = new GameObject("rocket sprite");
         rocketSprite.transform.SetParent(rocket.transform, false);
         rocketSprite.AddComponent<tk2dSprite>();
-        rocketSprite.AddComponent<MeshRenderer>();
 
         var challenges = MakePrefab("_ChallengeManager");
         var manager = challenges.AddComponent<ChallengeManager>();
@@ -210,7 +208,6 @@ public static class BaseContent
     {
         var go = MakePrefab(name);
         go.AddComponent<tk2dSprite>();
-        go.AddComponent<MeshRenderer>();
         go.AddComponent<tk2dSpriteAnimator>();
         return go;
     }
@@ -253,7 +250,6 @@ public static class BaseContent
     {
         var go = MakePrefab(name);
         go.AddComponent<tk2dSprite>();
-        go.AddComponent<MeshRenderer>();
         go.AddComponent<SpeculativeRigidbody>();
         var pickup = go.AddComponent<T>();
         PickupObjectDatabase.Register(pickup, id);
