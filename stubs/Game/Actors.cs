@@ -48,7 +48,7 @@ public class AIActor : GameActor
     public ActorState State = ActorState.Normal;
     public ReinforceType reinforceType;
     public AwakenAnimationType AwakenAnimType;
-    public bool HasBeenEngaged;
+    public bool m_hasBeenEngaged;
     public bool IgnoreForRoomClear;
     public bool IsNormalEnemy = true;
     public bool IsGone;
@@ -75,6 +75,37 @@ public class AIActor : GameActor
     public SpeculativeRigidbody TargetRigidbody
     {
         get { var s = behaviorSpeculator; return s ? s.TargetRigidbody : null; }
+    }
+
+    /// <summary>Engaging, an actor with a CustomEngageDoer is awakened by it (OnEngaged).</summary>
+    public bool HasBeenEngaged
+    {
+        get { return m_hasBeenEngaged; }
+        set
+        {
+            bool was = m_hasBeenEngaged;
+            m_hasBeenEngaged = value;
+            if (value && !was) OnEngaged();
+        }
+    }
+
+    /// <summary>
+    /// As the game does when an actor engages: its CustomEngageDoer's StartIntro is called, and the
+    /// actor stays Awakening until the doer IsFinished, then is Normal.
+    /// </summary>
+    void OnEngaged()
+    {
+        var doer = GetComponent<CustomEngageDoer>();
+        if (!doer || !gameObject.activeInHierarchy) return;
+        State = ActorState.Awakening;
+        doer.StartIntro();
+        StartCoroutine(WaitForEngageDoer(doer));
+    }
+
+    IEnumerator WaitForEngageDoer(CustomEngageDoer doer)
+    {
+        while (doer && !doer.IsFinished) yield return null;
+        State = ActorState.Normal;
     }
 
     public RoomHandler GetAbsoluteParentRoom() { return ParentRoom; }
@@ -293,7 +324,35 @@ public class HealthHaver : BraveBehaviour
         m_isDead = true;
         currentHealth = 0f;
         OnPreDeath?.Invoke(finalDamageDirection);
+        PlayDeathAnimation();
         OnDeath?.Invoke(finalDamageDirection);
+    }
+
+    /// <summary>
+    /// An enemy plays its death animation ("death" or overrideDeathAnimation). With spawnBulletScript,
+    /// by chanceToSpawnBulletScript it plays overrideDeathAnimBulletScript instead and fires bulletScript
+    /// from itself: on the animation's "fire" event (OnAnimEvent), else at once.
+    /// </summary>
+    void PlayDeathAnimation()
+    {
+        if (!aiActor || !aiAnimator) return;
+        string anim = string.IsNullOrEmpty(overrideDeathAnimation) ? "death" : overrideDeathAnimation;
+        if (spawnBulletScript && bulletScript != null && UnityEngine.Random.value < chanceToSpawnBulletScript)
+        {
+            if (!string.IsNullOrEmpty(overrideDeathAnimBulletScript)) anim = overrideDeathAnimBulletScript;
+            if (bulletScriptType == BulletScriptType.OnAnimEvent && spriteAnimator)
+                spriteAnimator.AnimationEventTriggered += (a, clip, frame) => { if (clip.GetFrame(frame).eventInfo == "fire") FireDeathBulletScript(); };
+            else FireDeathBulletScript();
+        }
+        aiAnimator.PlayUntilCancelled(anim);
+    }
+
+    void FireDeathBulletScript()
+    {
+        var source = gameObject.GetOrAddComponent<BulletScriptSource>();
+        source.BulletManager = bulletBank;
+        source.BulletScript = bulletScript;
+        source.Initialize();
     }
 }
 
@@ -330,6 +389,12 @@ public class AIShooter : BraveBehaviour
     public GunInventory Inventory = new GunInventory();
     public List<string> m_gunHiddenReasons = new List<string>();
     public List<string> m_handHiddenReasons = new List<string>();
+
+    /// <summary>Starting, it takes its gun (equippedGunId) into its inventory, as the game equips it.</summary>
+    public void Start()
+    {
+        if (Inventory.AllGuns.Count == 0 && PickupObjectDatabase.GetById(equippedGunId) is Gun gun) Inventory.AddGunToInventory(gun, true);
+    }
 
     public void ToggleGunRenderers(bool value, string reason) { Toggle(m_gunHiddenReasons, value, reason); }
 

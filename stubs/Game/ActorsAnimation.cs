@@ -90,9 +90,11 @@ public class AIAnimator : BraveBehaviour
         if (m_currentState == null) PlayIdle();
     }
 
+    /// <summary>An animation whose time is up, or that plays until finished and has finished, goes back to idle.</summary>
     public void Update()
     {
         if (m_currentState != null && m_currentState.EndTime >= 0f && Time.time >= m_currentState.EndTime) EndAnimation();
+        else if (m_currentState != null && m_currentState.EndType == AnimatorState.StateEndType.UntilFinished && !IsPlaying(m_currentState.Name)) EndAnimation();
     }
 
     public void Play(string name, AnimatorState.StateEndType endType = AnimatorState.StateEndType.UntilFinished, float duration = -1f, float warpClipDuration = -1f, bool skipChildAnimators = false, string variant = "")

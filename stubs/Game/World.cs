@@ -369,7 +369,8 @@ public class MinorBreakable : BraveBehaviour
 /// <summary>
 /// A large object with hit points (a tree, a bush). ApplyDamage takes hit points; at zero, once
 /// it has taken at least MinHits hits, it breaks: shards are spawned if spawnShards and OnBreak is
-/// raised. The object itself stays; its OnBreak handlers remove it.
+/// raised, and breakVfx's effects are left where it stood. The object itself stays; its OnBreak
+/// handlers remove it.
 /// </summary>
 public class MajorBreakable : BraveBehaviour
 {
@@ -412,6 +413,14 @@ public class MajorBreakable : BraveBehaviour
         {
             Vector2 direction = sourceDirection == Vector2.zero ? Vector2.up : sourceDirection;
             SpawnShards(direction, -45f, 45f, 0.5f, minShardPercentSpeed, maxShardPercentSpeed);
+        }
+        if (breakVfx != null)
+        {
+            // What it leaves (a stump) stands where breakVfxParent is, on its own.
+            Vector3 at = breakVfxParent ? breakVfxParent.transform.position : transform.position;
+            foreach (var complex in breakVfx.effects)
+                foreach (var vfx in complex.effects)
+                    if (vfx != null && vfx.effect) SpawnManager.SpawnVFX(vfx.effect, at, Quaternion.identity);
         }
         if (OnBreak != null) OnBreak();
     }
@@ -504,14 +513,22 @@ public class SpawnManager : BraveBehaviour
     public static GameObject SpawnProjectile(GameObject prefab, Vector3 position, Quaternion rotation, bool ignoresPools = true) { return Spawn(prefab, position, rotation); }
 }
 
-/// <summary>Turns a scene object into a template: inactive, kept across loads.</summary>
+/// <summary>
+/// Turns a scene object into a template: inactive, kept across loads. Instantiate makes an active
+/// copy of a template, as the modding API has it.
+/// </summary>
 public static class FakePrefab
 {
+    static readonly HashSet<GameObject> prefabs = new HashSet<GameObject>();
+
     public static void MarkAsFakePrefab(GameObject obj)
     {
         obj.SetActive(false);
         UnityEngine.Object.DontDestroyOnLoad(obj);
+        prefabs.Add(obj);
     }
+
+    public static bool IsFakePrefab(GameObject obj) { return obj != null && prefabs.Contains(obj); }
 }
 
 /// <summary>A condition for an encounter to appear; none is checked here.</summary>

@@ -162,6 +162,7 @@ namespace UnityEngine
             if (parent != null) copy.transform.SetParent(parent, false);
             if (position.HasValue) copy.transform.position = position.Value;
             if (rotation.HasValue) copy.transform.rotation = rotation.Value;
+            if (global::FakePrefab.IsFakePrefab(source)) copy.SetActiveSilently(true);
             if (copy.activeInHierarchy) Lifecycle.HierarchyActiveChanged(copy, true);
             return original is GameObject ? copy : (Object)map[original];
         }
