@@ -434,6 +434,7 @@ namespace ExpandBosses
                 GameObject gameObjectTwo = SpawnManager.SpawnVFX((PickupObjectDatabase.GetById(665) as MachoBraceItem).DustUpVFX, false);
                 gameObjectTwo.transform.position = (base.transform.position - new Vector3(1.25f, 1.25f));
                 Destroy(gameObjectTwo, 2f);
+                aiShooter.ToggleGunAndHandRenderers(true, "phaseChange");
                 while (elapsed < 0.5f)
                 {
                     elapsed += BraveTime.DeltaTime;
