@@ -18,6 +18,7 @@ namespace ExpandBosses.Tests
             new GameObject("BepInEx_Manager").AddComponent<ExpandedModule>();
             Frames.Step();
             Player = new GameObject("Player").AddComponent<PlayerController>();
+            Player.gameObject.AddComponent<tk2dSprite>();
             new GameObject("_GameManager").AddComponent<GameManager>().PrimaryPlayer = Player;
             Frames.Step();
             LogLinesAtStart = ETGModConsole.Lines.Count;
