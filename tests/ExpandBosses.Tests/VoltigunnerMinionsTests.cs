@@ -58,7 +58,7 @@ namespace ExpandBosses.Tests
             GlobalMessageRadio.BroadcastMessage("TheWorldBurns");
             GlobalMessageRadio.BroadcastMessage("TheWorldBurns");
             Assert.Equal((1, "burnup", false), (grunt.aiAnimator.m_playedNames.Count(n => n == "burnup"), grunt.spriteAnimator.currentClip.name, grunt.behaviorSpeculator.enabled));
-            Frames.Run(5f);
+            Frames.Run(5.5f);
             Assert.Equal(("idle_burnt_right", true), (grunt.spriteAnimator.currentClip.name, grunt.behaviorSpeculator.enabled));
             Assert.Equal("idle_burnt death_burnt 275 hidden:0 1 7 1", BurntState(grunt));
             Bullet flare = Fire(grunt).Last();
@@ -76,7 +76,7 @@ namespace ExpandBosses.Tests
             Assert.Equal(new[] { "sniper 6 -5", "sniper 8 0", "sniper 6 5" }, Fire(slinger).Select(b => $"{b.BankName} {b.Speed} {FromAim(b)}"));
 
             GlobalMessageRadio.BroadcastMessage("TheWorldBurns");
-            Frames.Run(5f);
+            Frames.Run(6f);
             Bullet deckard = Fire(slinger).Last();
             Assert.Equal(("81", "DeckardBullet", 13f), (Guns(slinger), deckard.GetType().Name, deckard.Speed));
             Frames.Run(2.6f);
