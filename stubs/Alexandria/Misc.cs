@@ -25,12 +25,11 @@ namespace Alexandria.PrefabAPI
 {
     public static class PrefabBuilder
     {
-        /// <summary>An inactive object kept out of the scene, to be used as a prefab.</summary>
+        /// <summary>An inactive object kept out of the scene (a fake prefab), to be used as a prefab.</summary>
         public static GameObject BuildObject(string name)
         {
             var go = new GameObject(name);
-            go.SetActive(false);
-            UnityEngine.Object.DontDestroyOnLoad(go);
+            FakePrefab.MarkAsFakePrefab(go);
             return go;
         }
     }

@@ -60,7 +60,7 @@ public class AIActor : GameActor
     public bool IsBlackPhantom;
     public BlackPhantomProperties BlackPhantomProperties = new BlackPhantomProperties();
     public GameObject CorpseObject;
-    public CellTypes PathableTiles;
+    public CellTypes PathableTiles = CellTypes.FLOOR;
     public bool BehaviorOverridesVelocity;
     public Vector2 BehaviorVelocity;
     public bool SuppressTargetSwitch;
@@ -273,7 +273,7 @@ public class HealthHaver : BraveBehaviour
 
     /// <summary>
     /// Takes damage (times AllDamageMultiplier) down to minimumHealth; raises OnDamaged, and at 0 health
-    /// OnPreDeath then OnDeath. Nothing happens when dead, when PreventAllDamage is set, or during an
+    /// OnPreDeath then OnDeath, and an enemy plays its death animation. Nothing happens when dead, when PreventAllDamage is set, or during an
     /// invulnerable period unless ignoreInvulnerabilityFrames.
     /// </summary>
     public void ApplyDamage(float damage, Vector2 direction, string sourceName, CoreDamageTypes damageTypes = CoreDamageTypes.None, DamageCategory damageCategory = DamageCategory.Normal, bool ignoreInvulnerabilityFrames = false, PixelCollider hitPixelCollider = null, bool ignoreDamageCaps = false)
@@ -294,6 +294,7 @@ public class HealthHaver : BraveBehaviour
         currentHealth = 0f;
         OnPreDeath?.Invoke(finalDamageDirection);
         OnDeath?.Invoke(finalDamageDirection);
+        if (aiActor && aiAnimator) aiAnimator.PlayUntilFinished(string.IsNullOrEmpty(overrideDeathAnimation) ? "death" : overrideDeathAnimation);
     }
 }
 

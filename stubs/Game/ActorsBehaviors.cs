@@ -39,9 +39,42 @@ public class BehaviorSpeculator : BraveBehaviour
         }
     }
 
-    /// <summary>Stops the behaviours and disables the speculator.</summary>
+    /// <summary>The attack that runs continuously, stepped once a frame until it finishes.</summary>
+    public BehaviorBase m_activeContinuousBehavior;
+
+    /// <summary>
+    /// Runs an attack as the speculator does once it has chosen it (the choice is the host's here):
+    /// connects it to this enemy, calls its Update, and steps it once a frame while it runs continuously.
+    /// </summary>
+    public BehaviorResult StartAttack(AttackBehaviorBase behavior)
+    {
+        if (behavior.m_gameObject != gameObject)
+        {
+            behavior.Init(gameObject, aiActor, aiShooter);
+            behavior.Start();
+        }
+        BehaviorResult result = behavior.Update();
+        if (result == BehaviorResult.RunContinuous || result == BehaviorResult.RunContinuousInClass) m_activeContinuousBehavior = behavior;
+        return result;
+    }
+
+    public void Update()
+    {
+        if (m_activeContinuousBehavior == null) return;
+        if (m_activeContinuousBehavior.ContinuousUpdate() == ContinuousBehaviorResult.Finished) EndActiveBehavior();
+    }
+
+    void EndActiveBehavior()
+    {
+        BehaviorBase behavior = m_activeContinuousBehavior;
+        m_activeContinuousBehavior = null;
+        behavior.EndContinuousUpdate();
+    }
+
+    /// <summary>Stops the behaviours (ending the one that runs) and disables the speculator.</summary>
     public void InterruptAndDisable()
     {
+        if (m_activeContinuousBehavior != null) EndActiveBehavior();
         m_isInterrupted = true;
         enabled = false;
     }
@@ -189,6 +222,47 @@ public class ShootBehavior : BasicAttackBehavior
     public float ChargeTime;
     public string TellAnimation;
     public string FireAnimation;
+
+    public BulletScriptSource m_bulletSource;
+
+    /// <summary>
+    /// When ready, fires BulletScript from ShootPoint (else the enemy) and plays FireAnimation; the
+    /// tell and the charge are not waited for. Runs until the script has ended.
+    /// </summary>
+    public override BehaviorResult Update()
+    {
+        BehaviorResult result = base.Update();
+        if (result != BehaviorResult.Continue || !IsReady()) return result;
+        if (HideGun && m_aiShooter) m_aiShooter.ToggleGunAndHandRenderers(false, "ShootBulletScript");
+        if (!string.IsNullOrEmpty(FireAnimation) && m_aiAnimator) m_aiAnimator.PlayUntilFinished(FireAnimation);
+        m_bulletSource = FireScript(ShootPoint ? ShootPoint : m_gameObject, m_aiActor, BulletScript);
+        m_updateEveryFrame = true;
+        return BehaviorResult.RunContinuous;
+    }
+
+    public override ContinuousBehaviorResult ContinuousUpdate()
+    {
+        return m_bulletSource && !m_bulletSource.IsEnded ? ContinuousBehaviorResult.Continue : ContinuousBehaviorResult.Finished;
+    }
+
+    public override void EndContinuousUpdate()
+    {
+        base.EndContinuousUpdate();
+        if (m_bulletSource) m_bulletSource.ForceStop();
+        if (HideGun && m_aiShooter) m_aiShooter.ToggleGunAndHandRenderers(true, "ShootBulletScript");
+        m_updateEveryFrame = false;
+        UpdateCooldowns();
+    }
+
+    /// <summary>Runs the script on a BulletScriptSource of the object, with the enemy's bullet bank.</summary>
+    public static BulletScriptSource FireScript(GameObject at, AIActor actor, BulletScriptSelector script)
+    {
+        var source = at.GetOrAddComponent<BulletScriptSource>();
+        source.BulletManager = actor.bulletBank;
+        source.BulletScript = script;
+        source.Initialize();
+        return source;
+    }
 }
 
 [Serializable]
@@ -218,6 +292,36 @@ public class ShootGunBehavior : BasicAttackBehavior
     public float PreFireLaserTime = -1f;
     public bool AimAtFacingDirectionWhenSafe;
     public int m_remainingAmmo;
+
+    public BulletScriptSource m_bulletSource;
+
+    /// <summary>
+    /// When ready and its weapon is a bullet script, fires BulletScript from the shooter's bullet
+    /// script point (else its gun's attach point, else the enemy) and runs until the script has ended.
+    /// Shooting the gun itself is not rebuilt.
+    /// </summary>
+    public override BehaviorResult Update()
+    {
+        BehaviorResult result = base.Update();
+        if (result != BehaviorResult.Continue || !IsReady() || WeaponType != WeaponType.BulletScript) return result;
+        Transform at = m_aiShooter ? (m_aiShooter.bulletScriptAttachPoint ? m_aiShooter.bulletScriptAttachPoint : m_aiShooter.gunAttachPoint) : null;
+        m_bulletSource = ShootBehavior.FireScript(at ? at.gameObject : m_gameObject, m_aiActor, BulletScript);
+        m_updateEveryFrame = true;
+        return BehaviorResult.RunContinuous;
+    }
+
+    public override ContinuousBehaviorResult ContinuousUpdate()
+    {
+        return m_bulletSource && !m_bulletSource.IsEnded ? ContinuousBehaviorResult.Continue : ContinuousBehaviorResult.Finished;
+    }
+
+    public override void EndContinuousUpdate()
+    {
+        base.EndContinuousUpdate();
+        if (m_bulletSource) m_bulletSource.ForceStop();
+        m_updateEveryFrame = false;
+        UpdateCooldowns();
+    }
 }
 
 [Serializable]

@@ -20,9 +20,16 @@ public class BulletScriptSelector
     public virtual Script CreateInstance() { return null; }
 }
 
-/// <summary>Runs a script from its selector: Initialize starts it, Update steps it once a frame.</summary>
+/// <summary>
+/// Runs a script from its selector: Initialize starts it, and it is stepped once a frame from the next
+/// frame until it ends, whether or not the source's object is active (the plug-in fires from points it
+/// builds as inactive children). A destroyed source stops.
+/// </summary>
 public class BulletScriptSource : BraveBehaviour
 {
+    static readonly List<BulletScriptSource> running = new List<BulletScriptSource>();
+    int initializedFrame = -1;
+
     public AIBulletBank BulletManager;
     public BulletScriptSelector BulletScript;
     public Script RootBullet;
@@ -42,6 +49,9 @@ public class BulletScriptSource : BraveBehaviour
         RootBullet.RootTransform = transform;
         RootBullet.Position = transform.position;
         RootBullet.Start();
+        initializedFrame = Time.frameCount;
+        if (!running.Contains(this)) running.Add(this);
+        BulletScriptClock.Ensure();
     }
 
     public void ForceStop()
@@ -49,12 +59,33 @@ public class BulletScriptSource : BraveBehaviour
         if (RootBullet != null) RootBullet.StopTasks();
     }
 
-    public void Update()
+    /// <summary>Steps every running script once (not in the frame it was started).</summary>
+    internal static void StepAll()
     {
-        if (RootBullet == null || RootBullet.IsEnded) return;
-        RootBullet.Position = transform.position;
-        RootBullet.FrameUpdate();
+        running.RemoveAll(s => !s || s.IsEnded);
+        foreach (var source in running.ToList())
+        {
+            if (!source || source.IsEnded || source.initializedFrame == Time.frameCount) continue;
+            source.RootBullet.Position = source.transform.position;
+            source.RootBullet.FrameUpdate();
+        }
     }
+}
+
+/// <summary>The frame's turn of the running bullet scripts: one active object kept across loads.</summary>
+public class BulletScriptClock : MonoBehaviour
+{
+    static BulletScriptClock instance;
+
+    internal static void Ensure()
+    {
+        if (instance) return;
+        var go = new GameObject("BulletScriptClock");
+        DontDestroyOnLoad(go);
+        instance = go.AddComponent<BulletScriptClock>();
+    }
+
+    public void Update() { BulletScriptSource.StepAll(); }
 }
 
 /// <summary>A bullet that goes from its fired speed to newSpeed over term frames; vanishes after destroyTimer frames when that is positive.</summary>

@@ -504,13 +504,25 @@ public class SpawnManager : BraveBehaviour
     public static GameObject SpawnProjectile(GameObject prefab, Vector3 position, Quaternion rotation, bool ignoresPools = true) { return Spawn(prefab, position, rotation); }
 }
 
-/// <summary>Turns a scene object into a template: inactive, kept across loads.</summary>
+/// <summary>
+/// Turns a scene object into a template: inactive, kept across loads. The modding API hooks
+/// Instantiate so that a copy of a template is active (its children keep their own state).
+/// </summary>
 public static class FakePrefab
 {
+    static readonly HashSet<GameObject> fakePrefabs = new HashSet<GameObject>();
+
     public static void MarkAsFakePrefab(GameObject obj)
     {
         obj.SetActive(false);
         UnityEngine.Object.DontDestroyOnLoad(obj);
+        fakePrefabs.Add(obj);
+    }
+
+    public static bool IsFakePrefab(UnityEngine.Object obj)
+    {
+        GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
+        return go != null && fakePrefabs.Contains(go);
     }
 }
 

@@ -159,6 +159,7 @@ namespace UnityEngine
             foreach (var pair in map.ToList())
                 if (pair.Key is Component src && !(src is Transform)) CopyFields(src, pair.Value, map);
             copy.name = source.name + "(Clone)";
+            if (global::FakePrefab.IsFakePrefab(source)) copy.SetActiveSilently(true);
             if (parent != null) copy.transform.SetParent(parent, false);
             if (position.HasValue) copy.transform.position = position.Value;
             if (rotation.HasValue) copy.transform.rotation = rotation.Value;
