@@ -544,9 +544,11 @@ public class GameUIBossHealthController : BraveBehaviour
     public List<Component> barSprites = new List<Component>();
     public bool IsActive;
 
+    /// <summary>Shows the health haver's bar: a bar sprite per bar (a placeholder, nothing is drawn).</summary>
     public void RegisterBossHealthHaver(HealthHaver healthHaver, string bossName = null)
     {
         if (!m_healthHavers.Contains(healthHaver)) m_healthHavers.Add(healthHaver);
+        while (barSprites.Count < m_healthHavers.Count) barSprites.Add(null);
         IsActive = true;
     }
 

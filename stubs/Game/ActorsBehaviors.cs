@@ -48,6 +48,7 @@ public class BehaviorSpeculator : BraveBehaviour
     /// </summary>
     public BehaviorResult StartAttack(AttackBehaviorBase behavior)
     {
+        if (m_activeContinuousBehavior != null) EndActiveBehavior();
         if (behavior.m_gameObject != gameObject)
         {
             behavior.Init(gameObject, aiActor, aiShooter);
