@@ -60,7 +60,7 @@ public class AIActor : GameActor
     public bool IsBlackPhantom;
     public BlackPhantomProperties BlackPhantomProperties = new BlackPhantomProperties();
     public GameObject CorpseObject;
-    public CellTypes PathableTiles;
+    public CellTypes PathableTiles = CellTypes.FLOOR;
     public bool BehaviorOverridesVelocity;
     public Vector2 BehaviorVelocity;
     public bool SuppressTargetSwitch;
@@ -307,7 +307,7 @@ public class HealthHaver : BraveBehaviour
 
     /// <summary>
     /// Takes damage (times AllDamageMultiplier) down to minimumHealth; raises OnDamaged, and at 0 health
-    /// OnPreDeath then OnDeath. Nothing happens when dead, when PreventAllDamage is set, or during an
+    /// OnPreDeath then OnDeath, and an enemy plays its death animation. Nothing happens when dead, when PreventAllDamage is set, or during an
     /// invulnerable period unless ignoreInvulnerabilityFrames.
     /// </summary>
     public void ApplyDamage(float damage, Vector2 direction, string sourceName, CoreDamageTypes damageTypes = CoreDamageTypes.None, DamageCategory damageCategory = DamageCategory.Normal, bool ignoreInvulnerabilityFrames = false, PixelCollider hitPixelCollider = null, bool ignoreDamageCaps = false)
@@ -611,9 +611,11 @@ public class GameUIBossHealthController : BraveBehaviour
     public List<Component> barSprites = new List<Component>();
     public bool IsActive;
 
+    /// <summary>Shows the health haver's bar: a bar sprite per bar (a placeholder, nothing is drawn).</summary>
     public void RegisterBossHealthHaver(HealthHaver healthHaver, string bossName = null)
     {
         if (!m_healthHavers.Contains(healthHaver)) m_healthHavers.Add(healthHaver);
+        while (barSprites.Count < m_healthHavers.Count) barSprites.Add(null);
         IsActive = true;
     }
 
