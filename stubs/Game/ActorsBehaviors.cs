@@ -365,13 +365,7 @@ public class DashBehavior : BasicAttackBehavior
         if (UnityEngine.Random.value < 0.5f) side = -side;
         m_dashVelocity = side * (dashTime > 0f ? dashDistance / dashTime : 0f);
         m_dashTimer = dashTime;
-        if (fireAtDashStart && bulletScript != null && ShootPoint)
-        {
-            var source = ShootPoint.GetOrAddComponent<BulletScriptSource>();
-            source.BulletManager = m_aiActor.bulletBank;
-            source.BulletScript = bulletScript;
-            source.Initialize();
-        }
+        if (fireAtDashStart && bulletScript != null && ShootPoint) ShootBehavior.FireScript(ShootPoint, m_aiActor, bulletScript);
     }
 
     public override ContinuousBehaviorResult ContinuousUpdate()
