@@ -29,8 +29,7 @@ namespace Alexandria.PrefabAPI
         public static GameObject BuildObject(string name)
         {
             var go = new GameObject(name);
-            go.SetActive(false);
-            UnityEngine.Object.DontDestroyOnLoad(go);
+            FakePrefab.MarkAsFakePrefab(go);
             return go;
         }
     }

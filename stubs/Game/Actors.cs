@@ -287,6 +287,10 @@ public class HealthHaver : BraveBehaviour
         if (currentHealth <= 0f) Die(direction);
     }
 
+    /// <summary>
+    /// Dies once: OnPreDeath, then OnDeath; with spawnBulletScript (a CustomSelector, by its
+    /// chance) the bulletScript runs from the body's centre with the object's bullet bank.
+    /// </summary>
     public void Die(Vector2 finalDamageDirection)
     {
         if (m_isDead) return;
@@ -294,6 +298,14 @@ public class HealthHaver : BraveBehaviour
         currentHealth = 0f;
         OnPreDeath?.Invoke(finalDamageDirection);
         OnDeath?.Invoke(finalDamageDirection);
+        if (spawnBulletScript && bulletScriptType == BulletScriptType.CustomSelector && bulletScript != null && UnityEngine.Random.value < chanceToSpawnBulletScript)
+        {
+            var source = new GameObject("death bullet script").AddComponent<BulletScriptSource>();
+            source.transform.position = specRigidbody ? specRigidbody.UnitCenter : (Vector2)transform.position;
+            source.BulletManager = bulletBank;
+            source.BulletScript = bulletScript;
+            source.Initialize();
+        }
     }
 }
 

@@ -90,9 +90,10 @@ public class AIAnimator : BraveBehaviour
         if (m_currentState == null) PlayIdle();
     }
 
+    /// <summary>Goes back to idle once the current animation has ended (its time is up or its clip has played).</summary>
     public void Update()
     {
-        if (m_currentState != null && m_currentState.EndTime >= 0f && Time.time >= m_currentState.EndTime) EndAnimation();
+        if (m_currentState != null && !IsPlaying(m_currentState.Name)) EndAnimation();
     }
 
     public void Play(string name, AnimatorState.StateEndType endType = AnimatorState.StateEndType.UntilFinished, float duration = -1f, float warpClipDuration = -1f, bool skipChildAnimators = false, string variant = "")
@@ -156,7 +157,7 @@ public class AIAnimator : BraveBehaviour
     {
         var name = !string.IsNullOrEmpty(OverrideIdleAnimation) ? OverrideIdleAnimation : "idle";
         var clip = ResolveClipName(name);
-        if (clip != null && clip != "idle") PlayClip(clip);
+        if (spriteAnimator != null && spriteAnimator.GetClipByName(clip) != null) PlayClip(clip);
     }
 
     /// <summary>The clip for a name: its named animation, idle or move (or their overrides), else the name itself.</summary>

@@ -95,6 +95,7 @@ public static class AkSoundEngine
     static uint nextId = 1;
 
     public static IReadOnlyList<string> LoadedBanks { get { return banks; } }
+    public static IReadOnlyList<PostedEvent> PostedEvents { get { return posted; } }
 
     /// <summary>Adds a folder in which LoadBank looks for bank files.</summary>
     public static AKRESULT AddBasePath(string path)

@@ -504,14 +504,22 @@ public class SpawnManager : BraveBehaviour
     public static GameObject SpawnProjectile(GameObject prefab, Vector3 position, Quaternion rotation, bool ignoresPools = true) { return Spawn(prefab, position, rotation); }
 }
 
-/// <summary>Turns a scene object into a template: inactive, kept across loads.</summary>
+/// <summary>
+/// Turns a scene object into a template: inactive, kept across loads. A copy of a template is
+/// active, also where the template is a child in the copied tree (Instantiate asks IsFakePrefab).
+/// </summary>
 public static class FakePrefab
 {
+    static readonly HashSet<GameObject> existing = new HashSet<GameObject>();
+
     public static void MarkAsFakePrefab(GameObject obj)
     {
         obj.SetActive(false);
         UnityEngine.Object.DontDestroyOnLoad(obj);
+        existing.Add(obj);
     }
+
+    public static bool IsFakePrefab(UnityEngine.Object obj) { return obj is GameObject g && existing.Contains(g); }
 }
 
 /// <summary>A condition for an encounter to appear; none is checked here.</summary>

@@ -25,7 +25,8 @@
 //   material NAME            a Material NAME whose _MainTex is a blank Texture2D
 //   texture NAME             a blank Texture2D NAME
 //   object NAME              a plain GameObject NAME
-// The GameObjects are kept inactive, out of the scene. Asset names are matched ignoring case.
+// The GameObjects are kept inactive, out of the scene, as templates (a copy is active, as a copy of
+// a prefab is). Asset names are matched ignoring case.
 //
 // Sample:
 //   collection VoltigoonsCollection
@@ -131,7 +132,7 @@ namespace UnityEngine
             static GameObject NewObject(string name)
             {
                 var go = new GameObject(name);
-                go.SetActiveSilently(false);
+                global::FakePrefab.MarkAsFakePrefab(go);
                 return go;
             }
 

@@ -177,7 +177,7 @@ namespace UnityEngine
         static GameObject CopyTree(GameObject source, Dictionary<object, object> map)
         {
             var copy = new GameObject(source.name);
-            copy.SetActiveSilently(source.activeSelf);
+            copy.SetActiveSilently(source.activeSelf || global::FakePrefab.IsFakePrefab(source));
             copy.layer = source.layer;
             map[source] = copy;
             map[source.transform] = copy.transform;

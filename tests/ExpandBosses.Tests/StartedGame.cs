@@ -12,6 +12,8 @@ namespace ExpandBosses.Tests
     {
         public readonly PlayerController Player;
         public readonly int LogLinesAtStart;
+        /// <summary>The bundle the start loaded (a test that starts the plug-in without it leaves ExpandedModule's null).</summary>
+        public readonly AssetBundle Bundle;
 
         public StartedGame()
         {
@@ -21,6 +23,7 @@ namespace ExpandBosses.Tests
             new GameObject("_GameManager").AddComponent<GameManager>().PrimaryPlayer = Player;
             Frames.Step();
             LogLinesAtStart = ETGModConsole.Lines.Count;
+            Bundle = ExpandedModule.AssetBundle;
         }
 
         /// <summary>
