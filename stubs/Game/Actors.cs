@@ -289,7 +289,8 @@ public class HealthHaver : BraveBehaviour
 
     /// <summary>
     /// Dies once: OnPreDeath, then OnDeath; with spawnBulletScript (a CustomSelector, by its
-    /// chance) the bulletScript runs from the body's centre with the object's bullet bank.
+    /// chance) the bulletScript runs from the body's centre with the object's bullet bank, on a
+    /// child "death bullet script".
     /// </summary>
     public void Die(Vector2 finalDamageDirection)
     {
@@ -301,6 +302,7 @@ public class HealthHaver : BraveBehaviour
         if (spawnBulletScript && bulletScriptType == BulletScriptType.CustomSelector && bulletScript != null && UnityEngine.Random.value < chanceToSpawnBulletScript)
         {
             var source = new GameObject("death bullet script").AddComponent<BulletScriptSource>();
+            source.transform.SetParent(transform, false);
             source.transform.position = specRigidbody ? specRigidbody.UnitCenter : (Vector2)transform.position;
             source.BulletManager = bulletBank;
             source.BulletScript = bulletScript;

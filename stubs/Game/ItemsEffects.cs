@@ -69,7 +69,10 @@ public class GoopDefinition : UnityEngine.Object
     public GoopDefinition(string name) { this.name = name; }
 }
 
-/// <summary>Lays goop under its object; laying goop is not simulated.</summary>
+/// <summary>
+/// Lays goop under its object: a circle of defaultGoopRadius every goopTime seconds, recorded by
+/// the manager of its goop.
+/// </summary>
 public class GoopDoer : BraveBehaviour
 {
     public enum PositionSource { OutlineCenter }
@@ -81,6 +84,16 @@ public class GoopDoer : BraveBehaviour
     public float radiusMin;
     public float radiusMax;
     public float goopTime;
+
+    float m_timer;
+
+    public void Update()
+    {
+        m_timer -= Time.deltaTime;
+        if (m_timer > 0f || !goopDefinition) return;
+        m_timer = goopTime;
+        DeadlyDeadlyGoopManager.GetGoopManagerForGoopType(goopDefinition).TimedAddGoopCircle(transform.position, defaultGoopRadius, goopTime);
+    }
 }
 
 /// <summary>

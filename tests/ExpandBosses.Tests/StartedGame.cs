@@ -20,6 +20,9 @@ namespace ExpandBosses.Tests
             new GameObject("BepInEx_Manager").AddComponent<ExpandedModule>();
             Frames.Step();
             Player = new GameObject("Player").AddComponent<PlayerController>();
+            // A body and a sprite, as the game's player has (enemies target and chase them).
+            Player.gameObject.AddComponent<SpeculativeRigidbody>();
+            Player.gameObject.AddComponent<tk2dSprite>();
             new GameObject("_GameManager").AddComponent<GameManager>().PrimaryPlayer = Player;
             Frames.Step();
             LogLinesAtStart = ETGModConsole.Lines.Count;
