@@ -321,6 +321,11 @@ public class HealthHaver : BraveBehaviour
         if (currentHealth <= 0f) Die(direction);
     }
 
+    /// <summary>
+    /// Dies once: OnPreDeath, then OnDeath; with spawnBulletScript (a CustomSelector, by its
+    /// chance) the bulletScript runs from the body's centre with the object's bullet bank, on a
+    /// child "death bullet script".
+    /// </summary>
     public void Die(Vector2 finalDamageDirection)
     {
         if (m_isDead) return;
@@ -329,6 +334,15 @@ public class HealthHaver : BraveBehaviour
         OnPreDeath?.Invoke(finalDamageDirection);
         PlayDeathAnimation();
         OnDeath?.Invoke(finalDamageDirection);
+        if (spawnBulletScript && bulletScriptType == BulletScriptType.CustomSelector && bulletScript != null && UnityEngine.Random.value < chanceToSpawnBulletScript)
+        {
+            var source = new GameObject("death bullet script").AddComponent<BulletScriptSource>();
+            source.transform.SetParent(transform, false);
+            source.transform.position = specRigidbody ? specRigidbody.UnitCenter : (Vector2)transform.position;
+            source.BulletManager = bulletBank;
+            source.BulletScript = bulletScript;
+            source.Initialize();
+        }
     }
 
     /// <summary>

@@ -514,21 +514,21 @@ public class SpawnManager : BraveBehaviour
 }
 
 /// <summary>
-/// Turns a scene object into a template: inactive, kept across loads. Instantiate makes an active
-/// copy of a template, as the modding API has it.
+/// Turns a scene object into a template: inactive, kept across loads. A copy of a template is
+/// active, also where the template is a child in the copied tree (Instantiate asks IsFakePrefab).
 /// </summary>
 public static class FakePrefab
 {
-    static readonly HashSet<GameObject> prefabs = new HashSet<GameObject>();
+    static readonly HashSet<GameObject> existing = new HashSet<GameObject>();
 
     public static void MarkAsFakePrefab(GameObject obj)
     {
         obj.SetActive(false);
         UnityEngine.Object.DontDestroyOnLoad(obj);
-        prefabs.Add(obj);
+        existing.Add(obj);
     }
 
-    public static bool IsFakePrefab(GameObject obj) { return obj != null && prefabs.Contains(obj); }
+    public static bool IsFakePrefab(UnityEngine.Object obj) { return obj is GameObject g && existing.Contains(g); }
 }
 
 /// <summary>A condition for an encounter to appear; none is checked here.</summary>

@@ -159,7 +159,6 @@ namespace UnityEngine
             foreach (var pair in map.ToList())
                 if (pair.Key is Component src && !(src is Transform)) CopyFields(src, pair.Value, map);
             copy.name = source.name + "(Clone)";
-            if (global::FakePrefab.IsFakePrefab(source)) copy.SetActiveSilently(true);
             if (parent != null) copy.transform.SetParent(parent, false);
             if (position.HasValue) copy.transform.position = position.Value;
             if (rotation.HasValue) copy.transform.rotation = rotation.Value;
@@ -178,7 +177,7 @@ namespace UnityEngine
         static GameObject CopyTree(GameObject source, Dictionary<object, object> map)
         {
             var copy = new GameObject(source.name);
-            copy.SetActiveSilently(source.activeSelf);
+            copy.SetActiveSilently(source.activeSelf || global::FakePrefab.IsFakePrefab(source));
             copy.layer = source.layer;
             map[source] = copy;
             map[source.transform] = copy.transform;

@@ -12,16 +12,21 @@ namespace ExpandBosses.Tests
     {
         public readonly PlayerController Player;
         public readonly int LogLinesAtStart;
+        /// <summary>The bundle the start loaded (a test that starts the plug-in without it leaves ExpandedModule's null).</summary>
+        public readonly AssetBundle Bundle;
 
         public StartedGame()
         {
             new GameObject("BepInEx_Manager").AddComponent<ExpandedModule>();
             Frames.Step();
             Player = new GameObject("Player").AddComponent<PlayerController>();
+            // A body and a sprite, as the game's player has (enemies target and chase them).
+            Player.gameObject.AddComponent<SpeculativeRigidbody>();
             Player.gameObject.AddComponent<tk2dSprite>();
             new GameObject("_GameManager").AddComponent<GameManager>().PrimaryPlayer = Player;
             Frames.Step();
             LogLinesAtStart = ETGModConsole.Lines.Count;
+            Bundle = ExpandedModule.AssetBundle;
         }
 
         /// <summary>
