@@ -28,7 +28,6 @@ public class ParasiticFightTests
 
     private (AIActor, Boss) Fight()
     {
-        ExpandedModule.AssetBundle = game.Bundle;
         room = game.EnterRoom(RoomProcess.room_Parasite, new Vector2(20, 10));
         room.activeEnemies.ForEach(e => e.behaviorSpeculator.TargetRigidbody = game.Player.specRigidbody);
         AIActor boss = room.activeEnemies.Single(e => e.EnemyGuid == ParasiticAbomination.guid);

@@ -73,6 +73,7 @@ namespace ExpandBosses.Tests
             host.SetActive(false);
             var module = host.AddComponent<ExpandedModule>();
             string bundle = Path.Combine(ETGMod.FolderPath(module), "expandedbossfightsbundle");
+            AssetBundle loaded = ExpandedModule.AssetBundle;
             File.Move(bundle, bundle + ".away");
             try
             {
@@ -86,6 +87,7 @@ namespace ExpandBosses.Tests
             finally
             {
                 File.Move(bundle + ".away", bundle);
+                ExpandedModule.AssetBundle = loaded;
             }
         }
 

@@ -11,9 +11,6 @@ namespace ExpandBosses.Tests
     public class StartedGame
     {
         public readonly PlayerController Player;
-        public readonly int LogLinesAtStart;
-        /// <summary>The bundle the start loaded (a test that starts the plug-in without it leaves ExpandedModule's null).</summary>
-        public readonly AssetBundle Bundle;
 
         public StartedGame()
         {
@@ -25,8 +22,6 @@ namespace ExpandBosses.Tests
             Player.gameObject.AddComponent<tk2dSprite>();
             new GameObject("_GameManager").AddComponent<GameManager>().PrimaryPlayer = Player;
             Frames.Step();
-            LogLinesAtStart = ETGModConsole.Lines.Count;
-            Bundle = ExpandedModule.AssetBundle;
         }
 
         /// <summary>
