@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         class Pending { public MonoBehaviour target; public string method; public float at; }
         static readonly List<Pending> invokes = new List<Pending>();
-        static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
+        static readonly List<(Object target, float at)> destroys = new List<(Object, float)>();
 
         /// <summary>Advances the game by one frame of dt seconds.</summary>
         public static void Step(float dt = 1f / 60f)
@@ -36,11 +36,10 @@ namespace UnityEngine
                 if (b) foreach (var co in b.coroutines.ToList()) co.Tick();
             foreach (var b in behaviours)
                 if (b && b.enabled && b.gameObject.activeInHierarchy && b.started) Lifecycle.Call(b, "LateUpdate");
-            foreach (var d in destroys.Where(d => d.Value <= Time.time).ToList())
-            {
-                destroys.Remove(d);
-                if (d.Key) d.Key.DestroyNow();
-            }
+            var due = destroys.Where(d => d.at <= Time.time).ToList();
+            destroys.RemoveAll(d => d.at <= Time.time);
+            foreach (var d in due)
+                if (d.target) d.target.DestroyNow();
         }
 
         /// <summary>Runs frames for the given number of seconds.</summary>
@@ -49,7 +48,7 @@ namespace UnityEngine
             for (float t = 0; t < seconds; t += dt) Step(dt);
         }
 
-        internal static void ScheduleDestroy(Object obj, float delay) { destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay)); }
+        internal static void ScheduleDestroy(Object obj, float delay) { destroys.Add((obj, Time.time + delay)); }
         internal static void ScheduleInvoke(MonoBehaviour target, string method, float delay) { invokes.Add(new Pending { target = target, method = method, at = Time.time + delay }); }
         internal static void CancelInvokes(MonoBehaviour target, string method) { invokes.RemoveAll(i => i.target == target && (method == null || i.method == method)); }
         internal static bool IsInvoking(MonoBehaviour target, string method) { return invokes.Any(i => i.target == target && i.method == method); }
@@ -64,16 +63,26 @@ namespace UnityEngine
 
     internal static class Lifecycle
     {
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
         internal static void Call(Component c, string method)
         {
-            for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            var key = (c.GetType(), method);
+            if (!messages.TryGetValue(key, out var m)) messages[key] = m = FindMessage(key.Item1, method);
+            if (m == null) return;
+            try { m.Invoke(c, null); }
+            catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+        }
+
+        /// <summary>The most derived parameterless method of that name, as Unity finds its messages.</summary>
+        static MethodInfo FindMessage(Type type, string method)
+        {
+            for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 var m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (m == null) continue;
-                try { m.Invoke(c, null); }
-                catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-                return;
+                if (m != null) return m;
             }
+            return null;
         }
 
         internal static void Awaken(Component c)
@@ -207,10 +216,16 @@ namespace UnityEngine
         /// </summary>
         static IEnumerable<FieldInfo> Fields(Type t, bool withReadonly)
         {
+            var key = (t, withReadonly);
+            if (fields.TryGetValue(key, out var found)) return found;
+            var list = new List<FieldInfo>();
             for (; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (withReadonly || !f.IsInitOnly) yield return f;
+                    if (withReadonly || !f.IsInitOnly) list.Add(f);
+            return fields[key] = list;
         }
+
+        static readonly Dictionary<(Type, bool), List<FieldInfo>> fields = new Dictionary<(Type, bool), List<FieldInfo>>();
 
         static void CopyFields(object src, object dst, Dictionary<object, object> map, bool withReadonly = false)
         {
