@@ -256,44 +256,6 @@ public static class BraveMathCollege
     }
 }
 
-/// <summary>
-/// The game's general helpers. A class (not static) only so that Alexandria.Misc.BraveUtility,
-/// which callers that import Alexandria.Misc reach by the same name, shows these members too.
-/// </summary>
-public class BraveUtility
-{
-    protected BraveUtility() { }
-
-    /// <summary>
-    /// The world rectangle the gameplay camera shows. The stand-in has no camera: the host may
-    /// set it; ViewportToWorldpoint maps (0,0)-(1,1) onto it.
-    /// </summary>
-    public static Rect GameplayViewWorldRect = new Rect(-15f, -8.5f, 30f, 17f);
-
-    public static bool RandomBool() { return UnityEngine.Random.value < 0.5f; }
-    /// <summary>An angle in degrees in [0, 360).</summary>
-    public static float RandomAngle() { return UnityEngine.Random.Range(0f, 360f) % 360f; }
-    /// <summary>Shuffles the list in place.</summary>
-    public static void Shuffle<T>(IList<T> list)
-    {
-        for (int i = list.Count - 1; i > 0; i--)
-        {
-            int j = UnityEngine.Random.Range(0, i + 1);
-            T t = list[i]; list[i] = list[j]; list[j] = t;
-        }
-    }
-    /// <summary>Turns the particle system's emission on or off (kept, nothing is emitted).</summary>
-    public static void EnableEmission(ParticleSystem particleSystem, bool enabled)
-    {
-        if (particleSystem != null) particleSystem.enableEmission = enabled;
-    }
-    public static Vector2 ViewportToWorldpoint(Vector2 viewportPos, ViewportType viewportType)
-    {
-        var r = GameplayViewWorldRect;
-        return new Vector2(r.x + viewportPos.x * r.width, r.y + viewportPos.y * r.height);
-    }
-}
-
 /// <summary>The game's extension methods on Unity's vectors, objects and transforms.</summary>
 public static class BraveUnityExtensions
 {
@@ -323,12 +285,36 @@ public static class BraveUnityExtensions
 
 namespace Alexandria.Misc
 {
-    /// <summary>
-    /// Alexandria's helpers of the same name: the game's, inherited, so that callers importing
-    /// Alexandria.Misc (or naming it) reach the same members.
-    /// </summary>
-    public class BraveUtility : global::BraveUtility
+    /// <summary>General helpers that the plug-in reaches through Alexandria.Misc.</summary>
+    public static class BraveUtility
     {
-        protected BraveUtility() { }
+        /// <summary>
+        /// The world rectangle the gameplay camera shows. The stand-in has no camera: the host may
+        /// set it; ViewportToWorldpoint maps (0,0)-(1,1) onto it.
+        /// </summary>
+        public static Rect GameplayViewWorldRect = new Rect(-15f, -8.5f, 30f, 17f);
+
+        public static bool RandomBool() { return UnityEngine.Random.value < 0.5f; }
+        /// <summary>An angle in degrees in [0, 360).</summary>
+        public static float RandomAngle() { return UnityEngine.Random.Range(0f, 360f) % 360f; }
+        /// <summary>Shuffles the list in place.</summary>
+        public static void Shuffle<T>(IList<T> list)
+        {
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = UnityEngine.Random.Range(0, i + 1);
+                T t = list[i]; list[i] = list[j]; list[j] = t;
+            }
+        }
+        /// <summary>Turns the particle system's emission on or off (kept, nothing is emitted).</summary>
+        public static void EnableEmission(ParticleSystem particleSystem, bool enabled)
+        {
+            if (particleSystem != null) particleSystem.enableEmission = enabled;
+        }
+        public static Vector2 ViewportToWorldpoint(Vector2 viewportPos, ViewportType viewportType)
+        {
+            var r = GameplayViewWorldRect;
+            return new Vector2(r.x + viewportPos.x * r.width, r.y + viewportPos.y * r.height);
+        }
     }
 }
