@@ -171,8 +171,8 @@ namespace ExpandBosses.Tests
             Assert.Equal("heavyidle", heavy.aIAnimator.m_playedNames.First());
             Assert.Empty(fake.aIAnimator.m_playedNames);
             List<Projectile> shots = room.GetComponentsInRoom<Projectile>();
-            Assert.Equal(new[] { "reversible 7", "poundSmall 6" }, shots.Take(2).Select(p => p.name + " " + p.Speed));
-            Assert.InRange(Mathf.DeltaAngle(heavy.PlayerAngle, shots[0].transform.rotation.eulerAngles.z), -12f, 12f);
+            Assert.Equal(new[] { "reversible 7", "poundSmall 6" }, shots.TakeLast(2).Select(p => p.name + " " + p.Speed));
+            Assert.InRange(Mathf.DeltaAngle(heavy.PlayerAngle, shots[^2].transform.rotation.eulerAngles.z), -12f, 12f);
 
             int explosions = Exploder.Explosions.Count;
             Vector2 foot = heavy.sprite.WorldBottomCenter;
