@@ -457,6 +457,7 @@ namespace ExpandBosses
                 aiShooter.Inventory.m_currentGun = gunPopper;
                 gunPopper.gameObject.SetActive(true);
                 aiActor.healthHaver.overrideDeathAnimation = "death_burnt";
+                aiActor.MovementSpeed = 1.5f;
                 ((aiShooter.behaviorSpeculator.AttackBehaviorGroup.AttackBehaviors[0].Behavior as ShootGunBehavior)).TimeBetweenShots = 1.0f;
                 ((aiShooter.behaviorSpeculator.AttackBehaviorGroup.AttackBehaviors[0].Behavior as ShootGunBehavior)).ReloadSpeed = 7;
                 ((aiShooter.behaviorSpeculator.AttackBehaviorGroup.AttackBehaviors[0].Behavior as ShootGunBehavior)).MagazineCapacity = 1;

@@ -1323,7 +1323,7 @@ namespace ExpandBosses
 
                     UnityEngine.Object.Destroy(particle, 2);
 
-                    base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter + Toolbox.GetUnitOnCircle(this.AimDirection, 1.5f)), new Direction(UnityEngine.Random.Range(-15, 15)), new Speed(9f), new SpeedChangingBullet("frogger", 3f, 120));
+                    base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter + Toolbox.GetUnitOnCircle(this.AimDirection, 1.5f)), new Direction(UnityEngine.Random.Range(-15, 15), DirectionType.Aim), new Speed(9f), new SpeedChangingBullet("frogger", 3f, 120));
 
                     yield return Wait(8);
 
@@ -1723,6 +1723,7 @@ namespace ExpandBosses
                             {
 
                                 majorBreakables.Remove(bush.breakable);
+                                CombatBushes.Remove(bush);
 
                             }
 

@@ -121,14 +121,30 @@ namespace ExpandBosses.Tests
             Assert.Equal(2, boss.CombatBushes.Except(snipers).Count());
             Assert.Single(Minions());
 
-            var flames = Attack(4).ActiveBullets.Where(b => b.BankName == "frogger").ToList();
+            // The player breaks one of the two combat bushes left; the next Flare raises the other.
+            var left = boss.CombatBushes.ToList();
+            for (int i = 0; i < 2; i++) left[0].breakable.ApplyDamage(30f, Vector2.right, false);
+            ((ShootBehavior)boss.behaviorSpeculator.AttackBehaviorGroup.AttackBehaviors[1].Behavior).m_cooldownTimer = 0f;
+            Attack(1, false);
+            Frames.Run(4.5f);
+            Assert.True(left[1].aIAnimator.enabled);
+            Assert.Empty(boss.CombatBushes);
+
+            Vector3 playerAt = game.Player.transform.position;
+            game.Player.transform.position = boss.sprite.WorldCenter + new Vector2(-8f, 0f);
+            BulletScriptSource thrower = Attack(4);
+            var flames = thrower.ActiveBullets.Where(b => b.BankName == "frogger").ToList();
             Assert.Equal(29, flames.Count);
-            Assert.All(flames, b => Assert.InRange(b.Direction, -15f, 15f));
+            // Each flame leaves 1.5 from the boss's centre, towards the player as aimed from the shoot point.
+            Vector2 player = game.Player.transform.position;
+            float aim = (player - boss.sprite.WorldCenter - Toolbox.GetUnitOnCircle((player - (Vector2)thrower.transform.position).ToAngle(), 1.5f)).ToAngle();
+            Assert.All(flames, b => Assert.InRange(Mathf.DeltaAngle(aim, b.Direction), -15f, 15f));
+            game.Player.transform.position = playerAt;
 
             Attack(5);
-            Assert.Equal(3, Minions().Count);
-            Assert.Equal("idle_burnt", Minions()[1].aiAnimator.OverrideIdleAnimation);
-            Assert.Equal(BurntSniperGoon.guid, Minions()[2].EnemyGuid);
+            Assert.Equal(5, Minions().Count);
+            Assert.Equal(("idle_burnt", 1.5f), (Minions()[3].aiAnimator.OverrideIdleAnimation, Minions()[3].MovementSpeed));
+            Assert.Equal(BurntSniperGoon.guid, Minions()[4].EnemyGuid);
 
             int calls = DeadlyDeadlyGoopManager.AllCalls.Count;
             Attack(6);

@@ -41,14 +41,13 @@ namespace ExpandBosses.Tests
         private static string BurntState(AIActor a)
         {
             var shoot = Attack<ShootGunBehavior>(a);
-            return $"{a.aiAnimator.OverrideIdleAnimation} {a.healthHaver.overrideDeathAnimation} {Guns(a)} hidden:{a.aiShooter.m_gunHiddenReasons.Count} {shoot.TimeBetweenShots} {shoot.ReloadSpeed} {shoot.MagazineCapacity}";
+            return $"{a.aiAnimator.OverrideIdleAnimation} {a.healthHaver.overrideDeathAnimation} {Guns(a)} hidden:{a.aiShooter.m_gunHiddenReasons.Count} {shoot.TimeBetweenShots} {shoot.ReloadSpeed} {shoot.MagazineCapacity} speed:{a.MovementSpeed}";
         }
 
         [Fact]
         public void GruntEngagesShootsAndBurnsUpOnce()
         {
-            AIActor[] grunts = Enter(Grunt.guid, Grunt.guid);
-            AIActor grunt = grunts[0];
+            AIActor grunt = Enter(Grunt.guid)[0];
             Assert.False(grunt.HasBeenEngaged);
             Frames.Run(0.6f);
             Assert.Equal((true, WeedWhacker.ID.ToString()), (grunt.HasBeenEngaged, Guns(grunt)));
@@ -60,12 +59,14 @@ namespace ExpandBosses.Tests
             Assert.Equal((1, "burnup", false), (grunt.aiAnimator.m_playedNames.Count(n => n == "burnup"), grunt.spriteAnimator.currentClip.name, grunt.behaviorSpeculator.enabled));
             Frames.Run(5.5f);
             Assert.Equal(("idle_burnt_right", true), (grunt.spriteAnimator.currentClip.name, grunt.behaviorSpeculator.enabled));
-            Assert.Equal("idle_burnt death_burnt 275 hidden:0 1 7 1", BurntState(grunt));
+            Assert.Equal("idle_burnt death_burnt 275 hidden:0 1 7 1 speed:1.5", BurntState(grunt));
             Bullet flare = Fire(grunt).Last();
             Assert.Equal(("missile", 10f, true), (flare.BankName, flare.Speed, Mathf.Abs(FromAim(flare)) <= 12));
 
-            grunts[1].GetComponent<Grunt.GunslingerBehavior>().InstaBurnUp();
-            Assert.Equal(BurntState(grunt), BurntState(grunts[1]));
+            // A Grunt that the boss's Spawner brings in burns up at once, into the same state.
+            AIActor spawned = Enter(Grunt.guid)[0];
+            spawned.GetComponent<Grunt.GunslingerBehavior>().InstaBurnUp();
+            Assert.Equal(BurntState(grunt), BurntState(spawned));
         }
 
         [Fact]
