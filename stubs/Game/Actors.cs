@@ -347,8 +347,8 @@ public class HealthHaver : BraveBehaviour
 
     /// <summary>
     /// An enemy plays its death animation ("death" or overrideDeathAnimation). With spawnBulletScript,
-    /// by chanceToSpawnBulletScript it plays overrideDeathAnimBulletScript instead and fires bulletScript
-    /// from itself: on the animation's "fire" event (OnAnimEvent), else at once.
+    /// by chanceToSpawnBulletScript it plays overrideDeathAnimBulletScript instead and, for OnAnimEvent,
+    /// fires bulletScript from itself on the animation's "fire" event (a CustomSelector runs from Die).
     /// </summary>
     void PlayDeathAnimation()
     {
@@ -359,7 +359,6 @@ public class HealthHaver : BraveBehaviour
             if (!string.IsNullOrEmpty(overrideDeathAnimBulletScript)) anim = overrideDeathAnimBulletScript;
             if (bulletScriptType == BulletScriptType.OnAnimEvent && spriteAnimator)
                 spriteAnimator.AnimationEventTriggered += (a, clip, frame) => { if (clip.GetFrame(frame).eventInfo == "fire") FireDeathBulletScript(); };
-            else FireDeathBulletScript();
         }
         aiAnimator.PlayUntilCancelled(anim);
     }

@@ -177,6 +177,7 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.Where(c => c.Routine == routine).ToList()) c.Stop(); }
+        public void StopAllCoroutines() { foreach (var c in coroutines.ToList()) c.Stop(); }
 
         public void Invoke(string methodName, float time) { Frames.ScheduleInvoke(this, methodName, time); }
         public void CancelInvoke() { Frames.CancelInvokes(this, null); }

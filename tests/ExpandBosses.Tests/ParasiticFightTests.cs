@@ -115,17 +115,29 @@ public class ParasiticFightTests
 
         Hit(eye.bodyPart.healthHaver, 1000f);
         Assert.Equal(5282f, health.currentHealth);
+        var second = ab.BodyParts[1];
+        Hit(second.bodyPart.healthHaver, 100f);
         Step(() => eye.Dead);
-        Assert.Equal(5282f - 1800f, health.currentHealth);
+        Assert.Equal(5082f - 1800f, health.currentHealth);
         Step(() => boss.behaviorSpeculator.enabled);
         Assert.Equal(0f, slopped.m_cooldownTimer);
 
-        foreach (var other in ab.BodyParts.Skip(1))
-        {
-            Step(() => boss.behaviorSpeculator.enabled);
-            Hit(other.bodyPart.healthHaver, 1000f);
-            Step(() => other.Dead);
-        }
+        // The dead eye healed the others: a 50 hit on one takes 100 from the boss.
+        Hit(second.bodyPart.healthHaver, 50f);
+        Assert.Equal(5082f - 1900f, health.currentHealth);
+
+        // An eye that dies as the boss goes under in Slopped leaves the boss and the last eye up and hittable.
+        Step(() => ab.CanAttack);
+        Hit(second.bodyPart.healthHaver, 1000f);
+        Assert.Equal(BehaviorResult.RunContinuous, boss.behaviorSpeculator.StartAttack(slopped));
+        Step(() => second.Dead);
+        Step(() => boss.behaviorSpeculator.enabled);
+        var last = ab.BodyParts[2];
+        Assert.True(boss.renderer.enabled && boss.specRigidbody.enabled && last.bodyPart.Render);
+        Step(() => !last.bodyPart.healthHaver.PreventAllDamage);
+
+        Hit(last.bodyPart.healthHaver, 1000f);
+        Step(() => last.Dead);
         Assert.True(health.IsDead);
     }
 
@@ -257,6 +269,7 @@ public class ParasiticFightTests
     private string Death(AIActor head)
     {
         Hit(head.healthHaver, 100f);
+        Assert.Null(head.GetComponent<BulletScriptSource>());
         var source = head.transform.Find("death bullet script").GetComponent<BulletScriptSource>();
         return source.RootBullet.GetType().Name + ":" + Fired(source);
     }

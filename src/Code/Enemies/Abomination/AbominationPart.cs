@@ -119,6 +119,7 @@ namespace ExpandBosses.Code.Enemies.Abomination
                 if (!entry.Dead)
                 {
                     entry.bodyPart.ownHealthHaver.ApplyHealing((entry.bodyPart.ownHealthHaver.GetMaxHealth() - entry.bodyPart.ownHealthHaver.currentHealth) * 0.65f);
+                    entry.currentHealthbeforeDamage = entry.bodyPart.ownHealthHaver.currentHealth;
                 }
             }
             abomination.aiActor.behaviorSpeculator.enabled = true;

@@ -4,7 +4,8 @@
  * fires teleportOutBulletScript on the clip's "fire" frame, stays gone for GoneTime seconds, then
  * comes up at another position marker of its room: it plays teleportInAnim, its eyes emerge,
  * teleportInBulletScript fires, and the attacks of the eye that faces the new position are turned
- * on while those of the other eyes are turned off.
+ * on while those of the other eyes are turned off. Interrupted before it comes up, the boss shows
+ * again where it is and its living eyes stop diving and emerge.
  */
 using System;
 using System.Collections.Generic;
@@ -171,6 +172,16 @@ namespace ExpandBosses.Code.Enemies.Behaviors
         public override void EndContinuousUpdate()
         {
             base.EndContinuousUpdate();
+            if (m_state == TeleportState.Out || m_state == TeleportState.Gone)
+            {
+                m_aiActor.renderer.enabled = true;
+                m_aiActor.specRigidbody.enabled = true;
+                foreach (AbominationPart part in m_abomination.BodyParts.Where(p => !p.Dead))
+                {
+                    part.StopAllCoroutines();
+                    part.Emerge();
+                }
+            }
             m_state = TeleportState.Idle;
             m_updateEveryFrame = false;
             UpdateCooldowns();
