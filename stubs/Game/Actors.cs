@@ -167,6 +167,8 @@ public class GameManager : BraveBehaviour
     public PlayerController SecondaryPlayer;
     public Dungeon Dungeon;
     public DungeonMusicController DungeonMusicController = new DungeonMusicController();
+    /// <summary>What a player's projectile deals, by the enemies it has pierced, on each enemy after the first.</summary>
+    public float[] PierceDamageScaling = BaseContent.PierceDamageScaling;
 
     /// <summary>Waking, the game has its base content (items, enemies, resources) registered.</summary>
     public void Awake()
@@ -229,7 +231,7 @@ public static class StaticReferenceManager
     public static List<HealthHaver> AllHealthHavers = new List<HealthHaver>();
 }
 
-[Flags] public enum CoreDamageTypes { None = 0, SpecialBossDamage = 1 }
+[Flags] public enum CoreDamageTypes { None = 0, SpecialBossDamage = 1, Fire = 2 }
 public enum DamageCategory { Normal, Unstoppable }
 
 /// <summary>Health: current, maximum and minimum, damage and healing with their events.</summary>

@@ -16,6 +16,9 @@ public static class BaseContent
     public const int FinishedGunId = 735;
     public const int OldKeyId = 736;
 
+    /// <summary>The game's damage factors for a projectile on the enemies after the first that it pierces.</summary>
+    public static readonly float[] PierceDamageScaling = { 0.8f, 0.6f, 0.5f };
+
     // The databases registered into: Register runs again only when one of them was replaced.
     static PickupObjectDatabase registeredItems;
     static EnemyDatabase registeredEnemies;

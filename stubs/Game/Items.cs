@@ -154,7 +154,7 @@ public class BulletScriptSettings
 /// <summary>
 /// A projectile's data and state. Started, it sets off the way it faces and flies along Direction
 /// at Speed (baseData's speed, times its custom acceleration curve at the seconds flown), unless a
-/// bullet script moves it. Hitting is the host's part: it raises the hits; DieInAir ends it.
+/// bullet script moves it. The host raises the hits: HitEnemy handles one as the game does; DieInAir ends it.
 /// </summary>
 public class Projectile : BraveBehaviour
 {
@@ -172,6 +172,7 @@ public class Projectile : BraveBehaviour
     public float AdditionalScaleMultiplier = 1f;
     public string objectImpactEventName;
     public string enemyImpactEventName;
+    public CoreDamageTypes damageTypes;
     public bool AppliesFire;
     public float FireApplyChance;
     public GameActorFireEffect fireEffect;
@@ -239,6 +240,27 @@ public class Projectile : BraveBehaviour
         float speed = overrideSpeed ?? baseData.speed;
         if (speed <= 0f) return targetCenter;
         return targetCenter + targetVelocity * (Vector2.Distance(from, targetCenter) / speed);
+    }
+
+    int m_enemiesHit;
+
+    /// <summary>
+    /// A hit on an enemy as the game handles it: the enemy takes baseData's damage, times GameManager's
+    /// PierceDamageScaling once the projectile has hit others; a hit that does not kill sets it on fire
+    /// by FireApplyChance when AppliesFire; OnHitEnemy is raised; the projectile goes on while it can pierce.
+    /// </summary>
+    public void HitEnemy(SpeculativeRigidbody enemy)
+    {
+        float damage = baseData.damage;
+        float[] scaling = GameManager.Instance.PierceDamageScaling;
+        if (m_enemiesHit > 0) damage *= scaling[Mathf.Clamp(m_enemiesHit - 1, 0, scaling.Length - 1)];
+        m_enemiesHit++;
+        enemy.healthHaver.ApplyDamage(damage, Direction, name, damageTypes);
+        bool killed = enemy.healthHaver.IsDead;
+        if (AppliesFire && !killed && enemy.aiActor && UnityEngine.Random.value < FireApplyChance) enemy.aiActor.ApplyEffect(fireEffect, 1f, this);
+        OnHitEnemy?.Invoke(this, enemy, killed);
+        var pierce = GetComponent<PierceProjModifier>();
+        if (!pierce || pierce.penetration-- <= 0) DieInAir();
     }
 
     /// <summary>Ends the projectile where it is: raises OnDestruction and destroys its object.</summary>

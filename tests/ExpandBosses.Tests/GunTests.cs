@@ -101,9 +101,11 @@ namespace ExpandBosses.Tests
         [Fact]
         public void EarthScorcherFlamesSlowDownPierceWithTheirDamageAndBurnAtTheFireChance()
         {
-            RoomHandler room = Room(Grunt.guid, new Vector2(10f, 10f), new Vector2(10f, 14f));
-            AIActor first = room.activeEnemies[0], second = room.activeEnemies[1];
-            second.healthHaver.SetHealthMaximum(1000f, 970f);
+            RoomHandler room = Room(Grunt.guid, new Vector2(10f, 10f), new Vector2(10f, 14f), new Vector2(10f, 18f));
+            AIActor first = room.activeEnemies[0], second = room.activeEnemies[1], third = room.activeEnemies[2];
+            third.healthHaver.SetHealthMaximum(1000f, 970f);
+            CoreDamageTypes dealt = CoreDamageTypes.None;
+            first.healthHaver.OnDamaged += (result, max, types, category, direction) => dealt = types;
             Gun gun = Give("exb:earth_scorcher");
 
             Projectile flame = Fire(gun, 90f);
@@ -116,19 +118,34 @@ namespace ExpandBosses.Tests
 
             Hit(flame, first);
             Hit(flame, second);
+            Hit(flame, third);
             Assert.Equal(28.5f, first.healthHaver.currentHealth);
-            Assert.Equal(998.5f, second.healthHaver.currentHealth);
-            Assert.Equal(1.5f, flame.baseData.damage);
+            Assert.Equal(28.5f, second.healthHaver.currentHealth);
+            Assert.Equal(998.5f, third.healthHaver.currentHealth);
+            Assert.Equal(CoreDamageTypes.Fire, dealt);
             Assert.Equal(100, flame.GetComponent<BounceProjModifier>().numberOfBounces);
 
+            // 297 more hits on the living third enemy, from three flames: about 35% burn it.
             Random.InitState(7);
-            for (int i = 0; i < 98; i++)
+            int burns = third.m_activeEffects.Count;
+            for (int i = 3; i < 300; i++)
             {
-                Hit(flame, second);
+                if (i % 100 == 0)
+                {
+                    Assert.False(flame.HasDied);
+                    flame = Fire(gun, 90f);
+                }
+                Hit(flame, third);
             }
-            Assert.False(flame.HasDied);
-            Assert.InRange(second.m_activeEffects.Count, 25, 45);
-            Assert.All(second.m_activeEffects, e => Assert.Same(flame.fireEffect, e));
+            Assert.InRange(third.m_activeEffects.Count - burns, 89, 119);
+            Assert.All(third.m_activeEffects, e => Assert.IsType<GameActorFireEffect>(e));
+
+            flame.FireApplyChance = 1f;
+            burns = first.m_activeEffects.Count;
+            first.healthHaver.ForceSetCurrentHealth(1f);
+            Hit(flame, first);
+            Assert.True(first.healthHaver.IsDead);
+            Assert.Equal(burns, first.m_activeEffects.Count);
         }
 
         private Gun Give(string id)
@@ -148,17 +165,11 @@ namespace ExpandBosses.Tests
             return projectile;
         }
 
-        /// <summary>As the game raises a hit: the bodies meet, the enemy takes the damage, the hit is raised; the shot goes on while it can pierce.</summary>
+        /// <summary>As the game raises a hit: the bodies meet, then the projectile hits the enemy.</summary>
         private static void Hit(Projectile projectile, AIActor enemy)
         {
             projectile.specRigidbody.OnPreRigidbodyCollision?.Invoke(projectile.specRigidbody, null, enemy.specRigidbody, enemy.specRigidbody.HitboxPixelCollider);
-            enemy.healthHaver.ApplyDamage(projectile.baseData.damage, projectile.Direction, projectile.name);
-            projectile.OnHitEnemy?.Invoke(projectile, enemy.specRigidbody, enemy.healthHaver.IsDead);
-            var pierce = projectile.GetComponent<PierceProjModifier>();
-            if (!pierce || pierce.penetration-- <= 0)
-            {
-                projectile.DieInAir();
-            }
+            projectile.HitEnemy(enemy.specRigidbody);
         }
 
         private RoomHandler Room(string enemyGuid, params Vector2[] enemyCells)

@@ -1,7 +1,7 @@
 /*
  * Behaviours the Earth Scorcher gives its flame projectile. MaintainDamageOnPierce keeps the
- * flame's damage the same after every enemy it pierces. FlamethrowerFire sets what it hits on
- * fire, with the projectile's fire chance and effect.
+ * flame's damage the same on every enemy it pierces, where the game lowers it by its pierce
+ * scaling. FlamethrowerFire makes the flame's damage count as fire.
  */
 using UnityEngine;
 
@@ -11,12 +11,14 @@ namespace ExpandBosses
     {
         private Projectile projectile;
         private float damage;
+        private int hits;
 
         public void Start()
         {
             projectile = GetComponent<Projectile>();
             damage = projectile.baseData.damage;
-            projectile.OnHitEnemy += (self, enemy, killed) => self.baseData.damage = damage;
+            float[] scaling = GameManager.Instance.PierceDamageScaling;
+            projectile.OnHitEnemy += (self, enemy, killed) => self.baseData.damage = damage / scaling[Mathf.Clamp(hits++, 0, scaling.Length - 1)];
         }
     }
 
@@ -24,15 +26,7 @@ namespace ExpandBosses
     {
         public void Start()
         {
-            GetComponent<Projectile>().OnHitEnemy += Burn;
-        }
-
-        private void Burn(Projectile projectile, SpeculativeRigidbody enemy, bool killed)
-        {
-            if (enemy && enemy.aiActor && !killed && projectile.fireEffect != null && UnityEngine.Random.value < projectile.FireApplyChance)
-            {
-                enemy.aiActor.ApplyEffect(projectile.fireEffect);
-            }
+            GetComponent<Projectile>().damageTypes |= CoreDamageTypes.Fire;
         }
     }
 }
