@@ -23,10 +23,11 @@ namespace ExpandBosses
 
 		public override void StartIntro()
 		{
-			if (this.m_isFinished)
+			if (this.m_isFinished || this.m_isStarted)
 			{
 				return;
 			}
+			this.m_isStarted = true;
 			base.StartCoroutine(this.DoIntro());
 		}
 
@@ -70,8 +71,8 @@ namespace ExpandBosses
 			aiActor.specRigidbody.RemoveCollisionLayerIgnoreOverride(playerMask);
 			aiActor.HasBeenEngaged = true;
 			aiActor.State = AIActor.ActorState.Normal;
-			this.StartIntro();
 			this.m_isFinished = true;
+			this.StartIntro();
 		}
 
 		public override bool IsFinished
@@ -83,5 +84,7 @@ namespace ExpandBosses
 		}
 
 		private bool m_isFinished;
+
+		private bool m_isStarted;
 	}
 }

@@ -1708,7 +1708,7 @@ namespace ExpandBosses
                     allEnded = true;
                     foreach (HandBullet entry in handBullets)
                     {
-                        if (!entry.HasTrulyStopped)
+                        if (!entry.HasTrulyStopped && !entry.IsEnded)
                         {
                             allEnded = false;
                         }
@@ -1788,7 +1788,7 @@ namespace ExpandBosses
                         base.Position = truePosition + BraveMathCollege.DegreesToVector(base.Direction - 90f, currentOffset);
                         yield return this.Wait(1);
                     }
-                    while (!this.m_handBullet.HasTrulyStopped)
+                    while (!this.m_handBullet.HasTrulyStopped && !this.m_handBullet.IsEnded)
                     {
                         base.Position = Vector2.Lerp(this.m_parentScript.Position, this.m_handBullet.Position, this.m_index / 50f);
                         yield return this.Wait(1);

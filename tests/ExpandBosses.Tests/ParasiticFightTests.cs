@@ -187,6 +187,20 @@ public class ParasiticFightTests
     }
 
     [Fact]
+    public void HandClearedBeforeItsPullEndsTheScriptAndItsArm()
+    {
+        var (boss, ab) = Fight();
+        var attack = Attack<Shoot>(boss, "LeftEye1");
+        ab.CanAttack = true;
+        attack.Update();
+        var source = attack.ShootPoint.GetComponent<BulletScriptSource>();
+        Step(() => source.ActiveBullets.Any(b => b.GetType().Name == "HandBullet"));
+        // As a blank clears it.
+        UnityEngine.Object.Destroy(source.ActiveBullets.First(b => b.GetType().Name == "HandBullet").ProjectileObject);
+        Step(() => source.IsEnded && source.ActiveBullets.Count == 0);
+    }
+
+    [Fact]
     public void IntroRunsWhenThePlayerTriggersTheBoss()
     {
         var (boss, ab) = Fight();

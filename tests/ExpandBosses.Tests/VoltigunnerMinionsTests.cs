@@ -209,8 +209,13 @@ namespace ExpandBosses.Tests
             var late = actors[1].gameObject.AddComponent<EngageLate>();
             Frames.Step();
             Assert.True(actors[1].specRigidbody.enabled);
+            // Awake and Start both ask for the intro: one runs.
+            Assert.Single(actors[0].specRigidbody.CollisionLayerIgnoreOverrides);
 
-            Frames.Run(4f);
+            // Once done, the intro does not start over and hide the Grunt again.
+            Frames.Run(2f);
+            Assert.Equal((AIActor.ActorState.Normal, true), (actors[0].State, actors[0].renderer.enabled));
+            Frames.Run(2f);
             Assert.True(spawn.IsFinished && actors[0].HasBeenEngaged && actors[0].behaviorSpeculator.enabled);
             Assert.Equal((AIActor.ActorState.Normal, true, false), (actors[0].State, actors[0].renderer.enabled, actors[0].healthHaver.PreventAllDamage));
             // The Grunt engages by its own code; EngageLate never finishes, so it stays awakening with its body off.
