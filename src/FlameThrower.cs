@@ -132,7 +132,7 @@ namespace ExpandBosses
             projectile.FireApplyChance = 0.35f;
             projectile.fireEffect = PickupObjectDatabase.GetById(295).GetComponent<BulletStatusEffectItem>().FireModifierEffect;
 
-            gun.gunClass = GunClass.POISON;
+            gun.gunClass = GunClass.FIRE;
             gun.gunHandedness = GunHandedness.OneHanded;
             gun.muzzleFlashEffects = (PickupObjectDatabase.GetById(384) as Gun).muzzleFlashEffects;
 

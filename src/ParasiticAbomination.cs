@@ -1236,7 +1236,7 @@ namespace ExpandBosses
             {
 
                 GameObject effect = UnityEngine.Object.Instantiate<GameObject>(GoeyBlast.effect, vector2, Quaternion.identity);
-                UnityEngine.Object.Destroy(effect);
+                UnityEngine.Object.Destroy(effect, 2f);
 
                 var self = PickupObjectDatabase.GetById(ExpandTheGungeon.ItemAPI.ExpandKeyBulletPickup.OldKeyID).gameObject;
                 if (GameStatsManager.HasInstance && GameStatsManager.Instance.GetFlag(GungeonFlags.ITEMSPECIFIC_GLOWING_HAND) == true)
@@ -1286,7 +1286,7 @@ namespace ExpandBosses
                 poisongoop.TimedAddGoopCircle(thing.transform.position, 2, 0.5f, false);
                 Exploder.DoDistortionWave(thing.transform.PositionVector2(), 0.15f, 0.05f, 30, 1);
                 GameObject effect1 = UnityEngine.Object.Instantiate<GameObject>(GoeyBlast.effect, thing.transform.position, Quaternion.identity);
-                UnityEngine.Object.Destroy(effect1);
+                UnityEngine.Object.Destroy(effect1, 2f);
                 thing.transform.rotation = Quaternion.Euler(0f, 0f, 0);
                 thing.GetComponent<PickupObject>().RespawnsIfPitfall = true;
 

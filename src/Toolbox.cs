@@ -95,7 +95,7 @@ namespace ExpandBosses
                         if (gameObject)
                         {
                             tk2dSprite component = gameObject.GetComponent<tk2dSprite>();
-                            if (self.sprite.attachParent != null && component != null)
+                            if (self.sprite && self.sprite.attachParent != null && component != null)
                             {
                                 // Debris takes the same attach parent and height off ground as
                                 // this behaviour's sprite.

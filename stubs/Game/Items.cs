@@ -57,7 +57,7 @@ public static class GlobalItemIds
     public static int FinishedGun = -1;
 }
 
-public enum GunClass { PISTOL, SHOTGUN, EXPLOSIVE, POISON }
+public enum GunClass { PISTOL, SHOTGUN, EXPLOSIVE, POISON, FIRE }
 public enum GunHandedness { OneHanded, TwoHanded }
 public enum WeaponType { BulletScript }
 

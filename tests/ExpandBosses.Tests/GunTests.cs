@@ -45,7 +45,7 @@ namespace ExpandBosses.Tests
         [InlineData("exb:leafshotgun", PickupObject.ItemQuality.EXCLUDED, GunClass.SHOTGUN, GunHandedness.OneHanded, "leafshotgun_idle", "leafshotgun_fire", "ammo type 339", 0.35f, 7, 280, 4.5f)]
         [InlineData("exb:gunslingersidearm", PickupObject.ItemQuality.EXCLUDED, GunClass.PISTOL, GunHandedness.TwoHanded, "gunslinger_idle", "gunslinger_fire", "ammo type 339", 0.35f, 7, 280, 4.5f)]
         [InlineData("exb:photon_phaser", PickupObject.ItemQuality.S, GunClass.EXPLOSIVE, GunHandedness.TwoHanded, "photon_idle", "photon_fire", "ammo type 130", 1.8f, 11, 77, 25f)]
-        [InlineData("exb:earth_scorcher", PickupObject.ItemQuality.A, GunClass.POISON, GunHandedness.OneHanded, "flamer_idle", "flamer_fire", "ammo type 518", 3f, 100, 2000, 1.5f)]
+        [InlineData("exb:earth_scorcher", PickupObject.ItemQuality.A, GunClass.FIRE, GunHandedness.OneHanded, "flamer_idle", "flamer_fire", "ammo type 518", 3f, 100, 2000, 1.5f)]
         public void GivenGunCarriesWhatItsInitSets(string id, PickupObject.ItemQuality quality, GunClass gunClass, GunHandedness hands, string idle, string shoot, string ammo, float reload, int clip, int maxAmmo, float damage)
         {
             Gun gun = Give(id);

@@ -590,7 +590,7 @@ namespace ExpandBosses.Code.Objects
                             Destroy(laserPointer.gameObject);
                         }
 
-                        if (sniperInst.gameObject)
+                        if (sniperInst)
                         {
                             Destroy(sniperInst.gameObject);
                         }
@@ -679,7 +679,7 @@ namespace ExpandBosses.Code.Objects
                 Func<SpeculativeRigidbody, bool> func = (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable;
                 
                 RaycastResult raycastResult;
-                if (PhysicsEngine.Instance.Raycast(sniperInst.sprite.WorldCenter, currentPlayer.transform.PositionVector2() - transform.PositionVector2(),
+                if (PhysicsEngine.Instance.Raycast(sniperInst.sprite.WorldCenter, Toolbox.GetUnitOnCircle(CurrentAngle, 1f),
                         100f, out raycastResult, true, true, CollisionMask.LayerToMask(CollisionLayer.EnemyHitBox,
                             CollisionLayer.EnemyCollider, CollisionLayer.Projectile),
                         default, false, func, body))
@@ -714,7 +714,7 @@ namespace ExpandBosses.Code.Objects
                         if (isSniping)
                         {
                             GameObject boom = Instantiate(ExplosionPrefab, base.transform.position, Quaternion.identity);
-                            Destroy(boom.gameObject);
+                            Destroy(boom.gameObject, 2f);
 
                             isSniping = false;
                             breakable.shardClusters = new ShardCluster[]
@@ -865,6 +865,11 @@ namespace ExpandBosses.Code.Objects
 
             public IEnumerator DIE()
             {
+                if (isDying)
+                {
+                    yield break;
+                }
+                isDying = true;
                 aIAnimator.enabled = false;
                 animator.Stop();
                 

@@ -29,7 +29,7 @@ namespace ExpandBosses.Code.Weapons
 
         public void OnStick(GameObject obj, StickyProjectileModifier modifier, tk2dBaseSprite sprite, PlayerController player, SpeculativeRigidbody body)
         {
-            if (body != null)
+            if (body != null && body.aiActor != null)
             {
                 //stick to enemy, eventually spawn projectiles
                 EnemyStick Stick = body.aiActor.gameObject.GetOrAddComponent<EnemyStick>();

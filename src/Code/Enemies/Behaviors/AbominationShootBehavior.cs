@@ -594,7 +594,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             bool beganInactive = this.m_beganInactive;
             if (beganInactive)
             {
-                this.m_aiAnimator.gameObject.SetActive(false);
+                this.m_gameObject.SetActive(false);
                 this.m_beganInactive = false;
             }
             bool flag10 = this.MoveSpeedModifier != 1f;
@@ -849,7 +849,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             {
                 if (value)
                 {
-                    this.m_goopExceptionId = DeadlyDeadlyGoopManager.RegisterUngoopableCircle(this.m_aiActor.specRigidbody.UnitCenter, 2f);
+                    this.m_goopExceptionId = DeadlyDeadlyGoopManager.RegisterUngoopableCircle(this.m_aiActor.specRigidbody.UnitCenter, this.ClearGoopRadius);
                 }
                 else
                 {
