@@ -71,8 +71,8 @@ namespace ExpandBosses
 			aiActor.specRigidbody.RemoveCollisionLayerIgnoreOverride(playerMask);
 			aiActor.HasBeenEngaged = true;
 			aiActor.State = AIActor.ActorState.Normal;
-			this.m_isFinished = true;
 			this.StartIntro();
+			this.m_isFinished = true;
 		}
 
 		public override bool IsFinished
