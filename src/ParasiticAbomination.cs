@@ -34,13 +34,13 @@ namespace ExpandBosses
 
         public static void BuildPrefab()
         {
-            var fuck = StaticCollections.AbominationBossCollection;
+            var collection = StaticCollections.AbominationBossCollection;
        
             if (prefab == null || !EnemyBuilder.Dictionary.ContainsKey(guid))
             {
-                prefab = EnemyBuilder.BuildPrefabBundle("ParasiticAbomination_exb", guid, fuck, 49, new IntVector2(0, 0), new IntVector2(8, 9), killTilemap: false, fixesScale: true);
+                prefab = EnemyBuilder.BuildPrefabBundle("ParasiticAbomination_exb", guid, collection, 49, new IntVector2(0, 0), new IntVector2(8, 9), killTilemap: false, fixesScale: true);
                 AbominationBehaviour behaviour = prefab.AddComponent<AbominationBehaviour>();
-                behaviour.sprite.collection = fuck;
+                behaviour.sprite.collection = collection;
                 behaviour.aiActor.spriteAnimator.Library = StaticCollections.AbominationBossAnimation;
                 behaviour.aiActor.spriteAnimator.library = StaticCollections.AbominationBossAnimation;
                 behaviour.aiAnimator.spriteAnimator = behaviour.aiActor.spriteAnimator;
@@ -62,8 +62,8 @@ namespace ExpandBosses
                 behaviour.aiActor.procedurallyOutlined = true;
 
                 //Removes the non-visible thing
-                var aidkjgiskhgk = behaviour.gameObject.GetComponent<ObjectVisibilityManager>();
-                UnityEngine.Object.Destroy(aidkjgiskhgk);
+                var visibilityManager = behaviour.gameObject.GetComponent<ObjectVisibilityManager>();
+                UnityEngine.Object.Destroy(visibilityManager);
 
                 behaviour.aiActor.EffectResistances = new ActorEffectResistance[]{
                     new ActorEffectResistance()
@@ -165,35 +165,35 @@ namespace ExpandBosses
                 }, DirectionalAnimation.DirectionType.Single);
                 behaviour.spriteAnimator.AddSoundsToAnimationFrame("emerge_body", new Dictionary<int, string>() { { 2, "Play_ENM_beholster_melt_01" } });
                 behaviour.spriteAnimator.AddSoundsToAnimationFrame("submerge_body", new Dictionary<int, string>() { { 0, "Play_ENM_blobulord_death_01" } });
-                var transform = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldCenter, "Dive");
-                var transform2 = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(3.625f, 7f), "Dive2");
+                var divePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldCenter, "Dive");
+                var warheadPoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(3.625f, 7f), "Dive2");
 
-                GameObject gameObject = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(3.625f, 2.8125f), "CenterEyePoint");
-                GameObject gameObject2 = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(1.9375f, 3.625f), "LeftEyePoint");
-                GameObject gameObject3 = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(6.1875f, 3.625f), "RightEyePoint");
-                GameObject gameObject4 = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(3.625f, 3.5f), "Particle_CenterEyePoint");
-                GameObject gameObject5 = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(2.4375f, 3.625f), "Particle_LeftEyePoint");
-                GameObject gameObject6 = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(5.75f, 3.625f), "Particle_RightEyePoint");
+                GameObject centerEyePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(3.625f, 2.8125f), "CenterEyePoint");
+                GameObject leftEyePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(1.9375f, 3.625f), "LeftEyePoint");
+                GameObject rightEyePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(6.1875f, 3.625f), "RightEyePoint");
+                GameObject centerEyeParticlePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(3.625f, 3.5f), "Particle_CenterEyePoint");
+                GameObject leftEyeParticlePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(2.4375f, 3.625f), "Particle_LeftEyePoint");
+                GameObject rightEyeParticlePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(5.75f, 3.625f), "Particle_RightEyePoint");
 
                 AbominationPart abominationPart, abominationPart2, abominationPart3;
 
                 //Center Eye
                 {
-                    GameObject gameObject7 = PrefabBuilder.BuildObject("CenterEye");
-                    gameObject7.transform.parent = behaviour.gameObject.transform;
-                    tk2dSprite centeyeSprite = gameObject7.GetOrAddComponent<tk2dSprite>();
-                    gameObject7.layer = LayerMask.NameToLayer("FG_Critical");
+                    GameObject centerEyeObject = PrefabBuilder.BuildObject("CenterEye");
+                    centerEyeObject.transform.parent = behaviour.gameObject.transform;
+                    tk2dSprite centeyeSprite = centerEyeObject.GetOrAddComponent<tk2dSprite>();
+                    centerEyeObject.layer = LayerMask.NameToLayer("FG_Critical");
                     centeyeSprite.SortingOrder = 2;
                     centeyeSprite.HeightOffGround = 0.05f;
                     centeyeSprite.ShouldDoTilt = true;
                     centeyeSprite.IsPerpendicular = false;
                     centeyeSprite.collection = StaticCollections.AbominationBossCollection;
-                    gameObject7.GetOrAddComponent<tk2dBaseSprite>();
-                    tk2dSpriteAnimator centeyeAnimator = gameObject7.GetOrAddComponent<tk2dSpriteAnimator>();
+                    centerEyeObject.GetOrAddComponent<tk2dBaseSprite>();
+                    tk2dSpriteAnimator centeyeAnimator = centerEyeObject.GetOrAddComponent<tk2dSpriteAnimator>();
                     centeyeAnimator.sprite = centeyeSprite;
                     centeyeAnimator.alwaysUpdateOffscreen = true;
                     centeyeAnimator.AnimateDuringBossIntros = true;
-                    AIAnimator centeyeaiAnimator = gameObject7.AddComponent<AIAnimator>();
+                    AIAnimator centeyeaiAnimator = centerEyeObject.AddComponent<AIAnimator>();
 
                     centeyeSprite.sprite.usesOverrideMaterial = true;
                     Material material1 = new Material(EnemyDatabase.GetOrLoadByGuid(EnemyGUIDs.Gun_Nut_GUID).sprite.renderer.material);
@@ -206,7 +206,7 @@ namespace ExpandBosses
                     material1.SetFloat("_EmissiveThresholdSensitivity", 0f);
                     centeyeSprite.sprite.renderer.material = material1;
 
-                    tk2dBaseSprite baseSpritecenter = gameObject7.GetOrAddComponent<tk2dBaseSprite>();
+                    tk2dBaseSprite baseSpritecenter = centerEyeObject.GetOrAddComponent<tk2dBaseSprite>();
                     baseSpritecenter.SortingOrder = 2;
                     baseSpritecenter.HeightOffGround = 0.05f;
                     baseSpritecenter.ShouldDoTilt = true;
@@ -249,18 +249,18 @@ namespace ExpandBosses
                                 DirectionalAnimation.FlipType.None
                         }, DirectionalAnimation.DirectionType.Single);
 
-                    gameObject7.AddComponent<MeshFilter>();
-                    gameObject7.AddComponent<MeshRenderer>();
+                    centerEyeObject.AddComponent<MeshFilter>();
+                    centerEyeObject.AddComponent<MeshRenderer>();
 
 
                     centeyeAnimator.Library = StaticCollections.AbominationBossAnimation;
                     centeyeAnimator.DefaultClipId = centeyeAnimator.GetClipIdByName("centereyealive_idle");
                     centeyeAnimator.playAutomatically = true;
-                    AdvancedBodyPartController centeyeBod = gameObject7.AddComponent<AdvancedBodyPartController>();
+                    AdvancedBodyPartController centeyeBod = centerEyeObject.AddComponent<AdvancedBodyPartController>();
                     centeyeBod.Name = "Eye_Center";
                     centeyeBod.Render = true;
                     centeyeBod.renderer.enabled = true;
-                    SpeculativeRigidbody bodyCollider = gameObject7.AddComponent<SpeculativeRigidbody>();
+                    SpeculativeRigidbody bodyCollider = centerEyeObject.AddComponent<SpeculativeRigidbody>();
                     bodyCollider.CollideWithOthers = true;
                     bodyCollider.CollideWithTileMap = false;
 
@@ -286,12 +286,12 @@ namespace ExpandBosses
                             }
                     };
 
-                    HealthHaver healthHaver = (gameObject7.AddComponent<HealthHaver>());
+                    HealthHaver healthHaver = centerEyeObject.AddComponent<HealthHaver>();
                     healthHaver.SetHealthMaximum(360f, null, false);
                     healthHaver.ForceSetCurrentHealth(360f);
                     healthHaver.flashesOnDamage = false;
                     healthHaver.minimumHealth = 1;
-                    GameActor gameActor = gameObject7.GetOrAddComponent<GameActor>();
+                    centerEyeObject.GetOrAddComponent<GameActor>();
 
                     healthHaver.spriteAnimator = centeyeAnimator;
                     healthHaver.materialsToFlash = new List<Material>() { material1 };
@@ -305,7 +305,7 @@ namespace ExpandBosses
                     centeyeBod.ownHealthHaver = healthHaver;
 
 
-                    abominationPart = gameObject7.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
+                    abominationPart = centerEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
 
                     abominationPart.aIAnimator = centeyeaiAnimator;
                     abominationPart.animator = centeyeAnimator;
@@ -319,7 +319,7 @@ namespace ExpandBosses
                     abominationPart.DeadEmergeAnimation = "emerge_centerEyedead";
                     abominationPart.DefaultEmergeAnimation = "emerge_centerEyealive";
                     abominationPart.AttackAnimation = "centerEye_attack";
-                    abominationPart.Trans = gameObject4;
+                    abominationPart.Trans = centerEyeParticlePoint;
                     
 
                     abominationPart.attackNickNames = new List<string>() { "Slopped", "Warhead", "CenterEye1", "CenterEye2" };
@@ -332,17 +332,17 @@ namespace ExpandBosses
                 //LEFT
 
                 {
-                    GameObject gameObject8 = PrefabBuilder.BuildObject("LeftEye");
-                    gameObject8.transform.parent = behaviour.gameObject.transform;
-                    tk2dSprite lefteyeSprite = gameObject8.GetOrAddComponent<tk2dSprite>();
-                    tk2dSpriteAnimator lefteyeAnimator = gameObject8.GetOrAddComponent<tk2dSpriteAnimator>();
+                    GameObject leftEyeObject = PrefabBuilder.BuildObject("LeftEye");
+                    leftEyeObject.transform.parent = behaviour.gameObject.transform;
+                    tk2dSprite lefteyeSprite = leftEyeObject.GetOrAddComponent<tk2dSprite>();
+                    tk2dSpriteAnimator lefteyeAnimator = leftEyeObject.GetOrAddComponent<tk2dSpriteAnimator>();
                     lefteyeAnimator.sprite = lefteyeSprite;
-                    gameObject8.layer = LayerMask.NameToLayer("FG_Critical");
+                    leftEyeObject.layer = LayerMask.NameToLayer("FG_Critical");
                     lefteyeSprite.SortingOrder = 2;
                     lefteyeSprite.HeightOffGround = 0.05f;
                     lefteyeSprite.ShouldDoTilt = true;
                     lefteyeSprite.IsPerpendicular = false;
-                    AIAnimator lefteyeAIAnimator = gameObject8.AddComponent<AIAnimator>();
+                    AIAnimator lefteyeAIAnimator = leftEyeObject.AddComponent<AIAnimator>();
                     lefteyeSprite.collection = StaticCollections.AbominationBossCollection;
                     lefteyeAnimator.sprite.usesOverrideMaterial = true;
                     lefteyeSprite.sprite.renderer.material = behaviour.aiActor.sprite.renderer.material;
@@ -360,7 +360,7 @@ namespace ExpandBosses
                     material2.SetFloat("_EmissiveThresholdSensitivity", 0f);
                     lefteyeSprite.sprite.renderer.material = material2;
 
-                    tk2dBaseSprite baseSpritecenter = gameObject8.GetOrAddComponent<tk2dBaseSprite>();
+                    tk2dBaseSprite baseSpritecenter = leftEyeObject.GetOrAddComponent<tk2dBaseSprite>();
                     baseSpritecenter.SortingOrder = 2;
                     baseSpritecenter.HeightOffGround = 0.05f;
                     baseSpritecenter.ShouldDoTilt = true;
@@ -399,18 +399,18 @@ namespace ExpandBosses
                             DirectionalAnimation.FlipType.None
                         }, DirectionalAnimation.DirectionType.Single);
 
-                    gameObject8.AddComponent<MeshFilter>();
-                    gameObject8.AddComponent<MeshRenderer>();
+                    leftEyeObject.AddComponent<MeshFilter>();
+                    leftEyeObject.AddComponent<MeshRenderer>();
 
 
                     lefteyeAnimator.Library = StaticCollections.AbominationBossAnimation;
                     lefteyeAnimator.DefaultClipId = lefteyeAnimator.GetClipIdByName("centerleftalive_idle");
                     lefteyeAnimator.playAutomatically = true;
-                    AdvancedBodyPartController lefteyeBod = gameObject8.AddComponent<AdvancedBodyPartController>();
+                    AdvancedBodyPartController lefteyeBod = leftEyeObject.AddComponent<AdvancedBodyPartController>();
                     lefteyeBod.Name = "Eye_Left";
                     lefteyeBod.Render = true;
                     lefteyeBod.renderer.enabled = true;
-                    SpeculativeRigidbody bodyCollider2 = gameObject8.AddComponent<SpeculativeRigidbody>();
+                    SpeculativeRigidbody bodyCollider2 = leftEyeObject.AddComponent<SpeculativeRigidbody>();
                     bodyCollider2.CollideWithOthers = true;
                     bodyCollider2.CollideWithTileMap = false;
 
@@ -438,11 +438,11 @@ namespace ExpandBosses
                             }
                     };
 
-                    HealthHaver healthHaver2 = (gameObject8.AddComponent<HealthHaver>());
+                    HealthHaver healthHaver2 = leftEyeObject.AddComponent<HealthHaver>();
                     healthHaver2.SetHealthMaximum(360f, null, false);
                     healthHaver2.ForceSetCurrentHealth(360f);
                     healthHaver2.flashesOnDamage = false;
-                    GameActor gameActor2 = gameObject8.GetOrAddComponent<GameActor>();
+                    leftEyeObject.GetOrAddComponent<GameActor>();
                     healthHaver2.minimumHealth = 1;
                     healthHaver2.spriteAnimator = lefteyeAnimator;
                     healthHaver2.materialsToFlash = new List<Material>() { material2 };
@@ -457,7 +457,7 @@ namespace ExpandBosses
                     lefteyeBod.ownHealthHaver = healthHaver2;
 
 
-                    abominationPart2 = gameObject8.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
+                    abominationPart2 = leftEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
 
                     abominationPart2.aIAnimator = lefteyeAIAnimator;
                     abominationPart2.animator = lefteyeAnimator;
@@ -471,7 +471,7 @@ namespace ExpandBosses
                     abominationPart2.DeadEmergeAnimation = "emerge_leftEyedead";
                     abominationPart2.DefaultEmergeAnimation = "emerge_leftEyealive";
                     abominationPart2.AttackAnimation = "leftEye_attack";
-                    abominationPart2.Trans = gameObject5;
+                    abominationPart2.Trans = leftEyeParticlePoint;
                     abominationPart2.type = PotentialAbominationPosition.Type.LEFT;
 
                     abominationPart2.attackNickNames = new List<string>() { "Slopped", "Warhead", "LeftEye1", "LeftEye2" };
@@ -483,18 +483,18 @@ namespace ExpandBosses
 
 
                 {
-                    GameObject gameObject9 = PrefabBuilder.BuildObject("RightEye");
-                    gameObject9.transform.parent = behaviour.gameObject.transform;
-                    tk2dSprite righteyeSprite = gameObject9.GetOrAddComponent<tk2dSprite>();
-                    tk2dSpriteAnimator righteyeAnimator = gameObject9.GetOrAddComponent<tk2dSpriteAnimator>();
+                    GameObject rightEyeObject = PrefabBuilder.BuildObject("RightEye");
+                    rightEyeObject.transform.parent = behaviour.gameObject.transform;
+                    tk2dSprite righteyeSprite = rightEyeObject.GetOrAddComponent<tk2dSprite>();
+                    tk2dSpriteAnimator righteyeAnimator = rightEyeObject.GetOrAddComponent<tk2dSpriteAnimator>();
                     righteyeAnimator.sprite = righteyeSprite;
                     righteyeAnimator.alwaysUpdateOffscreen = true;
                     righteyeAnimator.AnimateDuringBossIntros = true;
-                    AIAnimator righteyeAIAnimator = gameObject9.AddComponent<AIAnimator>();
+                    AIAnimator righteyeAIAnimator = rightEyeObject.AddComponent<AIAnimator>();
                     righteyeSprite.collection = StaticCollections.AbominationBossCollection;
                     righteyeAnimator.sprite.usesOverrideMaterial = true;
                     righteyeSprite.sprite.renderer.material = behaviour.aiActor.sprite.renderer.material;
-                    gameObject9.layer = LayerMask.NameToLayer("FG_Critical");
+                    rightEyeObject.layer = LayerMask.NameToLayer("FG_Critical");
                     righteyeSprite.SortingOrder = 2;
                     righteyeSprite.HeightOffGround = 0.05f;
                     righteyeSprite.ShouldDoTilt = true;
@@ -510,7 +510,7 @@ namespace ExpandBosses
                     material3.SetFloat("_EmissiveThresholdSensitivity", 0f);
                     righteyeSprite.sprite.renderer.material = material3;
 
-                    tk2dBaseSprite baseSpritecenter = gameObject9.GetOrAddComponent<tk2dBaseSprite>();
+                    tk2dBaseSprite baseSpritecenter = rightEyeObject.GetOrAddComponent<tk2dBaseSprite>();
                     baseSpritecenter.SortingOrder = 2;
                     baseSpritecenter.HeightOffGround = 0.05f;
                     baseSpritecenter.ShouldDoTilt = true;
@@ -550,18 +550,18 @@ namespace ExpandBosses
                                                 DirectionalAnimation.FlipType.None
                         }, DirectionalAnimation.DirectionType.Single);
 
-                    gameObject9.AddComponent<MeshFilter>();
-                    gameObject9.AddComponent<MeshRenderer>();
+                    rightEyeObject.AddComponent<MeshFilter>();
+                    rightEyeObject.AddComponent<MeshRenderer>();
 
 
                     righteyeAnimator.Library = StaticCollections.AbominationBossAnimation;
                     righteyeAnimator.DefaultClipId = righteyeAnimator.GetClipIdByName("centerrightalive_idle");
                     righteyeAnimator.playAutomatically = true;
-                    AdvancedBodyPartController righteyeBod = gameObject9.AddComponent<AdvancedBodyPartController>();
+                    AdvancedBodyPartController righteyeBod = rightEyeObject.AddComponent<AdvancedBodyPartController>();
                     righteyeBod.Name = "Eye_Right";
                     righteyeBod.Render = true;
                     righteyeBod.renderer.enabled = true;
-                    SpeculativeRigidbody bodyCollider3 = gameObject9.AddComponent<SpeculativeRigidbody>();
+                    SpeculativeRigidbody bodyCollider3 = rightEyeObject.AddComponent<SpeculativeRigidbody>();
                     bodyCollider3.CollideWithOthers = true;
                     bodyCollider3.CollideWithTileMap = false;
 
@@ -589,11 +589,11 @@ namespace ExpandBosses
                             }
                     };
 
-                    HealthHaver healthHaver3 = (gameObject9.AddComponent<HealthHaver>());
+                    HealthHaver healthHaver3 = rightEyeObject.AddComponent<HealthHaver>();
                     healthHaver3.SetHealthMaximum(360f, null, false);
                     healthHaver3.ForceSetCurrentHealth(360f);
                     healthHaver3.flashesOnDamage = false;
-                    GameActor gameActor3 = gameObject9.GetOrAddComponent<GameActor>();
+                    rightEyeObject.GetOrAddComponent<GameActor>();
                     healthHaver3.minimumHealth = 1;
                     healthHaver3.spriteAnimator = righteyeAnimator;
                     healthHaver3.materialsToFlash = new List<Material>() { material3 };
@@ -608,7 +608,7 @@ namespace ExpandBosses
                     righteyeBod.ownHealthHaver = healthHaver3;
 
 
-                    abominationPart3 = gameObject9.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
+                    abominationPart3 = rightEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
                     behaviour.BodyParts.Add(abominationPart3);
                     abominationPart3.aIAnimator = righteyeAIAnimator;
                     abominationPart3.animator = righteyeAnimator;
@@ -622,7 +622,7 @@ namespace ExpandBosses
                     abominationPart3.DeadEmergeAnimation = "emerge_rightEyedead";
                     abominationPart3.DefaultEmergeAnimation = "emerge_rightEyealive";
                     abominationPart3.AttackAnimation = "rightEye_attack";
-                    abominationPart3.Trans = gameObject6;
+                    abominationPart3.Trans = rightEyeParticlePoint;
 
                     abominationPart3.attackNickNames = new List<string>() { "Slopped", "Warhead", "RightEye1", "RightEye2" };
                     abominationPart3.type = PotentialAbominationPosition.Type.RIGHT;
@@ -634,11 +634,10 @@ namespace ExpandBosses
 
 
                 var SpecSpeculator = prefab.GetComponent<BehaviorSpeculator>();
-                var SpecAnimator = prefab.GetComponent<ObjectVisibilityManager>();
 
 
-                var dumbtey = ((EnemyDatabase.GetOrLoadByGuid("43426a2e39584871b287ac31df04b544")).behaviorSpeculator);
-                SpecSpeculator.OtherBehaviors = dumbtey.OtherBehaviors;
+                var templateSpeculator = EnemyDatabase.GetOrLoadByGuid("43426a2e39584871b287ac31df04b544").behaviorSpeculator;
+                SpecSpeculator.OtherBehaviors = templateSpeculator.OtherBehaviors;
 
 
                 SpecSpeculator.TargetBehaviors = new List<TargetBehaviorBase>
@@ -669,7 +668,7 @@ namespace ExpandBosses
                       Cooldown = 17f,
                       teleportOutBulletScript = new CustomBulletScriptSelector(typeof(ParasiticAbomination.DumpsterDiveHard)),
                       teleportInBulletScript = new CustomBulletScriptSelector(typeof(ParasiticAbomination.DumpsterDive)),
-                      Shootpoint = transform.transform,
+                      Shootpoint = divePoint.transform,
                       AttackCooldown = 1f,
                       GoneTime = 1.8f
                   }
@@ -687,7 +686,7 @@ namespace ExpandBosses
                       Cooldown = 12,
                       AttackCooldown = 1,
                       FireAnimation = "attackMainBody",
-                      ShootPoint = transform2,
+                      ShootPoint = warheadPoint,
                       requiresPart = false,
 
 
@@ -706,7 +705,7 @@ namespace ExpandBosses
                       Cooldown = 10,
                       AttackCooldown = 1.5f,
                       FireAnimation = "attackdud",
-                      ShootPoint = gameObject,
+                      ShootPoint = centerEyePoint,
                       requiresPart = true,
                       Part = abominationPart
                   }
@@ -723,7 +722,7 @@ namespace ExpandBosses
                           Cooldown = 7,
                           AttackCooldown = 3,
                           FireAnimation = "attackdud",
-                          ShootPoint = gameObject,
+                          ShootPoint = centerEyePoint,
                           requiresPart = true,
                           Part = abominationPart
                       }
@@ -739,7 +738,7 @@ namespace ExpandBosses
                           Cooldown = 7,
                           AttackCooldown = 2,
                           FireAnimation = "attackdud",
-                          ShootPoint = gameObject2,
+                          ShootPoint = leftEyePoint,
                           requiresPart = true,
                           Part = abominationPart2
                       }
@@ -755,7 +754,7 @@ namespace ExpandBosses
                           Cooldown = 11,
                           AttackCooldown = 3,
                           FireAnimation = "attackdud",
-                          ShootPoint = gameObject2,
+                          ShootPoint = leftEyePoint,
                           requiresPart = true,
                           Part = abominationPart2
                       }
@@ -771,7 +770,7 @@ namespace ExpandBosses
                           Cooldown = 8,
                           AttackCooldown = 1.6f,
                           FireAnimation = "attackdud",
-                          ShootPoint = gameObject3,
+                          ShootPoint = rightEyePoint,
                           requiresPart = true,
                           Part = abominationPart3
                       }
@@ -787,7 +786,7 @@ namespace ExpandBosses
                           Cooldown = 12,
                           AttackCooldown = 1.6f,
                           FireAnimation = "attackdud",
-                          ShootPoint = gameObject3,
+                          ShootPoint = rightEyePoint,
                           requiresPart = true,
                           Part = abominationPart3
                       }
@@ -801,13 +800,13 @@ namespace ExpandBosses
 
                 SpecSpeculator.OtherBehaviors = new List<BehaviorBase>();
                 SpecSpeculator.OverrideBehaviors = new List<OverrideBehaviorBase>();
-                SpecSpeculator.InstantFirstTick = dumbtey.InstantFirstTick;
-                SpecSpeculator.TickInterval = dumbtey.TickInterval;
-                SpecSpeculator.PostAwakenDelay = dumbtey.PostAwakenDelay;
-                SpecSpeculator.RemoveDelayOnReinforce = dumbtey.RemoveDelayOnReinforce;
-                SpecSpeculator.OverrideStartingFacingDirection = dumbtey.OverrideStartingFacingDirection;
-                SpecSpeculator.StartingFacingDirection = dumbtey.StartingFacingDirection;
-                SpecSpeculator.SkipTimingDifferentiator = dumbtey.SkipTimingDifferentiator;
+                SpecSpeculator.InstantFirstTick = templateSpeculator.InstantFirstTick;
+                SpecSpeculator.TickInterval = templateSpeculator.TickInterval;
+                SpecSpeculator.PostAwakenDelay = templateSpeculator.PostAwakenDelay;
+                SpecSpeculator.RemoveDelayOnReinforce = templateSpeculator.RemoveDelayOnReinforce;
+                SpecSpeculator.OverrideStartingFacingDirection = templateSpeculator.OverrideStartingFacingDirection;
+                SpecSpeculator.StartingFacingDirection = templateSpeculator.StartingFacingDirection;
+                SpecSpeculator.SkipTimingDifferentiator = templateSpeculator.SkipTimingDifferentiator;
 
                 Game.Enemies.Add("exb:parasitic_abomination", behaviour.aiActor);
                 ETGMod.Databases.Strings.Enemies.Set("#EXB_NAME_PARASITICABOMINATION", "Parasitic Abomination");
