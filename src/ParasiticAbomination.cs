@@ -1573,24 +1573,24 @@ namespace ExpandBosses
                 {
                     for (int i = 0; i < 5 + behavior.DeadParts; i++)
                     {
-                        Vector2 vector = base.GetPredictedTargetPosition(0.7f, 6f);
-                        float num1 = Vector2.down.ToAngle() + UnityEngine.Random.Range(-90, 90);
-                        float num45 = UnityEngine.Random.Range(16, 24);
-                        for (int j2 = 0; ((float)j2) < num45; j2++)
+                        Vector2 targetPosition = base.GetPredictedTargetPosition(0.7f, 6f);
+                        float angle = Vector2.down.ToAngle() + UnityEngine.Random.Range(-90, 90);
+                        float bulletCount = UnityEngine.Random.Range(16, 24);
+                        for (int j = 0; j < bulletCount; j++)
                         {
-                            this.Fire(new Direction(num1, DirectionType.Relative, -1f), new Speed(9f, SpeedType.Absolute), new CenterEye_2.SnakeBullet(j2 == 0 ? "spore1" : "spore2", j2 * 3, false, vector, 0));
+                            this.Fire(new Direction(angle, DirectionType.Relative, -1f), new Speed(9f, SpeedType.Absolute), new CenterEye_2.SnakeBullet(j == 0 ? "spore1" : "spore2", j * 3, false, targetPosition, 0));
                         }
                     }
                     yield return this.Wait(30);
                     for (int i = 0; i < 8; i++)
                     {
                         yield return this.Wait(10);
-                        float num1 = Vector2.down.ToAngle() + UnityEngine.Random.Range(-75, 75);
-                        int num2 = UnityEngine.Random.Range(20, 120);
-                        Vector2 vector = base.GetPredictedTargetPosition(0.7f, 6f);
-                        for (int j2 = 0; j2 < 5; j2++)
+                        float angle = Vector2.down.ToAngle() + UnityEngine.Random.Range(-75, 75);
+                        int homingDelay = UnityEngine.Random.Range(20, 120);
+                        Vector2 targetPosition = base.GetPredictedTargetPosition(0.7f, 6f);
+                        for (int j = 0; j < 5; j++)
                         {
-                            this.Fire(new Direction(num1, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new CenterEye_2.SnakeBullet("gross", j2 * 4, true, vector, num2));
+                            this.Fire(new Direction(angle, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new CenterEye_2.SnakeBullet("gross", j * 4, true, targetPosition, homingDelay));
                         }
                     }
                 }
@@ -1598,12 +1598,12 @@ namespace ExpandBosses
                 {
                     for (int i = 0; i < 5 + behavior.DeadParts; i++)
                     {
-                        Vector2 vector = base.GetPredictedTargetPosition(0.7f, 6f);
-                        float num1 = Vector2.down.ToAngle() + UnityEngine.Random.Range(-75, 75);
-                        float num45 = UnityEngine.Random.Range(12, 20);
-                        for (int j2 = 0; ((float)j2) < num45; j2++)
+                        Vector2 targetPosition = base.GetPredictedTargetPosition(0.7f, 6f);
+                        float angle = Vector2.down.ToAngle() + UnityEngine.Random.Range(-75, 75);
+                        float bulletCount = UnityEngine.Random.Range(12, 20);
+                        for (int j = 0; j < bulletCount; j++)
                         {
-                            this.Fire(new Direction(num1, DirectionType.Relative, -1f), new Speed(9f, SpeedType.Absolute), new CenterEye_2.SnakeBullet(j2 == 0 ? "spore1" : "spore2", j2 * 3, false, vector, 0));
+                            this.Fire(new Direction(angle, DirectionType.Relative, -1f), new Speed(9f, SpeedType.Absolute), new CenterEye_2.SnakeBullet(j == 0 ? "spore1" : "spore2", j * 3, false, targetPosition, 0));
                         }
                     }
                     yield return this.Wait(30);
@@ -1611,12 +1611,12 @@ namespace ExpandBosses
                     for (int i = 0; i < 3 + behavior.DeadParts; i++)
                     {
                         yield return this.Wait(isGonnaWait);
-                        float num1 = Vector2.down.ToAngle() + UnityEngine.Random.Range(-75, 75);
-                        int num2 = UnityEngine.Random.Range(20, 120);
-                        Vector2 vector = base.GetPredictedTargetPosition(0.7f, 6f);
-                        for (int j2 = 0; j2 < 6; j2++)
+                        float angle = Vector2.down.ToAngle() + UnityEngine.Random.Range(-75, 75);
+                        int homingDelay = UnityEngine.Random.Range(20, 120);
+                        Vector2 targetPosition = base.GetPredictedTargetPosition(0.7f, 6f);
+                        for (int j = 0; j < 6; j++)
                         {
-                            this.Fire(new Direction(num1, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new CenterEye_2.SnakeBullet("gross", j2 * 4, true, vector, num2));
+                            this.Fire(new Direction(angle, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new CenterEye_2.SnakeBullet("gross", j * 4, true, targetPosition, homingDelay));
                         }
                     }
                 }
@@ -1625,12 +1625,12 @@ namespace ExpandBosses
 
             public class SnakeBullet : Bullet
             {
-                public SnakeBullet(string t, int delay, bool Homes, Vector2 vector, int D=0) : base(t, false, false, false)
+                public SnakeBullet(string bulletName, int delay, bool homes, Vector2 target, int homingDelay=0) : base(bulletName, false, false, false)
                 {
                     m_delay = delay;
-                    this.Hoames = Homes;
-                    this.A = D;
-                    this.position = vector;
+                    this.m_homes = homes;
+                    this.m_homingDelay = homingDelay;
+                    this.target = target;
                 }
 
 
@@ -1644,10 +1644,10 @@ namespace ExpandBosses
                         float offsetMagnitude = Mathf.SmoothStep(-0.75f, 0.75f, Mathf.PingPong(0.5f + ((float)(i) / 60f) * 3f, 1f));
 
 
-                        if (i > 60 + A && i < 100 + A && Hoames == true)
+                        if (i > 60 + m_homingDelay && i < 100 + m_homingDelay && m_homes == true)
                         {
-                            float num7 = (position - truePosition).ToAngle();
-                            float value = BraveMathCollege.ClampAngle180(num7 - base.Direction);
+                            float targetAngle = (target - truePosition).ToAngle();
+                            float value = BraveMathCollege.ClampAngle180(targetAngle - base.Direction);
                             base.Direction += Mathf.Clamp(value, -6f, 6f);
                         }
                         truePosition += BraveMathCollege.DegreesToVector(base.Direction, base.Speed / 60f);
@@ -1659,12 +1659,12 @@ namespace ExpandBosses
                 }
 
 
-                public Vector2 position;
-                private int A;
+                public Vector2 target;
+                private int m_homingDelay;
 
                 private int m_delay;
 
-                private bool Hoames = false;
+                private bool m_homes = false;
             }
         }
 
@@ -2085,14 +2085,14 @@ namespace ExpandBosses
 
                 if (behavior.DeadParts == 2)
                 {
-                    float num1 = Vector2.right.ToAngle() + UnityEngine.Random.Range(-60, 60);
+                    float angle = Vector2.right.ToAngle() + UnityEngine.Random.Range(-60, 60);
                     for (int i = 0; i < 5; i++)
                     {
-                        Vector2 vector = base.GetPredictedTargetPosition(1f, 5 + i * 5);
+                        Vector2 targetPosition = base.GetPredictedTargetPosition(1f, 5 + i * 5);
                         AkSoundEngine.PostEvent("Play_BOSS_spacebaby_vomit_01", this.BulletBank.gameObject);
-                        for (int j2 = 0; j2 < 42; j2++)
+                        for (int j = 0; j < 42; j++)
                         {
-                            this.Fire(new Direction(num1, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new RightEye_1.SnakeBullet(j2 == 0 ? "donut" : "gross", j2 * 3 + 3, vector));
+                            this.Fire(new Direction(angle, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new RightEye_1.SnakeBullet(j == 0 ? "donut" : "gross", j * 3 + 3, targetPosition));
                         }
 
                         yield return this.Wait(15);
@@ -2100,15 +2100,15 @@ namespace ExpandBosses
                 }
                 else
                 {
-                    float num1 = Vector2.right.ToAngle() + UnityEngine.Random.Range(-75, 75);
+                    float angle = Vector2.right.ToAngle() + UnityEngine.Random.Range(-75, 75);
                     for (int i = 0; i < 2 + behavior.DeadParts; i++)
                     {
-                        Vector2 vector = base.GetPredictedTargetPosition(UnityEngine.Random.Range(0.1f, 1f), UnityEngine.Random.Range(3, 30));
+                        Vector2 targetPosition = base.GetPredictedTargetPosition(UnityEngine.Random.Range(0.1f, 1f), UnityEngine.Random.Range(3, 30));
                         AkSoundEngine.PostEvent("Play_BOSS_spacebaby_vomit_01", this.BulletBank.gameObject);
 
-                        for (int j2 = 0; j2 < 16 + behavior.DeadParts * 8; j2++)
+                        for (int j = 0; j < 16 + behavior.DeadParts * 8; j++)
                         {
-                            this.Fire(new Direction(num1, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new RightEye_1.SnakeBullet(j2 == 0 ? "donut" : "gross", j2 * 3 + 3, vector));
+                            this.Fire(new Direction(angle, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new RightEye_1.SnakeBullet(j == 0 ? "donut" : "gross", j * 3 + 3, targetPosition));
                         }
 
                         yield return this.Wait(37 + behavior.DeadParts);
@@ -2120,11 +2120,11 @@ namespace ExpandBosses
             public class SnakeBullet : Bullet
             {
 
-                public SnakeBullet(string t, int delay, Vector2 vector2) : base(t, false, false, false)
+                public SnakeBullet(string bulletName, int delay, Vector2 target) : base(bulletName, false, false, false)
                 {
                     this.delay = delay;
-                    this.Pos = vector2;
-                    this.name = t;
+                    this.target = target;
+                    this.name = bulletName;
                 }
 
                 public override IEnumerator Top()
@@ -2140,8 +2140,8 @@ namespace ExpandBosses
 
                             if (i > 75 && i < 125)
                             {
-                                float num7 = (Pos - truePosition).ToAngle();
-                                float value = BraveMathCollege.ClampAngle180(num7 - base.Direction);
+                                float targetAngle = (target - truePosition).ToAngle();
+                                float value = BraveMathCollege.ClampAngle180(targetAngle - base.Direction);
                                 base.Direction += Mathf.Clamp(value, -7f, 7f);
                             }
                             truePosition += BraveMathCollege.DegreesToVector(base.Direction, base.Speed / 90f);
@@ -2163,7 +2163,7 @@ namespace ExpandBosses
                 }
 
                 private string name;
-                public Vector2 Pos;
+                public Vector2 target;
                 private int delay;
             }
         }
@@ -2182,8 +2182,8 @@ namespace ExpandBosses
                     AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", ((AIActor)this.BulletBank.aiActor).gameObject);
                     for (int i = 0; i < 5; i++)
                     {
-                        float num1 = Vector2.right.ToAngle() + UnityEngine.Random.Range(-75, 75);
-                        this.Fire(new Direction(num1, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new Bullet("homing", false, false, false));
+                        float angle = Vector2.right.ToAngle() + UnityEngine.Random.Range(-75, 75);
+                        this.Fire(new Direction(angle, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new Bullet("homing", false, false, false));
                     }
 
                     for (int j = 0; j < 5; j++)
@@ -2201,8 +2201,8 @@ namespace ExpandBosses
                     AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", ((AIActor)this.BulletBank.aiActor).gameObject);
                     for (int i = 0; i < 3 + behavior.DeadParts; i++)
                     {
-                        float num1 = Vector2.right.ToAngle() + UnityEngine.Random.Range(-60, 60);
-                        this.Fire(new Direction(num1, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new Bullet("homing", false, false, false));
+                        float angle = Vector2.right.ToAngle() + UnityEngine.Random.Range(-60, 60);
+                        this.Fire(new Direction(angle, DirectionType.Relative, -1f), new Speed(6f, SpeedType.Absolute), new Bullet("homing", false, false, false));
                     }
 
                     for (int j = 0; j < 2 + behavior.DeadParts; j++)
