@@ -1231,63 +1231,63 @@ namespace ExpandBosses
                 potentialFleshballs = aiActor.GetAbsoluteParentRoom().GetComponentsInRoom<PotentialFleshBallPosition>();
             }
 
-            public static IEnumerator DoKeyLaunch(Vector2 vector2)
+            public static IEnumerator DoKeyLaunch(Vector2 origin)
             {
 
-                GameObject effect = UnityEngine.Object.Instantiate<GameObject>(GoeyBlast.effect, vector2, Quaternion.identity);
+                GameObject effect = UnityEngine.Object.Instantiate<GameObject>(GoeyBlast.effect, origin, Quaternion.identity);
                 UnityEngine.Object.Destroy(effect, 2f);
 
-                var self = PickupObjectDatabase.GetById(ExpandTheGungeon.ItemAPI.ExpandKeyBulletPickup.OldKeyID).gameObject;
+                var keyPrefab = PickupObjectDatabase.GetById(ExpandTheGungeon.ItemAPI.ExpandKeyBulletPickup.OldKeyID).gameObject;
                 if (GameStatsManager.HasInstance && GameStatsManager.Instance.GetFlag(GungeonFlags.ITEMSPECIFIC_GLOWING_HAND) == true)
                 {
-                    PickupObject component = self.GetComponent<PickupObject>();
+                    PickupObject component = keyPrefab.GetComponent<PickupObject>();
                     if (component && component.PickupObjectId == GlobalItemIds.UnfinishedGun)
                     {
-                        self = PickupObjectDatabase.GetById(GlobalItemIds.FinishedGun).gameObject;
+                        keyPrefab = PickupObjectDatabase.GetById(GlobalItemIds.FinishedGun).gameObject;
                     }
 
 
                 }
-                GameObject thing = UnityEngine.Object.Instantiate<GameObject>(self, vector2, Quaternion.identity);
+                GameObject key = UnityEngine.Object.Instantiate<GameObject>(keyPrefab, origin, Quaternion.identity);
 
-                SpriteOutlineManager.AddOutlineToSprite(thing.GetComponent<tk2dSprite>(), Color.black);
+                SpriteOutlineManager.AddOutlineToSprite(key.GetComponent<tk2dSprite>(), Color.black);
 
-                AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", thing.gameObject);
-                GameObject gameObject = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(207) as Gun).muzzleFlashEffects.effects[0].effects[0].effect, vector2, Quaternion.Euler(0f, 0f, ((Vector2)Vector2.up).ToAngle()));
-                gameObject.transform.localScale *= 1.3f;
-                UnityEngine.Object.Destroy(gameObject, 3f);
+                AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", key.gameObject);
+                GameObject muzzleFlash = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(207) as Gun).muzzleFlashEffects.effects[0].effects[0].effect, origin, Quaternion.Euler(0f, 0f, Vector2.up.ToAngle()));
+                muzzleFlash.transform.localScale *= 1.3f;
+                UnityEngine.Object.Destroy(muzzleFlash, 3f);
 
 
-                SpeculativeRigidbody body = thing.GetComponent<SpeculativeRigidbody>();
-                var absoluteRoom = vector2.GetAbsoluteRoom();
-                var b = IntVector2.Zero;
-                b = absoluteRoom.GetBestRewardLocation(new IntVector2(1, 1), RoomHandler.RewardLocationStyle.PlayerCenter, false);
-                Vector3 direction = b.ToCenterVector3(0) - vector2.ToVector3XUp(0);
-                float e1 = 0f;
+                SpeculativeRigidbody body = key.GetComponent<SpeculativeRigidbody>();
+                var absoluteRoom = origin.GetAbsoluteRoom();
+                var rewardCell = IntVector2.Zero;
+                rewardCell = absoluteRoom.GetBestRewardLocation(new IntVector2(1, 1), RoomHandler.RewardLocationStyle.PlayerCenter, false);
+                Vector3 direction = rewardCell.ToCenterVector3(0) - origin.ToVector3XUp(0);
+                float elapsed = 0f;
                 float duration = 1.5f;
 
-                while (e1 < duration)
+                while (elapsed < duration)
                 {
-                    e1 += BraveTime.DeltaTime;
-                    Vector3 position1 = Vector2.Lerp(vector2, b.ToCenterVector3(0) + new Vector3(0, -6), e1 / duration);
-                    position1 += new Vector3(0, 10 * Toolbox.SinLerpTValueFull(e1 / duration));
+                    elapsed += BraveTime.DeltaTime;
+                    Vector3 position = Vector2.Lerp(origin, rewardCell.ToCenterVector3(0) + new Vector3(0, -6), elapsed / duration);
+                    position += new Vector3(0, 10 * Toolbox.SinLerpTValueFull(elapsed / duration));
 
-                    thing.transform.position = position1;
-                    thing.transform.Rotate(new Vector3(0, 0, 1), thing.transform.localRotation.z + BraveTime.DeltaTime * 420);
+                    key.transform.position = position;
+                    key.transform.Rotate(new Vector3(0, 0, 1), key.transform.localRotation.z + BraveTime.DeltaTime * 420);
                     body.Reinitialize();
                     yield return null;
                 }
 
-                LootEngine.SpawnInternal(thing, thing.transform.position, direction, 0, true, false, false, false);
+                LootEngine.SpawnInternal(key, key.transform.position, direction, 0, true, false, false, false);
               
-                AkSoundEngine.PostEvent("Play_BOSS_blobulord_burst_01", thing.gameObject);
+                AkSoundEngine.PostEvent("Play_BOSS_blobulord_burst_01", key.gameObject);
                 var poisongoop = DeadlyDeadlyGoopManager.GetGoopManagerForGoopType(GoopUtility.PoisonDef);
-                poisongoop.TimedAddGoopCircle(thing.transform.position, 2, 0.5f, false);
-                Exploder.DoDistortionWave(thing.transform.PositionVector2(), 0.15f, 0.05f, 30, 1);
-                GameObject effect1 = UnityEngine.Object.Instantiate<GameObject>(GoeyBlast.effect, thing.transform.position, Quaternion.identity);
+                poisongoop.TimedAddGoopCircle(key.transform.position, 2, 0.5f, false);
+                Exploder.DoDistortionWave(key.transform.PositionVector2(), 0.15f, 0.05f, 30, 1);
+                GameObject effect1 = UnityEngine.Object.Instantiate<GameObject>(GoeyBlast.effect, key.transform.position, Quaternion.identity);
                 UnityEngine.Object.Destroy(effect1, 2f);
-                thing.transform.rotation = Quaternion.Euler(0f, 0f, 0);
-                thing.GetComponent<PickupObject>().RespawnsIfPitfall = true;
+                key.transform.rotation = Quaternion.Euler(0f, 0f, 0);
+                key.GetComponent<PickupObject>().RespawnsIfPitfall = true;
 
 
             }
