@@ -1326,11 +1326,11 @@ namespace ExpandBosses
 
                 AkSoundEngine.PostEvent("Play_ParasiteGroan", ((AIActor)this.BulletBank.aiActor).gameObject);
                 yield return this.Wait(105);
-                var fuckyou = positions.Where(self => !self.Occupied);
+                var freePositions = positions.Where(self => !self.Occupied);
 
-                if (fuckyou.Count() > 0)
+                if (freePositions.Count() > 0)
                 {
-                    List<ExpandBosses.Code.Objects.RoomObjects_ParasiticAbomination.PotentialFleshBallPosition> list = fuckyou.ToList();
+                    List<ExpandBosses.Code.Objects.RoomObjects_ParasiticAbomination.PotentialFleshBallPosition> list = freePositions.ToList();
                     BraveUtility.Shuffle(list);
 
 
@@ -1340,13 +1340,13 @@ namespace ExpandBosses
                         for (int i = 0; i < Mathf.Min(6, list.Count); i++)
                         {
                             AkSoundEngine.PostEvent("Play_ENM_blobulord_bubble_01", this.BulletBank.aiActor.gameObject);
-                            GameObject ball2 = UnityEngine.Object.Instantiate<GameObject>(Chandelier, list[i].transform.position, Quaternion.identity);
-                            ball2.GetComponent<FleshBombController>().Pos = list[i];
+                            GameObject fleshBomb = UnityEngine.Object.Instantiate<GameObject>(Chandelier, list[i].transform.position, Quaternion.identity);
+                            fleshBomb.GetComponent<FleshBombController>().Pos = list[i];
                             list[i].Occupied = true;
-                            GameManager.Instance.StartCoroutine(Delay(ball2.GetComponent<FleshBombController>()));
+                            GameManager.Instance.StartCoroutine(Delay(fleshBomb.GetComponent<FleshBombController>()));
 
-                            GameObject gameObject = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(207) as Gun).muzzleFlashEffects.effects[0].effects[0].effect, this.Position, Quaternion.Euler(0f, 0f, ((Vector2)Vector2.up).ToAngle()));
-                            UnityEngine.Object.Destroy(gameObject, 3f);
+                            GameObject muzzleFlash = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(207) as Gun).muzzleFlashEffects.effects[0].effects[0].effect, this.Position, Quaternion.Euler(0f, 0f, Vector2.up.ToAngle()));
+                            UnityEngine.Object.Destroy(muzzleFlash, 3f);
 
                             for (int v1 = -3; v1 < 4; v1++)
                             {
@@ -1367,13 +1367,13 @@ namespace ExpandBosses
                         {
 
                             AkSoundEngine.PostEvent("Play_ENM_blobulord_bubble_01", this.BulletBank.aiActor.gameObject);
-                            GameObject ball2 = UnityEngine.Object.Instantiate<GameObject>(Chandelier, list[i].transform.position, Quaternion.identity);
-                            ball2.GetComponent<FleshBombController>().Pos = list[i];
+                            GameObject fleshBomb = UnityEngine.Object.Instantiate<GameObject>(Chandelier, list[i].transform.position, Quaternion.identity);
+                            fleshBomb.GetComponent<FleshBombController>().Pos = list[i];
                             list[i].Occupied = true;
-                            GameManager.Instance.StartCoroutine(Delay(ball2.GetComponent<FleshBombController>()));
+                            GameManager.Instance.StartCoroutine(Delay(fleshBomb.GetComponent<FleshBombController>()));
 
-                            GameObject gameObject = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(207) as Gun).muzzleFlashEffects.effects[0].effects[0].effect, this.Position, Quaternion.Euler(0f, 0f, ((Vector2)Vector2.up).ToAngle()));
-                            UnityEngine.Object.Destroy(gameObject, 3f);
+                            GameObject muzzleFlash = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(207) as Gun).muzzleFlashEffects.effects[0].effects[0].effect, this.Position, Quaternion.Euler(0f, 0f, Vector2.up.ToAngle()));
+                            UnityEngine.Object.Destroy(muzzleFlash, 3f);
 
                             yield return Wait(30);
 
@@ -1382,18 +1382,18 @@ namespace ExpandBosses
                 }
             }
 
-            public IEnumerator Delay(FleshBombController fuck)
+            public IEnumerator Delay(FleshBombController bomb)
             {
                 float timer = UnityEngine.Random.Range(4.1f, 40f);
-                float m_elapsed = 0f;
-                while (m_elapsed < timer)
+                float elapsed = 0f;
+                while (elapsed < timer)
                 {
-                    m_elapsed += BraveTime.DeltaTime;
+                    elapsed += BraveTime.DeltaTime;
                     yield return null;
                 }
-                if (fuck != null)
+                if (bomb != null)
                 {
-                    fuck.Call(fuck.gameObject, "FleshFall");
+                    bomb.Call(bomb.gameObject, "FleshFall");
                 }
                 yield break;
             }
@@ -1718,11 +1718,11 @@ namespace ExpandBosses
                 yield break;
             }
 
-            private HandBullet FireVolleySpecial(float speed, float Special)
+            private HandBullet FireVolleySpecial(float speed, float angleOffset)
             {
                 AkSoundEngine.PostEvent("Play_BOSS_Rat_Tail_Whip_01", ((BraveBehaviour)this.BulletBank).aiActor.gameObject);
                 HandBullet handBullet = new HandBullet(this);
-                base.Fire(new Direction(base.AimDirection + Special, DirectionType.Relative, -1f), new Speed(5f, SpeedType.Absolute), handBullet);
+                base.Fire(new Direction(base.AimDirection + angleOffset, DirectionType.Relative, -1f), new Speed(5f, SpeedType.Absolute), handBullet);
                 for (int i = 0; i < 50; i++)
                 {
                     base.Fire(new Direction(base.AimDirection, DirectionType.Relative, -1f), new ParasiticAbomination.LeftEye_1.ArmBullet(this, handBullet, i));
@@ -1730,11 +1730,11 @@ namespace ExpandBosses
                 return handBullet;
             }
 
-            private HandBullet FireVolley(float speed, float RNG)
+            private HandBullet FireVolley(float speed, float spread)
             {
                 AkSoundEngine.PostEvent("Play_BOSS_Rat_Tail_Whip_01", ((BraveBehaviour)this.BulletBank).aiActor.gameObject);
                 HandBullet handBullet = new HandBullet(this);
-                base.Fire(new Direction(base.AimDirection + UnityEngine.Random.Range(-RNG, RNG), DirectionType.Relative, -1f), new Speed(5f, SpeedType.Absolute), handBullet);
+                base.Fire(new Direction(base.AimDirection + UnityEngine.Random.Range(-spread, spread), DirectionType.Relative, -1f), new Speed(5f, SpeedType.Absolute), handBullet);
                 for (int i = 0; i < 50; i++)
                 {
                     base.Fire(new Direction(base.AimDirection, DirectionType.Relative, -1f), new ParasiticAbomination.LeftEye_1.ArmBullet(this, handBullet, i));
@@ -1844,12 +1844,12 @@ namespace ExpandBosses
 
                 private void OnCollision(CollisionData collision)
                 {
-                    bool flag = collision.collisionType == CollisionData.CollisionType.TileMap;
+                    bool hitTileMap = collision.collisionType == CollisionData.CollisionType.TileMap;
                     SpeculativeRigidbody otherRigidbody = collision.OtherRigidbody;
                     if (otherRigidbody)
                     {
-                        PlayerController component = otherRigidbody.GetComponent<PlayerController>();
-                        if (component != null)
+                        PlayerController player = otherRigidbody.GetComponent<PlayerController>();
+                        if (player != null)
                         {
                             base.Position = collision.MyRigidbody.UnitCenter + PhysicsEngine.PixelToUnit(collision.NewPixelsToMove);
 
@@ -1860,7 +1860,7 @@ namespace ExpandBosses
                             return;
                         }
                     }
-                    if (flag)
+                    if (hitTileMap)
                     {
                         this.HasStopped = true;
                         base.Position = collision.MyRigidbody.UnitCenter + PhysicsEngine.PixelToUnit(collision.NewPixelsToMove);
@@ -1883,13 +1883,13 @@ namespace ExpandBosses
 
                 public IEnumerator DoPull(bool PlayerCollision = false)
                 {
-                    if (this.FUCK == true)
+                    if (this.m_pullStarted == true)
                     {
                         yield break;
                     }
                     else
                     {
-                        this.FUCK = true;
+                        this.m_pullStarted = true;
                     }
                     AkSoundEngine.PostEvent("Play_BOSS_lichA_stop_01", ((BraveBehaviour)base.BulletBank).gameObject);
                     AkSoundEngine.PostEvent("Play_BOSS_doormimic_lick_02", ((BraveBehaviour)base.BulletBank).aiActor.gameObject);
@@ -1904,10 +1904,10 @@ namespace ExpandBosses
 
 
                     AkSoundEngine.PostEvent("Play_ITM_Crisis_Stone_Impact_02", ((BraveBehaviour)base.BulletBank).aiActor.gameObject);
-                    Vector2 Self = base.Position;
+                    Vector2 start = base.Position;
                     for (int i = 0; i < 45; i++)
                     {
-                        base.Position = Vector2.Lerp(Self, this.m_parentScript.Position, (float)(i / 45f));
+                        base.Position = Vector2.Lerp(start, this.m_parentScript.Position, i / 45f);
                         yield return this.Wait(1);
                     }
                     AkSoundEngine.PostEvent("Play_BOSS_dragun_blade_01", ((BraveBehaviour)base.BulletBank).aiActor.gameObject);
@@ -1926,7 +1926,7 @@ namespace ExpandBosses
 
                 private ParasiticAbomination.LeftEye_1 m_parentScript;
                 public bool HasTrulyStopped = false;
-                private bool FUCK = false;
+                private bool m_pullStarted = false;
             }
 
 
