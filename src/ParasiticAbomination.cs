@@ -360,14 +360,14 @@ namespace ExpandBosses
                     material2.SetFloat("_EmissiveThresholdSensitivity", 0f);
                     lefteyeSprite.sprite.renderer.material = material2;
 
-                    tk2dBaseSprite baseSpritecenter = leftEyeObject.GetOrAddComponent<tk2dBaseSprite>();
-                    baseSpritecenter.SortingOrder = 2;
-                    baseSpritecenter.HeightOffGround = 0.05f;
-                    baseSpritecenter.ShouldDoTilt = true;
-                    baseSpritecenter.IsPerpendicular = false;
-                    baseSpritecenter.sprite.usesOverrideMaterial = true;
-                    baseSpritecenter.renderer.material = material2;
-                    baseSpritecenter.collection = StaticCollections.AbominationBossCollection;
+                    tk2dBaseSprite baseSpriteleft = leftEyeObject.GetOrAddComponent<tk2dBaseSprite>();
+                    baseSpriteleft.SortingOrder = 2;
+                    baseSpriteleft.HeightOffGround = 0.05f;
+                    baseSpriteleft.ShouldDoTilt = true;
+                    baseSpriteleft.IsPerpendicular = false;
+                    baseSpriteleft.sprite.usesOverrideMaterial = true;
+                    baseSpriteleft.renderer.material = material2;
+                    baseSpriteleft.collection = StaticCollections.AbominationBossCollection;
 
                     lefteyeAIAnimator.IdleAnimation = new DirectionalAnimation
                     {
@@ -510,14 +510,14 @@ namespace ExpandBosses
                     material3.SetFloat("_EmissiveThresholdSensitivity", 0f);
                     righteyeSprite.sprite.renderer.material = material3;
 
-                    tk2dBaseSprite baseSpritecenter = rightEyeObject.GetOrAddComponent<tk2dBaseSprite>();
-                    baseSpritecenter.SortingOrder = 2;
-                    baseSpritecenter.HeightOffGround = 0.05f;
-                    baseSpritecenter.ShouldDoTilt = true;
-                    baseSpritecenter.IsPerpendicular = false;
-                    baseSpritecenter.sprite.usesOverrideMaterial = true;
-                    baseSpritecenter.renderer.material = material3;
-                    baseSpritecenter.collection = StaticCollections.AbominationBossCollection;
+                    tk2dBaseSprite baseSpriteright = rightEyeObject.GetOrAddComponent<tk2dBaseSprite>();
+                    baseSpriteright.SortingOrder = 2;
+                    baseSpriteright.HeightOffGround = 0.05f;
+                    baseSpriteright.ShouldDoTilt = true;
+                    baseSpriteright.IsPerpendicular = false;
+                    baseSpriteright.sprite.usesOverrideMaterial = true;
+                    baseSpriteright.renderer.material = material3;
+                    baseSpriteright.collection = StaticCollections.AbominationBossCollection;
 
                     righteyeAIAnimator.IdleAnimation = new DirectionalAnimation
                     {
