@@ -1934,20 +1934,20 @@ namespace ExpandBosses
 
             public class Teeth : Bullet
             {
-                public Teeth(float newSpeed, int t) : base("teeth_wave", false, false, false)
+                public Teeth(float newSpeed, int term) : base("teeth_wave", false, false, false)
                 {
-                    this.S = newSpeed;
-                    this.T = t;
+                    this.m_speed = newSpeed;
+                    this.m_term = term;
                 }
                 public override IEnumerator Top()
                 {
-                    base.ChangeSpeed(new Speed(this.S, SpeedType.Absolute), this.T);
+                    base.ChangeSpeed(new Speed(this.m_speed, SpeedType.Absolute), this.m_term);
                     this.Projectile.IgnoreTileCollisionsFor(90);
-                    yield return base.Wait(90 + this.T);
+                    yield return base.Wait(90 + this.m_term);
                     yield break;
                 }
-                private float S;
-                private int T;
+                private float m_speed;
+                private int m_term;
             }
         }
 
