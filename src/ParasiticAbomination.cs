@@ -1539,7 +1539,7 @@ namespace ExpandBosses
                     float startVal = 1f;
                     for (int i = 0; i < 360; i++)
                     {
-                        float offsetMagnitude = Mathf.SmoothStep(this.NegativePower, this.Power, Mathf.PingPong(startVal + (float)i / 90f * 3f, 1f));
+                        float offsetMagnitude = Mathf.SmoothStep(this.NegativePower, this.Power, Mathf.PingPong(startVal + i / 90f * 3f, 1f));
                         truePosition += BraveMathCollege.DegreesToVector(base.Direction, base.Speed / 90f);
                         base.Position = truePosition + (this.reverse ? BraveMathCollege.DegreesToVector(base.Direction + 90f, offsetMagnitude) : BraveMathCollege.DegreesToVector(base.Direction - 90f, offsetMagnitude));
                         yield return this.Wait(1);
@@ -1641,7 +1641,7 @@ namespace ExpandBosses
                     Vector2 truePosition = base.Position;
                     for (int i = 0; i < 720; i++)
                     {
-                        float offsetMagnitude = Mathf.SmoothStep(-0.75f, 0.75f, Mathf.PingPong(0.5f + ((float)(i) / 60f) * 3f, 1f));
+                        float offsetMagnitude = Mathf.SmoothStep(-0.75f, 0.75f, Mathf.PingPong(0.5f + (i / 60f) * 3f, 1f));
 
 
                         if (i > 60 + m_homingDelay && i < 100 + m_homingDelay && m_homes == true)
@@ -1686,7 +1686,7 @@ namespace ExpandBosses
                 {
                     for (int i = -2; i < 3; i++)
                     {
-                        HandBullet handBullet = this.FireVolleySpecial(28f, 37.5f * (float)i);
+                        HandBullet handBullet = this.FireVolleySpecial(28f, 37.5f * i);
                         handBullets.Add(handBullet);
                         yield return this.Wait(12);
                     }
@@ -2030,7 +2030,7 @@ namespace ExpandBosses
 
                         if (i < 120 + del)
                         {
-                            radius = Mathf.Lerp(0f, this.m_radius, Toolbox.SinLerpTValue(((float)i / 120f) + del));
+                            radius = Mathf.Lerp(0f, this.m_radius, Toolbox.SinLerpTValue((i / 120f) + del));
                         }
                         this.m_angle += this.m_spinSpeed / 60f;
                         base.Position = centerPosition + BraveMathCollege.DegreesToVector(this.m_angle, radius);
@@ -2136,7 +2136,7 @@ namespace ExpandBosses
                     {
                         for (int i = 0; i < 150; i++)
                         {
-                            float offsetMagnitude = Mathf.SmoothStep(-0.5f, 0.5f, Mathf.PingPong(0.5f + ((float)(i) / 60f) * 3f, 1f));
+                            float offsetMagnitude = Mathf.SmoothStep(-0.5f, 0.5f, Mathf.PingPong(0.5f + (i / 60f) * 3f, 1f));
 
                             if (i > 75 && i < 125)
                             {
