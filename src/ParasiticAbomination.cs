@@ -1214,10 +1214,10 @@ namespace ExpandBosses
                     }
                     GlobalMessageRadio.BroadcastMessage("RetractFleshSpikes");
 
-                    GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(ExpandedModule.AssetBundle.LoadAsset<GameObject>("MeatFleshParticles"), aiActor.sprite.WorldCenter, Quaternion.identity);
-                    gameObject.SetLayerRecursively(LayerMask.NameToLayer("Unoccluded"));
-                    gameObject.transform.localScale *= 0.5f;
-                    UnityEngine.Object.Destroy(gameObject, 4f);
+                    GameObject fleshParticles = UnityEngine.Object.Instantiate<GameObject>(ExpandedModule.AssetBundle.LoadAsset<GameObject>("MeatFleshParticles"), aiActor.sprite.WorldCenter, Quaternion.identity);
+                    fleshParticles.SetLayerRecursively(LayerMask.NameToLayer("Unoccluded"));
+                    fleshParticles.transform.localScale *= 0.5f;
+                    UnityEngine.Object.Destroy(fleshParticles, 4f);
                 };
 
 
