@@ -69,44 +69,44 @@ namespace ExpandBosses
                 // Seeds the low-discrepancy sequence. The seed is incremented for every shard
                 // across all clusters, so shard angles spread evenly between minAngle and maxAngle
                 // instead of clumping.
-                int num = UnityEngine.Random.Range(0, 10);
+                int seed = UnityEngine.Random.Range(0, 10);
                 for (int i = 0; i < shardClusters.Length; i++)
                 {
                     ShardCluster shardCluster = shardClusters[i];
                     // The integer Random.Range excludes its upper bound, so the +1 makes
                     // maxFromCluster itself a possible count.
-                    int num2 = UnityEngine.Random.Range(shardCluster.minFromCluster, shardCluster.maxFromCluster + 1);
-                    int num3 = UnityEngine.Random.Range(0, shardCluster.clusterObjects.Length);
-                    for (int j = 0; j < num2; j++)
+                    int shardCount = UnityEngine.Random.Range(shardCluster.minFromCluster, shardCluster.maxFromCluster + 1);
+                    int firstObjectIndex = UnityEngine.Random.Range(0, shardCluster.clusterObjects.Length);
+                    for (int j = 0; j < shardCount; j++)
                     {
 
-                        float t = BraveMathCollege.GetLowDiscrepancyRandom(num);
-                        num++;
-                        float d = Mathf.Lerp(minAngle, maxAngle, t);
+                        float t = BraveMathCollege.GetLowDiscrepancyRandom(seed);
+                        seed++;
+                        float angle = Mathf.Lerp(minAngle, maxAngle, t);
                         // Scales the normalised direction by a random magnitude, sets
-                        // verticalSpeed as the z component, then rotates the result by d degrees
+                        // verticalSpeed as the z component, then rotates it by angle degrees
                         // about the z axis.
-                        Vector3 vector = Quaternion.Euler(0f, 0f, d) * ((direction.normalized * UnityEngine.Random.Range(minMagnitude, maxMagnitude)).ToVector3ZUp(verticalSpeed));
+                        Vector3 force = Quaternion.Euler(0f, 0f, angle) * ((direction.normalized * UnityEngine.Random.Range(minMagnitude, maxMagnitude)).ToVector3ZUp(verticalSpeed));
                         // Starts at a random cluster object and cycles through the rest. With 3
                         // objects and a start of 2, the shards use objects 2, 0, 1, 2 and so on.
-                        int num4 = (num3 + j) % shardCluster.clusterObjects.Length;
-                        GameObject gameObject = SpawnManager.SpawnDebris(shardCluster.clusterObjects[num4].gameObject, startPoint, Quaternion.identity);
+                        int objectIndex = (firstObjectIndex + j) % shardCluster.clusterObjects.Length;
+                        GameObject debris = SpawnManager.SpawnDebris(shardCluster.clusterObjects[objectIndex].gameObject, startPoint, Quaternion.identity);
 
-                        if (gameObject)
+                        if (debris)
                         {
-                            tk2dSprite component = gameObject.GetComponent<tk2dSprite>();
-                            if (self.sprite && self.sprite.attachParent != null && component != null)
+                            tk2dSprite debrisSprite = debris.GetComponent<tk2dSprite>();
+                            if (self.sprite && self.sprite.attachParent != null && debrisSprite != null)
                             {
                                 // Debris takes the same attach parent and height off ground as
                                 // this behaviour's sprite.
-                                component.attachParent = self.sprite.attachParent;
-                                component.HeightOffGround = self.sprite.HeightOffGround;
+                                debrisSprite.attachParent = self.sprite.attachParent;
+                                debrisSprite.HeightOffGround = self.sprite.HeightOffGround;
                             }
-                            DebrisObject component2 = gameObject.GetComponent<DebrisObject>();
+                            DebrisObject debrisObject = debris.GetComponent<DebrisObject>();
                             // Applies the per-axis multiplier first, then the overall force
                             // multiplier, before launching the debris.
-                            vector = Vector3.Scale(vector, shardCluster.forceAxialMultiplier) * shardCluster.forceMultiplier;
-                            component2.Trigger(vector, 0f, shardCluster.rotationMultiplier);
+                            force = Vector3.Scale(force, shardCluster.forceAxialMultiplier) * shardCluster.forceMultiplier;
+                            debrisObject.Trigger(force, 0f, shardCluster.rotationMultiplier);
                         }
                     }
                 }
