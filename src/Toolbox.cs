@@ -174,19 +174,12 @@ namespace ExpandBosses
         /// </summary>
         public static Vector2 GetUnitOnCircle(float angleDegrees, float radius)
         {
-            float x = 0f;
-            float y = 0f;
-            float angleRadians = 0f;
-            Vector2 pos;
+            float angleRadians = angleDegrees * (float)Math.PI / 180f;
 
-            angleRadians = angleDegrees * (float)Math.PI / 180f;
+            float x = radius * Mathf.Cos(angleRadians);
+            float y = radius * Mathf.Sin(angleRadians);
 
-            x = radius * Mathf.Cos(angleRadians);
-            y = radius * Mathf.Sin(angleRadians);
-
-            pos = new Vector2(x, y);
-
-            return pos;
+            return new Vector2(x, y);
         }
     }
 }
