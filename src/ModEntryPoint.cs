@@ -131,9 +131,9 @@ namespace ExpandBosses
             ETGModConsole.Commands.AddGroup("exb", args =>
             {
             })
-            .AddUnit("crate", Crate)
-            .AddUnit("ca", CA)
-            .AddUnit("fleshfalfl", FleshFalfl);
+            .AddUnit("crate", BroadcastTheWorldBurns)
+            .AddUnit("ca", BroadcastSniperaa)
+            .AddUnit("fleshfalfl", BroadcastFleshFall);
 
             // Copies the two icon sprite definitions into the ammonomicon collection, where
             // entries can find them by name; this needs InitCollections to have run.
@@ -156,17 +156,17 @@ namespace ExpandBosses
         /// Broadcasts a fixed message through GlobalMessageRadio; the string array fits the console
         /// command signature and is ignored.
         /// </summary>
-        public static void Crate(string[] s)
+        public static void BroadcastTheWorldBurns(string[] s)
         {
             GlobalMessageRadio.BroadcastMessage("TheWorldBurns");
         }
 
-        public static void CA(string[] s)
+        public static void BroadcastSniperaa(string[] s)
         {
             GlobalMessageRadio.BroadcastMessage("Sniperaa");
         }
 
-        public static void FleshFalfl(string[] s)
+        public static void BroadcastFleshFall(string[] s)
         {
             GlobalMessageRadio.BroadcastMessage("FleshFall");
         }
