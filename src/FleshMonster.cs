@@ -227,7 +227,7 @@ namespace ExpandBosses
                 {
                     UnityEngine.Object.Destroy(behav.GetComponent<EncounterTrackable>());
                 }
-                behav.encounterTrackable = behav.gameObject.AddComponent<EncounterTrackable>() as EncounterTrackable;
+                behav.encounterTrackable = behav.gameObject.AddComponent<EncounterTrackable>();
                 behav.encounterTrackable.journalData = new();
                 EnemyBuilder.AddEnemyToDatabase(behav.gameObject, "exb:flesh_monster");
 
@@ -323,7 +323,7 @@ namespace ExpandBosses
                 }
                 if (aiActor.TargetRigidbody != null && !healthHaver.IsDead)
                 {
-                    this.Angle = Mathf.MoveTowardsAngle(this.Angle, (aiActor.TargetRigidbody.sprite.WorldBottomCenter - this.sprite.WorldCenter).ToAngle(), 122 * 1f);
+                    this.Angle = Mathf.MoveTowardsAngle(this.Angle, (aiActor.TargetRigidbody.sprite.WorldBottomCenter - this.sprite.WorldCenter).ToAngle(), 122f);
                     Vector2 target = Toolbox.GetUnitOnCircle(this.Angle, 1f) * this.aiActor.MovementSpeed * Mathf.Max(0.66f, Mathf.Min(Vector2.Distance(aiActor.TargetRigidbody.transform.PositionVector2(), this.sprite.WorldCenter), 2.5f));
                     aiActor.BehaviorVelocity = target;
                     this.specRigidbody.Reinitialize();
@@ -472,7 +472,7 @@ namespace ExpandBosses
 
                     private const float SinMagnitude = 1.125f;
 
-                    public WaveBullet(int Change = 90, float S = 6f) : base("gross") { this.SpeedChangeTime = Change; this.NewSpeed = S; }
+                    public WaveBullet(int speedChangeTime = 90, float newSpeed = 6f) : base("gross") { this.SpeedChangeTime = speedChangeTime; this.NewSpeed = newSpeed; }
 
                     public override System.Collections.IEnumerator Top()
                     {
@@ -483,7 +483,7 @@ namespace ExpandBosses
                         {
                             this.UpdateVelocity();
                             truePosition += this.Velocity / 60f;
-                            this.Position = truePosition + new Vector2(0f, Mathf.Sin(this.Tick / 60f / 1f * (3.1415927f)) * SinMagnitude);
+                            this.Position = truePosition + new Vector2(0f, Mathf.Sin(this.Tick / 60f / SinPeriod * Mathf.PI) * SinMagnitude);
                             yield return base.Wait(1);
                         }
                         this.Vanish(false);
