@@ -93,8 +93,7 @@ namespace ExpandBosses
                 });
                 component.aiActor.PreventBlackPhantom = false;
                 AIAnimator aiAnimator = component.aiAnimator;
-                AIAnimator aiAnimator2 = aiAnimator;
-                aiAnimator2.IdleAnimation = new DirectionalAnimation
+                aiAnimator.IdleAnimation = new DirectionalAnimation
                 {
                     Type = DirectionalAnimation.DirectionType.TwoWayHorizontal,
                     Flipped = new DirectionalAnimation.FlipType[2],
@@ -243,11 +242,11 @@ namespace ExpandBosses
                     }
                 }, notOopsies);
 
-                BehaviorSpeculator componentInChildren4 = prefab.GetComponent<BehaviorSpeculator>();
-                ObjectVisibilityManager componentInChildren5 = prefab.GetComponent<ObjectVisibilityManager>();
+                BehaviorSpeculator behaviorSpeculator = prefab.GetComponent<BehaviorSpeculator>();
+                ObjectVisibilityManager objectVisibilityManager = prefab.GetComponent<ObjectVisibilityManager>();
                 BehaviorSpeculator mollySpeculator = EnemyDatabase.GetOrLoadByGuid("43426a2e39584871b287ac31df04b544").behaviorSpeculator;
-                componentInChildren4.OtherBehaviors = mollySpeculator.OtherBehaviors;
-                componentInChildren4.TargetBehaviors = new List<TargetBehaviorBase>
+                behaviorSpeculator.OtherBehaviors = mollySpeculator.OtherBehaviors;
+                behaviorSpeculator.TargetBehaviors = new List<TargetBehaviorBase>
                 {
                     new TargetPlayerBehavior
                     {
@@ -259,13 +258,13 @@ namespace ExpandBosses
                         PauseTime = 0.25f
                     }
                 };
-                componentInChildren4.MovementBehaviors = new List<MovementBehaviorBase>();
+                behaviorSpeculator.MovementBehaviors = new List<MovementBehaviorBase>();
 
                 GameObject missileTransform = Toolbox.GenerateTransformPoint(component.gameObject, new Vector2(0.25f, 0.5f), "L");
                 GameObject sporeTransform = Toolbox.GenerateTransformPoint(component.gameObject, new Vector2(1.75f, 0.5f), "R");
                 #region Attack Behaviors
 
-                componentInChildren4.AttackBehaviorGroup.AttackBehaviors = new List<AttackBehaviorGroup.AttackGroupItem>
+                behaviorSpeculator.AttackBehaviorGroup.AttackBehaviors = new List<AttackBehaviorGroup.AttackGroupItem>
                 {
                     new AttackBehaviorGroup.AttackGroupItem
                     {
@@ -290,15 +289,15 @@ namespace ExpandBosses
                 };
                 #endregion
 
-                componentInChildren4.OtherBehaviors = new List<BehaviorBase>();
-                componentInChildren4.OverrideBehaviors = new List<OverrideBehaviorBase>();
-                componentInChildren4.InstantFirstTick = mollySpeculator.InstantFirstTick;
-                componentInChildren4.TickInterval = mollySpeculator.TickInterval;
-                componentInChildren4.PostAwakenDelay = mollySpeculator.PostAwakenDelay;
-                componentInChildren4.RemoveDelayOnReinforce = mollySpeculator.RemoveDelayOnReinforce;
-                componentInChildren4.OverrideStartingFacingDirection = mollySpeculator.OverrideStartingFacingDirection;
-                componentInChildren4.StartingFacingDirection = mollySpeculator.StartingFacingDirection;
-                componentInChildren4.SkipTimingDifferentiator = mollySpeculator.SkipTimingDifferentiator;
+                behaviorSpeculator.OtherBehaviors = new List<BehaviorBase>();
+                behaviorSpeculator.OverrideBehaviors = new List<OverrideBehaviorBase>();
+                behaviorSpeculator.InstantFirstTick = mollySpeculator.InstantFirstTick;
+                behaviorSpeculator.TickInterval = mollySpeculator.TickInterval;
+                behaviorSpeculator.PostAwakenDelay = mollySpeculator.PostAwakenDelay;
+                behaviorSpeculator.RemoveDelayOnReinforce = mollySpeculator.RemoveDelayOnReinforce;
+                behaviorSpeculator.OverrideStartingFacingDirection = mollySpeculator.OverrideStartingFacingDirection;
+                behaviorSpeculator.StartingFacingDirection = mollySpeculator.StartingFacingDirection;
+                behaviorSpeculator.SkipTimingDifferentiator = mollySpeculator.SkipTimingDifferentiator;
 
                 Gungeon.Game.Enemies.Add("exb:burnt_sniper_goon", component.aiActor);
                 ETGMod.Databases.Strings.Enemies.Set("#BURNTSNIPER_BOSSNAME_2", "Burnt Sniper");
@@ -341,8 +340,8 @@ namespace ExpandBosses
         {
             public override IEnumerator Top()
             {
-                GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>((PickupObjectDatabase.GetById(129) as Gun).muzzleFlashEffects.effects[0].effects[0].effect, base.RootTransform.position, UnityEngine.Quaternion.Euler(0f, 0f, (float)this.AimDirection));
-                UnityEngine.Object.Destroy(gameObject, 3f);
+                GameObject muzzleFlash = UnityEngine.Object.Instantiate<GameObject>((PickupObjectDatabase.GetById(129) as Gun).muzzleFlashEffects.effects[0].effects[0].effect, base.RootTransform.position, UnityEngine.Quaternion.Euler(0f, 0f, this.AimDirection));
+                UnityEngine.Object.Destroy(muzzleFlash, 3f);
 
                 Vector2 sporeMouth = Vector2.zero;
                 if (BulletBank.aiActor.spriteAnimator.currentClip.name.Contains("left"))
@@ -354,7 +353,7 @@ namespace ExpandBosses
                     sporeMouth = BulletBank.aiActor.transform.Find("R").transform.PositionVector2();
                 }
 
-                Fire(Brave.BulletScript.Offset.OverridePosition(sporeMouth), new Direction((float)UnityEngine.Random.Range(-10, 10)), new HomingBullet(6f, 22f));
+                Fire(Brave.BulletScript.Offset.OverridePosition(sporeMouth), new Direction(UnityEngine.Random.Range(-10, 10)), new HomingBullet(6f, 22f));
                 yield return Wait(20);
             }
 
@@ -404,8 +403,7 @@ namespace ExpandBosses
                     {
                         float aim = this.GetAimDirection(1f, 16f);
                         float delta = BraveMathCollege.ClampAngle180(aim - this.Direction);
-                        bool flag = Mathf.Abs(delta) > 240f;
-                        if (flag)
+                        if (Mathf.Abs(delta) > 240f)
                         {
                             yield break;
                         }
@@ -422,7 +420,7 @@ namespace ExpandBosses
                     }
                     for (int i = 0; i < 6; i++)
                     {
-                        base.Fire(new Direction((float)(i * 60), Brave.BulletScript.DirectionType.Absolute, -1f), new Speed(5f, Brave.BulletScript.SpeedType.Absolute), new Bullet("spore2"));
+                        base.Fire(new Direction(i * 60, Brave.BulletScript.DirectionType.Absolute, -1f), new Speed(5f, Brave.BulletScript.SpeedType.Absolute), new Bullet("spore2"));
                     }
                     this.PostWwiseEvent("Play_WPN_smallrocket_impact_01", null);
                 }
