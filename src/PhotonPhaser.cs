@@ -49,7 +49,7 @@ namespace ExpandBosses
             gun.shootAnimation = "photon_fire";
             gun.reloadAnimation = "photon_reload";
             // The gun with ID 36 is used only as the source of its second charge projectile.
-            var projectile22 = PickupObjectDatabase.GetById(36) as Gun;
+            var chargeSourceGun = PickupObjectDatabase.GetById(36) as Gun;
             gun.AddProjectileModuleFrom(PickupObjectDatabase.GetById(86) as Gun, true, false);
 
             gun.DefaultModule.ammoCost = 1;
@@ -68,7 +68,7 @@ namespace ExpandBosses
 
             // Copies that charge projectile so the edits below leave the source gun unchanged. The
             // copy is then kept as an inactive template.
-            Projectile projectile = UnityEngine.Object.Instantiate<Projectile>(projectile22.DefaultModule.chargeProjectiles[1].Projectile);
+            Projectile projectile = UnityEngine.Object.Instantiate<Projectile>(chargeSourceGun.DefaultModule.chargeProjectiles[1].Projectile);
             projectile.gameObject.SetActive(false);
             FakePrefab.MarkAsFakePrefab(projectile.gameObject);
             UnityEngine.Object.DontDestroyOnLoad(projectile);
@@ -97,19 +97,19 @@ namespace ExpandBosses
             public Projectile Projectile;
             public void Start()
             {
-                Projectile.specRigidbody.OnPreRigidbodyCollision += OPRC;
+                Projectile.specRigidbody.OnPreRigidbodyCollision += HandlePreRigidbodyCollision;
             }
             /// <summary>
             /// Runs before each collision the projectile has. GetOrAddComponent means each enemy
             /// keeps one PhotonCharge, and charges build up across separate shots.
             /// </summary>
-            public void OPRC(SpeculativeRigidbody myRigidbody, PixelCollider myPixelCollider, SpeculativeRigidbody otherRigidbody, PixelCollider otherPixelCollider)
+            public void HandlePreRigidbodyCollision(SpeculativeRigidbody myRigidbody, PixelCollider myPixelCollider, SpeculativeRigidbody otherRigidbody, PixelCollider otherPixelCollider)
             {
                 if (otherRigidbody && otherRigidbody.aiActor)
                 {
-                    var component = otherRigidbody.aiActor.gameObject.GetOrAddComponent<PhotonCharge>();
-                    component.enemy = otherRigidbody.aiActor;
-                    component.Charge();
+                    var charge = otherRigidbody.aiActor.gameObject.GetOrAddComponent<PhotonCharge>();
+                    charge.enemy = otherRigidbody.aiActor;
+                    charge.Charge();
                 }
             }
         }
@@ -166,12 +166,12 @@ namespace ExpandBosses
                 if (Light != null)
                 {
                     //Start lerp the values
-                    Light.LightRadius = Mathf.MoveTowards(Light.LightRadius, ((float)ChargeCount + 2.5f), 0.1f);
+                    Light.LightRadius = Mathf.MoveTowards(Light.LightRadius, ChargeCount + 2.5f, 0.1f);
                     // Each frame moves both values by at most 0.1, without scaling by deltaTime.
                     // The targets are a radius of 3.5, 4.5 or 5.5 and an intensity of 7, 14 or 21
                     // for one, two or three charges. Reaching 21 from zero therefore takes 210
                     // frames.
-                    Light.LightIntensity = Mathf.MoveTowards(Light.LightIntensity, ((float)ChargeCount * 7f), 0.1f);
+                    Light.LightIntensity = Mathf.MoveTowards(Light.LightIntensity, ChargeCount * 7f, 0.1f);
                 }
             }
 
@@ -197,12 +197,12 @@ namespace ExpandBosses
                     }
                 }
             }
-            public void ProcessEnemy(AIActor a, float b)
+            public void ProcessEnemy(AIActor nearbyEnemy, float distance)
             {
                 // Skips anything that is not a normal enemy, has no health, or is already gone.
-                if (a && a.IsNormalEnemy && a.healthHaver && !a.IsGone)
+                if (nearbyEnemy && nearbyEnemy.IsNormalEnemy && nearbyEnemy.healthHaver && !nearbyEnemy.IsGone)
                 {
-                    a.healthHaver.ApplyDamage(20f, Vector2.zero, "DESTROY", CoreDamageTypes.None, DamageCategory.Normal, false, (PixelCollider)null, false);
+                    nearbyEnemy.healthHaver.ApplyDamage(20f, Vector2.zero, "DESTROY", CoreDamageTypes.None, DamageCategory.Normal, false, (PixelCollider)null, false);
                 }
             }
         }
