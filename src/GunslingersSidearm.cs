@@ -67,13 +67,13 @@ namespace ExpandBosses
             projectile.pierceMinorBreakables = true;
             projectile.baseData.speed = 70f;
             projectile.baseData.force = 70f;
-            var proj = projectile.gameObject.AddComponent<StickyProjectileModifier>();
-            proj.StickToEnemies = true;
+            var stick = projectile.gameObject.AddComponent<StickyProjectileModifier>();
+            stick.StickToEnemies = true;
             // WeedWhackerProj receives the projectile and its sticky modifier directly rather than
             // looking them up.
-            var WWP = projectile.gameObject.AddComponent<WeedWhackerProj>();
-            WWP.self = projectile;
-            WWP.stickyProjectile = proj;
+            var stickyProjectileBehavior = projectile.gameObject.AddComponent<WeedWhackerProj>();
+            stickyProjectileBehavior.self = projectile;
+            stickyProjectileBehavior.stickyProjectile = stick;
             gun.gunClass = GunClass.PISTOL;
             gun.gunHandedness = GunHandedness.TwoHanded;
             gun.muzzleFlashEffects = (PickupObjectDatabase.GetById(12) as Gun).muzzleFlashEffects;
