@@ -43,40 +43,40 @@ namespace ExpandBosses.Code.Weapons
     {
         public AIActor enemy;
         public int Max = 6;
-        public int C = 0;
+        public int Count = 0;
 
         public void Setup()
         {
 
             // Subscribes only on the first stick, so a death fires exactly one burst however many
             // sticks landed.
-            if (C == 0)
+            if (Count == 0)
                 enemy.healthHaver.OnPreDeath += HealthHaver_OnPreDeath;
 
-            // C stops at Max, so a seventh stick still gives six shots.
-            if (C == Max)
+            // Count stops at Max, so a seventh stick still gives six shots.
+            if (Count == Max)
                 return;
             else
-                C++;
+                Count++;
         }
 
         private void HealthHaver_OnPreDeath(Vector2 obj)
         {
-            for (int i = 0; i < C; i++)
+            for (int i = 0; i < Count; i++)
             {
                 // The integer Range excludes 360, so each shot takes a whole-degree angle from 0
                 // to 359.
-                var DEGREES = UnityEngine.Random.Range(0, 360);
+                var angle = UnityEngine.Random.Range(0, 360);
 
-                UnityEngine.Object.Instantiate(WeedWhacker.cactusMuzzleflash, enemy.sprite.WorldCenter, Quaternion.Euler(0, 0, DEGREES));
-                var GO = SpawnManager.SpawnProjectile(WeedWhacker.weedWhackerProj.gameObject, enemy.sprite.WorldCenter, Quaternion.Euler(0, 0, DEGREES));
-                var module = GO.GetComponent<Projectile>();
-                if (module != null)
+                UnityEngine.Object.Instantiate(WeedWhacker.cactusMuzzleflash, enemy.sprite.WorldCenter, Quaternion.Euler(0, 0, angle));
+                var spawned = SpawnManager.SpawnProjectile(WeedWhacker.weedWhackerProj.gameObject, enemy.sprite.WorldCenter, Quaternion.Euler(0, 0, angle));
+                var projectile = spawned.GetComponent<Projectile>();
+                if (projectile != null)
                 {
-                    module.Owner = GameManager.Instance.BestActivePlayer;
-                    module.Shooter = GameManager.Instance.BestActivePlayer.specRigidbody;
+                    projectile.Owner = GameManager.Instance.BestActivePlayer;
+                    projectile.Shooter = GameManager.Instance.BestActivePlayer.specRigidbody;
                     // Keeps each new shot from colliding with the dying enemy it spawns from.
-                    module.specRigidbody.RegisterSpecificCollisionException(enemy.specRigidbody);
+                    projectile.specRigidbody.RegisterSpecificCollisionException(enemy.specRigidbody);
                 }
             }
         }
