@@ -31,10 +31,10 @@ namespace ExpandBosses
             {
                 // Collects every boss-category node in this flow. A flow without one gives an
                 // empty list and is left unchanged.
-                var roomNode = flow.AllNodes.Where(self => self.roomCategory == PrototypeDungeonRoom.RoomCategory.BOSS).ToList();
-                if (roomNode.Count() > 0)
+                var bossNodes = flow.AllNodes.Where(node => node.roomCategory == PrototypeDungeonRoom.RoomCategory.BOSS).ToList();
+                if (bossNodes.Count() > 0)
                 {
-                    foreach (var node in roomNode)
+                    foreach (var node in bossNodes)
                     {
                         // With an exact override, this node uses this room instead of picking one
                         // from its usual pool.
@@ -47,10 +47,10 @@ namespace ExpandBosses
             foreach (var flow in Base_Belly.GetComponent<Dungeon>().PatternSettings.flows)
             {
                 // Same pass as above, applied to the Base_Belly flows with the second room.
-                var roomNode = flow.AllNodes.Where(self => self.roomCategory == PrototypeDungeonRoom.RoomCategory.BOSS).ToList();
-                if (roomNode.Count() > 0)
+                var bossNodes = flow.AllNodes.Where(node => node.roomCategory == PrototypeDungeonRoom.RoomCategory.BOSS).ToList();
+                if (bossNodes.Count() > 0)
                 {
-                    foreach (var node in roomNode)
+                    foreach (var node in bossNodes)
                     {
                         node.overrideExactRoom = room_Parasite;
                     }
