@@ -285,23 +285,20 @@ namespace ExpandBosses.Code.Enemies.Behaviors
         public override BehaviorResult Update()
         {
             BehaviorResult behaviorResult = base.Update();
-            bool flag = behaviorResult != BehaviorResult.Continue;
             BehaviorResult result;
-            if (flag)
+            if (behaviorResult != BehaviorResult.Continue)
             {
                 result = behaviorResult;
             }
             else
             {
-                bool flag2 = !this.IsReady();
-                if (flag2)
+                if (!this.IsReady())
                 {
                     result = BehaviorResult.Continue;
                 }
                 else
                 {
-                    bool flag3 = this.RequiresTarget && this.m_behaviorSpeculator.TargetRigidbody == null;
-                    if (flag3)
+                    if (this.RequiresTarget && this.m_behaviorSpeculator.TargetRigidbody == null)
                     {
                         result = BehaviorResult.Continue;
                     }
@@ -310,8 +307,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                         bool useVfx = this.UseVfx;
                         if (useVfx)
                         {
-                            bool flag4 = !string.IsNullOrEmpty(this.Vfx);
-                            if (flag4)
+                            if (!string.IsNullOrEmpty(this.Vfx))
                             {
                                 this.m_aiAnimator.PlayVfx(this.Vfx, null, null, null);
                             }
@@ -322,8 +318,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                             this.m_gameObject.SetActive(true);
                             this.m_beganInactive = true;
                         }
-                        bool flag5 = this.m_behaviorSpeculator.TargetRigidbody;
-                        if (flag5)
+                        if (this.m_behaviorSpeculator.TargetRigidbody)
                         {
                             this.m_cachedTargetCenter = this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox);
                         }
@@ -333,18 +328,15 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                             this.SetGoopClearing(true);
                         }
                         this.state = ShootBehavior.State.Idle;
-                        bool isNullOrEmpty = string.IsNullOrEmpty(this.ChargeAnimation);
-                        if (isNullOrEmpty)
+                        if (string.IsNullOrEmpty(this.ChargeAnimation))
                         {
-                            bool isNullOrEmpty2 = string.IsNullOrEmpty(this.TellAnimation);
-                            if (isNullOrEmpty2)
+                            if (string.IsNullOrEmpty(this.TellAnimation))
                             {
                                 this.Fire();
                             }
                             else
                             {
-                                bool flag6 = !string.IsNullOrEmpty(this.TellAnimation);
-                                if (flag6)
+                                if (!string.IsNullOrEmpty(this.TellAnimation))
                                 {
                                     this.m_aiAnimator.PlayUntilCancelled(this.TellAnimation, true, null, -1f, false);
                                 }
@@ -353,8 +345,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                                     this.m_aiAnimator.PlayUntilFinished(this.TellAnimation, true, null, -1f, false);
                                 }
                                 this.state = ShootBehavior.State.WaitingForTell;
-                                bool flag7 = this.HideGun && this.m_aiShooter;
-                                if (flag7)
+                                if (this.HideGun && this.m_aiShooter)
                                 {
                                     this.m_aiShooter.ToggleGunAndHandRenderers(false, "ShootBulletScript");
                                 }
@@ -365,8 +356,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                             this.m_aiAnimator.PlayUntilFinished(this.ChargeAnimation, true, null, -1f, false);
                             this.state = ShootBehavior.State.WaitingForCharge;
                         }
-                        bool flag8 = this.MoveSpeedModifier != 1f;
-                        if (flag8)
+                        if (this.MoveSpeedModifier != 1f)
                         {
                             this.m_cachedMovementSpeed = this.m_aiActor.MovementSpeed;
                             this.m_aiActor.MovementSpeed *= this.MoveSpeedModifier;
@@ -380,8 +370,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                         bool preventTargetSwitching = this.PreventTargetSwitching;
                         if (preventTargetSwitching)
                         {
-                            bool flag9 = this.m_aiActor;
-                            if (flag9)
+                            if (this.m_aiActor)
                             {
                                 this.m_aiActor.SuppressTargetSwitch = true;
                             }
@@ -390,23 +379,19 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                         bool overrideBaseAnims = this.OverrideBaseAnims;
                         if (overrideBaseAnims)
                         {
-                            bool flag10 = this.m_aiAnimator;
-                            if (flag10)
+                            if (this.m_aiAnimator)
                             {
-                                bool flag11 = !string.IsNullOrEmpty(this.OverrideIdleAnim);
-                                if (flag11)
+                                if (!string.IsNullOrEmpty(this.OverrideIdleAnim))
                                 {
                                     this.m_aiAnimator.OverrideIdleAnimation = this.OverrideIdleAnim;
                                 }
-                                bool flag12 = !string.IsNullOrEmpty(this.OverrideMoveAnim);
-                                if (flag12)
+                                if (!string.IsNullOrEmpty(this.OverrideMoveAnim))
                                 {
                                     this.m_aiAnimator.OverrideMoveAnimation = this.OverrideMoveAnim;
                                 }
                             }
                         }
-                        bool flag13 = this.StopDuring == ShootBehavior.StopType.None || this.StopDuring == ShootBehavior.StopType.TellOnly;
-                        if (flag13)
+                        if (this.StopDuring == ShootBehavior.StopType.None || this.StopDuring == ShootBehavior.StopType.TellOnly)
                         {
                             result = BehaviorResult.RunContinuous;
                         }
@@ -423,20 +408,16 @@ namespace ExpandBosses.Code.Enemies.Behaviors
         public override ContinuousBehaviorResult ContinuousUpdate()
         {
             base.ContinuousUpdate();
-            bool flag = this.m_behaviorSpeculator.TargetRigidbody;
-            if (flag)
+            if (this.m_behaviorSpeculator.TargetRigidbody)
             {
                 this.m_cachedTargetCenter = this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox);
             }
-            bool flag2 = this.state == ShootBehavior.State.WaitingForCharge;
             ContinuousBehaviorResult result;
-            if (flag2)
+            if (this.state == ShootBehavior.State.WaitingForCharge)
             {
-                bool flag3 = (this.ChargeTime > 0f && this.m_chargeTimer <= 0f) || (this.ChargeTime <= 0f && !this.m_aiAnimator.IsPlaying(this.ChargeAnimation));
-                if (flag3)
+                if ((this.ChargeTime > 0f && this.m_chargeTimer <= 0f) || (this.ChargeTime <= 0f && !this.m_aiAnimator.IsPlaying(this.ChargeAnimation)))
                 {
-                    bool flag4 = !string.IsNullOrEmpty(this.TellAnimation);
-                    if (flag4)
+                    if (!string.IsNullOrEmpty(this.TellAnimation))
                     {
                         this.m_aiAnimator.PlayUntilFinished(this.TellAnimation, true, null, -1f, false);
                         this.state = ShootBehavior.State.WaitingForTell;
@@ -450,16 +431,13 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             }
             else
             {
-                bool flag5 = this.state == ShootBehavior.State.WaitingForTell;
-                if (flag5)
+                if (this.state == ShootBehavior.State.WaitingForTell)
                 {
-                    bool flag6 = this.LockFacingDirection && this.ContinueAimingDuringTell && !this.m_isAimLocked && this.m_behaviorSpeculator.TargetRigidbody;
-                    if (flag6)
+                    if (this.LockFacingDirection && this.ContinueAimingDuringTell && !this.m_isAimLocked && this.m_behaviorSpeculator.TargetRigidbody)
                     {
                         this.m_aiAnimator.FacingDirection = (this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox) - this.m_specRigidbody.GetUnitCenter(ColliderType.HitBox)).ToAngle();
                     }
-                    bool flag7 = !this.m_aiAnimator.IsPlaying(this.TellAnimation);
-                    if (flag7)
+                    if (!this.m_aiAnimator.IsPlaying(this.TellAnimation))
                     {
                         this.Fire();
                     }
@@ -467,28 +445,24 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 }
                 else
                 {
-                    bool flag8 = this.state == ShootBehavior.State.Firing;
-                    if (flag8)
+                    if (this.state == ShootBehavior.State.Firing)
                     {
                         bool isBulletScriptEnded = this.IsBulletScriptEnded;
                         if (isBulletScriptEnded)
                         {
-                            bool flag9 = !string.IsNullOrEmpty(this.TellAnimation) && this.m_aiAnimator.IsPlaying(this.TellAnimation);
                             tk2dSpriteAnimationClip.WrapMode wrapMode;
-                            if (flag9 && this.m_aiAnimator.GetWrapType(this.TellAnimation, out wrapMode) && wrapMode == tk2dSpriteAnimationClip.WrapMode.Once)
+                            if (!string.IsNullOrEmpty(this.TellAnimation) && this.m_aiAnimator.IsPlaying(this.TellAnimation) && this.m_aiAnimator.GetWrapType(this.TellAnimation, out wrapMode) && wrapMode == tk2dSpriteAnimationClip.WrapMode.Once)
                             {
                                 result = ContinuousBehaviorResult.Continue;
                                 return result;
                             }
-                            bool flag10 = !string.IsNullOrEmpty(this.FireAnimation) && this.m_aiAnimator.IsPlaying(this.FireAnimation) && this.m_aiAnimator.GetWrapType(this.FireAnimation, out wrapMode) && wrapMode == tk2dSpriteAnimationClip.WrapMode.Once;
-                            if (flag10)
+                            if (!string.IsNullOrEmpty(this.FireAnimation) && this.m_aiAnimator.IsPlaying(this.FireAnimation) && this.m_aiAnimator.GetWrapType(this.FireAnimation, out wrapMode) && wrapMode == tk2dSpriteAnimationClip.WrapMode.Once)
                             {
                                 result = ContinuousBehaviorResult.Continue;
                             }
                             else
                             {
-                                bool flag11 = !string.IsNullOrEmpty(this.PostFireAnimation);
-                                if (flag11)
+                                if (!string.IsNullOrEmpty(this.PostFireAnimation))
                                 {
                                     this.state = ShootBehavior.State.WaitingForPostAnim;
                                     this.m_aiAnimator.PlayUntilFinished(this.PostFireAnimation, false, null, -1f, false);
@@ -507,11 +481,9 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                     }
                     else
                     {
-                        bool flag12 = this.state == ShootBehavior.State.WaitingForPostAnim;
-                        if (flag12)
+                        if (this.state == ShootBehavior.State.WaitingForPostAnim)
                         {
-                            bool flag13 = !this.m_aiAnimator.IsPlaying(this.PostFireAnimation);
-                            if (flag13)
+                            if (!this.m_aiAnimator.IsPlaying(this.PostFireAnimation))
                             {
                                 result = ContinuousBehaviorResult.Finished;
                             }
@@ -539,52 +511,43 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             {
                 this.SetGoopClearing(false);
             }
-            bool flag = this.HideGun && this.m_aiShooter;
-            if (flag)
+            if (this.HideGun && this.m_aiShooter)
             {
                 this.m_aiShooter.ToggleGunAndHandRenderers(true, "ShootBulletScript");
             }
-            bool flag2 = !string.IsNullOrEmpty(this.ChargeAnimation);
-            if (flag2)
+            if (!string.IsNullOrEmpty(this.ChargeAnimation))
             {
                 this.m_aiAnimator.EndAnimationIf(this.ChargeAnimation);
             }
-            bool flag3 = !string.IsNullOrEmpty(this.TellAnimation);
-            if (flag3)
+            if (!string.IsNullOrEmpty(this.TellAnimation))
             {
                 this.m_aiAnimator.EndAnimationIf(this.TellAnimation);
             }
-            bool flag4 = !string.IsNullOrEmpty(this.FireAnimation);
-            if (flag4)
+            if (!string.IsNullOrEmpty(this.FireAnimation))
             {
                 this.m_aiAnimator.EndAnimationIf(this.FireAnimation);
             }
             bool useVfx = this.UseVfx;
             if (useVfx)
             {
-                bool flag5 = !string.IsNullOrEmpty(this.Vfx);
-                if (flag5)
+                if (!string.IsNullOrEmpty(this.Vfx))
                 {
                     this.m_aiAnimator.StopVfx(this.Vfx);
                 }
-                bool flag6 = !string.IsNullOrEmpty(this.ChargeVfx);
-                if (flag6)
+                if (!string.IsNullOrEmpty(this.ChargeVfx))
                 {
                     this.m_aiAnimator.StopVfx(this.ChargeVfx);
                 }
-                bool flag7 = !string.IsNullOrEmpty(this.TellVfx);
-                if (flag7)
+                if (!string.IsNullOrEmpty(this.TellVfx))
                 {
                     this.m_aiAnimator.StopVfx(this.TellVfx);
                 }
-                bool flag8 = !string.IsNullOrEmpty(this.FireVfx);
-                if (flag8)
+                if (!string.IsNullOrEmpty(this.FireVfx))
                 {
                     this.m_aiAnimator.StopVfx(this.FireVfx);
                 }
             }
-            bool flag9 = this.EnabledDuringAttack != null;
-            if (flag9)
+            if (this.EnabledDuringAttack != null)
             {
                 for (int i = 0; i < this.EnabledDuringAttack.Length; i++)
                 {
@@ -597,18 +560,15 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 this.m_gameObject.SetActive(false);
                 this.m_beganInactive = false;
             }
-            bool flag10 = this.MoveSpeedModifier != 1f;
-            if (flag10)
+            if (this.MoveSpeedModifier != 1f)
             {
                 this.m_aiActor.MovementSpeed = this.m_cachedMovementSpeed;
             }
-            bool stopDuring = this.StopDuring == ShootBehavior.StopType.TellOnly;
-            if (stopDuring)
+            if (this.StopDuring == ShootBehavior.StopType.TellOnly)
             {
                 this.m_behaviorSpeculator.PreventMovement = false;
             }
-            bool flag11 = this.m_aiActor && this.StopDuring != ShootBehavior.StopType.None && this.ImmobileDuringStop;
-            if (flag11)
+            if (this.m_aiActor && this.StopDuring != ShootBehavior.StopType.None && this.ImmobileDuringStop)
             {
                 this.m_aiActor.knockbackDoer.SetImmobile(false, "ShootBulletScript");
             }
@@ -620,8 +580,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             bool preventTargetSwitching = this.PreventTargetSwitching;
             if (preventTargetSwitching)
             {
-                bool flag12 = this.m_aiActor;
-                if (flag12)
+                if (this.m_aiActor)
                 {
                     this.m_aiActor.SuppressTargetSwitch = false;
                 }
@@ -629,16 +588,13 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             bool overrideBaseAnims = this.OverrideBaseAnims;
             if (overrideBaseAnims)
             {
-                bool flag13 = this.m_aiAnimator;
-                if (flag13)
+                if (this.m_aiAnimator)
                 {
-                    bool flag14 = !string.IsNullOrEmpty(this.OverrideIdleAnim);
-                    if (flag14)
+                    if (!string.IsNullOrEmpty(this.OverrideIdleAnim))
                     {
                         this.m_aiAnimator.OverrideIdleAnimation = null;
                     }
-                    bool flag15 = !string.IsNullOrEmpty(this.OverrideMoveAnim);
-                    if (flag15)
+                    if (!string.IsNullOrEmpty(this.OverrideMoveAnim))
                     {
                         this.m_aiAnimator.OverrideMoveAnimation = null;
                     }
@@ -663,13 +619,11 @@ namespace ExpandBosses.Code.Enemies.Behaviors
 
         private void Fire()
         {
-            bool flag = this.LockFacingDirection && this.ReaimOnFire && this.m_behaviorSpeculator.TargetRigidbody;
-            if (flag)
+            if (this.LockFacingDirection && this.ReaimOnFire && this.m_behaviorSpeculator.TargetRigidbody)
             {
                 this.m_aiAnimator.FacingDirection = (this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox) - this.m_specRigidbody.GetUnitCenter(ColliderType.HitBox)).ToAngle();
             }
-            bool flag2 = !string.IsNullOrEmpty(this.FireAnimation);
-            if (flag2)
+            if (!string.IsNullOrEmpty(this.FireAnimation))
             {
                 this.m_aiAnimator.EndAnimation();
                 this.m_aiAnimator.PlayUntilFinished(this.FireAnimation, false, null, -1f, false);
@@ -695,42 +649,36 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             bool useVfx = this.UseVfx;
             if (useVfx)
             {
-                bool flag3 = !string.IsNullOrEmpty(this.FireVfx);
-                if (flag3)
+                if (!string.IsNullOrEmpty(this.FireVfx))
                 {
                     this.m_aiAnimator.PlayVfx(this.FireVfx, null, null, null);
                 }
             }
             this.SpawnProjectiles();
-            bool flag4 = this.EnabledDuringAttack != null;
-            if (flag4)
+            if (this.EnabledDuringAttack != null)
             {
                 for (int i = 0; i < this.EnabledDuringAttack.Length; i++)
                 {
                     this.EnabledDuringAttack[i].SetActive(true);
                 }
             }
-            bool flag5 = this.StopDuring == ShootBehavior.StopType.TellOnly;
-            if (flag5)
+            if (this.StopDuring == ShootBehavior.StopType.TellOnly)
             {
                 this.m_behaviorSpeculator.PreventMovement = false;
-                bool flag6 = this.m_aiActor && this.ImmobileDuringStop;
-                if (flag6)
+                if (this.m_aiActor && this.ImmobileDuringStop)
                 {
                     this.m_aiActor.knockbackDoer.SetImmobile(false, "ShootBulletScript");
                 }
             }
             else
             {
-                bool flag7 = this.StopDuring != ShootBehavior.StopType.None;
-                if (flag7)
+                if (this.StopDuring != ShootBehavior.StopType.None)
                 {
                     this.StopMoving();
                 }
             }
             this.state = ShootBehavior.State.Firing;
-            bool flag8 = this.HideGun && this.m_aiShooter;
-            if (flag8)
+            if (this.HideGun && this.m_aiShooter)
             {
                 this.m_aiShooter.ToggleGunAndHandRenderers(false, "ShootBulletScript");
             }
@@ -738,8 +686,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
 
         private void CeaseFire()
         {
-            bool flag = this.IsBulletScript && this.m_bulletSource && !this.m_bulletSource.IsEnded;
-            if (flag)
+            if (this.IsBulletScript && this.m_bulletSource && !this.m_bulletSource.IsEnded)
             {
                 this.m_bulletSource.ForceStop();
             }
@@ -747,12 +694,10 @@ namespace ExpandBosses.Code.Enemies.Behaviors
 
         private void StopMoving()
         {
-            bool flag = !this.m_aiActor;
-            if (!flag)
+            if (this.m_aiActor)
             {
                 this.m_aiActor.ClearPath();
-                bool flag2 = this.StopDuring == ShootBehavior.StopType.TellOnly;
-                if (flag2)
+                if (this.StopDuring == ShootBehavior.StopType.TellOnly)
                 {
                     this.m_behaviorSpeculator.PreventMovement = true;
                 }
@@ -766,9 +711,8 @@ namespace ExpandBosses.Code.Enemies.Behaviors
 
         public override Vector2 GetOrigin(ShootBehavior.TargetAreaOrigin origin)
         {
-            bool flag = origin == ShootBehavior.TargetAreaOrigin.ShootPoint;
             Vector2 result;
-            if (flag)
+            if (origin == ShootBehavior.TargetAreaOrigin.ShootPoint)
             {
                 result = this.ShootPoint.transform.position.XY();
             }
@@ -784,8 +728,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             bool isBulletScript = this.IsBulletScript;
             if (isBulletScript)
             {
-                bool flag = !this.m_bulletSource;
-                if (flag)
+                if (!this.m_bulletSource)
                 {
                     this.m_bulletSource = this.ShootPoint.GetOrAddComponent<BulletScriptSource>();
                 }
@@ -801,8 +744,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                     AIBulletBank.Entry bullet = this.m_bulletBank.GetBullet(this.BulletName);
                     GameObject bulletObject = bullet.BulletObject;
                     Vector2 vector = this.m_cachedTargetCenter;
-                    bool flag2 = this.m_behaviorSpeculator.TargetRigidbody;
-                    if (flag2)
+                    if (this.m_behaviorSpeculator.TargetRigidbody)
                     {
                         vector = this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox);
                     }
@@ -814,8 +756,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                     }
                     else
                     {
-                        bool flag3 = this.LeadAmount > 0f;
-                        if (flag3)
+                        if (this.LeadAmount > 0f)
                         {
                             Vector2 origin = this.ShootPoint.transform.position;
                             float? projSpeed = (!bullet.OverrideProjectile) ? null : new float?(bullet.ProjectileData.speed);
@@ -827,14 +768,12 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                         num = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
                     }
                     GameObject bullet2 = this.m_bulletBank.CreateProjectileFromBank(this.ShootPoint.transform.position, num, this.BulletName, null, false, true, false);
-                    bool flag4 = this.m_bulletBank.OnProjectileCreatedWithSource != null;
-                    if (flag4)
+                    if (this.m_bulletBank.OnProjectileCreatedWithSource != null)
                     {
                         this.m_bulletBank.OnProjectileCreatedWithSource(this.ShootPoint.transform.name, bullet2.GetComponent<Projectile>());
                     }
                     ArcProjectile component2 = bullet2.GetComponent<ArcProjectile>();
-                    bool flag5 = component2;
-                    if (flag5)
+                    if (component2)
                     {
                         component2.AdjustSpeedToHit(vector);
                     }
@@ -844,8 +783,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
 
         private void SetGoopClearing(bool value)
         {
-            bool flag = !this.ClearGoop || !this.m_aiActor || !this.m_aiActor.specRigidbody;
-            if (!flag)
+            if (this.ClearGoop && this.m_aiActor && this.m_aiActor.specRigidbody)
             {
                 if (value)
                 {
@@ -853,8 +791,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 }
                 else
                 {
-                    bool flag2 = this.m_goopExceptionId != -1;
-                    if (flag2)
+                    if (this.m_goopExceptionId != -1)
                     {
                         DeadlyDeadlyGoopManager.DeregisterUngoopableCircle(this.m_goopExceptionId);
                         this.m_goopExceptionId = -1;
@@ -871,9 +808,8 @@ namespace ExpandBosses.Code.Enemies.Behaviors
         {
             get
             {
-                bool flag = this.IsBulletScript;
                 bool result;
-                if (flag)
+                if (this.IsBulletScript)
                 {
                     result = this.m_bulletSource.IsEnded;
                 }
@@ -894,14 +830,12 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                     bool useVfx = this.UseVfx;
                     if (useVfx)
                     {
-                        bool flag = !string.IsNullOrEmpty(this.TellVfx);
-                        if (flag)
+                        if (!string.IsNullOrEmpty(this.TellVfx))
                         {
                             this.m_aiAnimator.PlayVfx(this.TellVfx, null, null, null);
                         }
                     }
-                    bool flag2 = this.StopDuring == ShootBehavior.StopType.Tell || this.StopDuring == ShootBehavior.StopType.TellOnly;
-                    if (flag2)
+                    if (this.StopDuring == ShootBehavior.StopType.Tell || this.StopDuring == ShootBehavior.StopType.TellOnly)
                     {
                         this.StopMoving();
                     }
@@ -913,14 +847,12 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 bool useVfx2 = this.UseVfx;
                 if (useVfx2)
                 {
-                    bool flag3 = !string.IsNullOrEmpty(this.ChargeVfx);
-                    if (flag3)
+                    if (!string.IsNullOrEmpty(this.ChargeVfx))
                     {
                         this.m_aiAnimator.PlayVfx(this.ChargeVfx, null, null, null);
                     }
                 }
-                bool flag4 = this.StopDuring == ShootBehavior.StopType.Charge;
-                if (flag4)
+                if (this.StopDuring == ShootBehavior.StopType.Charge)
                 {
                     this.StopMoving();
                 }
@@ -939,8 +871,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                         bool useVfx = this.UseVfx;
                         if (useVfx)
                         {
-                            bool flag = !string.IsNullOrEmpty(this.FireVfx);
-                            if (flag)
+                            if (!string.IsNullOrEmpty(this.FireVfx))
                             {
                                 this.m_aiAnimator.StopVfx(this.FireVfx);
                             }
@@ -952,8 +883,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                     bool useVfx2 = this.UseVfx;
                     if (useVfx2)
                     {
-                        bool flag2 = !string.IsNullOrEmpty(this.TellVfx);
-                        if (flag2)
+                        if (!string.IsNullOrEmpty(this.TellVfx))
                         {
                             this.m_aiAnimator.StopVfx(this.TellVfx);
                         }
@@ -961,18 +891,15 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                     bool overrideBaseAnims = this.OverrideBaseAnims;
                     if (overrideBaseAnims)
                     {
-                        bool flag3 = !string.IsNullOrEmpty(this.OverrideIdleAnim);
-                        if (flag3)
+                        if (!string.IsNullOrEmpty(this.OverrideIdleAnim))
                         {
                             this.m_aiAnimator.OverrideIdleAnimation = this.OverrideIdleAnim;
                         }
-                        bool flag4 = !string.IsNullOrEmpty(this.OverrideMoveAnim);
-                        if (flag4)
+                        if (!string.IsNullOrEmpty(this.OverrideMoveAnim))
                         {
                             this.m_aiAnimator.OverrideMoveAnimation = this.OverrideMoveAnim;
                         }
-                        bool flag5 = !string.IsNullOrEmpty(this.TellAnimation);
-                        if (flag5)
+                        if (!string.IsNullOrEmpty(this.TellAnimation))
                         {
                             this.m_aiAnimator.EndAnimationIf(this.TellAnimation);
                         }
@@ -984,8 +911,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 bool useVfx3 = this.UseVfx;
                 if (useVfx3)
                 {
-                    bool flag6 = !string.IsNullOrEmpty(this.ChargeVfx);
-                    if (flag6)
+                    if (!string.IsNullOrEmpty(this.ChargeVfx))
                     {
                         this.m_aiAnimator.StopVfx(this.ChargeVfx);
                     }
@@ -996,18 +922,16 @@ namespace ExpandBosses.Code.Enemies.Behaviors
         private void AnimEventTriggered(tk2dSpriteAnimator sprite, tk2dSpriteAnimationClip clip, int frameNum)
         {
             tk2dSpriteAnimationFrame frame = clip.GetFrame(frameNum);
-            bool flag = this.state == ShootBehavior.State.WaitingForTell;
+            bool canFire = this.state == ShootBehavior.State.WaitingForTell;
             if (this.MultipleFireEvents)
             {
-                flag |= (this.state == ShootBehavior.State.Firing);
+                canFire |= (this.state == ShootBehavior.State.Firing);
             }
-            bool flag2 = flag && frame.eventInfo == "fire";
-            if (flag2)
+            if (canFire && frame.eventInfo == "fire")
             {
                 this.Fire();
             }
-            bool flag3 = this.LockFacingDirection && this.ContinueAimingDuringTell && frame.eventInfo == "stopAiming";
-            if (flag3)
+            if (this.LockFacingDirection && this.ContinueAimingDuringTell && frame.eventInfo == "stopAiming")
             {
                 this.m_isAimLocked = true;
             }
