@@ -743,16 +743,16 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 {
                     AIBulletBank.Entry bullet = this.m_bulletBank.GetBullet(this.BulletName);
                     GameObject bulletObject = bullet.BulletObject;
-                    Vector2 vector = this.m_cachedTargetCenter;
+                    Vector2 targetCenter = this.m_cachedTargetCenter;
                     if (this.m_behaviorSpeculator.TargetRigidbody)
                     {
-                        vector = this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox);
+                        targetCenter = this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox);
                     }
-                    float num;
+                    float fireAngle;
                     bool shouldOverrideFireDirection = this.ShouldOverrideFireDirection;
                     if (shouldOverrideFireDirection)
                     {
-                        num = this.OverrideFireDirection;
+                        fireAngle = this.OverrideFireDirection;
                     }
                     else
                     {
@@ -760,22 +760,22 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                         {
                             Vector2 origin = this.ShootPoint.transform.position;
                             float? projSpeed = (!bullet.OverrideProjectile) ? null : new float?(bullet.ProjectileData.speed);
-                            Projectile component = bulletObject.GetComponent<Projectile>();
-                            Vector2 predictedTargetPosition = component.GetPredictedTargetPosition(vector, this.m_behaviorSpeculator.TargetVelocity, new Vector2?(origin), projSpeed);
-                            vector = Vector2.Lerp(vector, predictedTargetPosition, this.LeadAmount);
+                            Projectile projectile = bulletObject.GetComponent<Projectile>();
+                            Vector2 predictedTargetPosition = projectile.GetPredictedTargetPosition(targetCenter, this.m_behaviorSpeculator.TargetVelocity, new Vector2?(origin), projSpeed);
+                            targetCenter = Vector2.Lerp(targetCenter, predictedTargetPosition, this.LeadAmount);
                         }
-                        Vector2 vector2 = vector - (Vector2)this.ShootPoint.transform.position;
-                        num = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
+                        Vector2 toTarget = targetCenter - (Vector2)this.ShootPoint.transform.position;
+                        fireAngle = Mathf.Atan2(toTarget.y, toTarget.x) * 57.29578f;
                     }
-                    GameObject bullet2 = this.m_bulletBank.CreateProjectileFromBank(this.ShootPoint.transform.position, num, this.BulletName, null, false, true, false);
+                    GameObject projectileObject = this.m_bulletBank.CreateProjectileFromBank(this.ShootPoint.transform.position, fireAngle, this.BulletName, null, false, true, false);
                     if (this.m_bulletBank.OnProjectileCreatedWithSource != null)
                     {
-                        this.m_bulletBank.OnProjectileCreatedWithSource(this.ShootPoint.transform.name, bullet2.GetComponent<Projectile>());
+                        this.m_bulletBank.OnProjectileCreatedWithSource(this.ShootPoint.transform.name, projectileObject.GetComponent<Projectile>());
                     }
-                    ArcProjectile component2 = bullet2.GetComponent<ArcProjectile>();
-                    if (component2)
+                    ArcProjectile arcProjectile = projectileObject.GetComponent<ArcProjectile>();
+                    if (arcProjectile)
                     {
-                        component2.AdjustSpeedToHit(vector);
+                        arcProjectile.AdjustSpeedToHit(targetCenter);
                     }
                 }
             }
