@@ -34,14 +34,14 @@ namespace ExpandBosses.Code.Objects
 
             // Loads an existing enemy by its identifier and takes the falling-boulder prefab from
             // its DraGunController, only to borrow a landing marker sprite.
-            var Save = EnemyDatabase.GetOrLoadByGuid("05b8afe0b6cc4fffa9dc6036fa24c8ec").GetComponent<DraGunController>().skyBoulder;// 05b8afe0b6cc4fffa9dc6036fa24c8ec
+            var skyBoulder = EnemyDatabase.GetOrLoadByGuid("05b8afe0b6cc4fffa9dc6036fa24c8ec").GetComponent<DraGunController>().skyBoulder;// 05b8afe0b6cc4fffa9dc6036fa24c8ec
             // Scans every component under that prefab. The last SkyRocket found supplies
             // WarningImpactVFX, and if none is found the field stays null.
-            foreach (var x in Save.GetComponentsInChildren(typeof(Component) as Type))
+            foreach (var component in skyBoulder.GetComponentsInChildren(typeof(Component)))
             {
-                var y = x as SkyRocket;
-                if (y != null)
-                    WarningImpactVFX = y.LandingTargetSprite;
+                var skyRocket = component as SkyRocket;
+                if (skyRocket != null)
+                    WarningImpactVFX = skyRocket.LandingTargetSprite;
             }
 
             InitFleshSpike();
@@ -411,7 +411,7 @@ namespace ExpandBosses.Code.Objects
                 }, OnCall);
             }
 
-            public void OnCall(GameObject OBJECT, string t)
+            public void OnCall(GameObject self, string message)
             {
                 // Invoke finds Delay by name, so renaming Delay breaks the retraction. Each spike
                 // draws its own wait between 4 and 6.1 seconds, so the spikes withdraw at
