@@ -57,8 +57,7 @@ namespace ExpandBosses.Code.Enemies.Abomination
             abomination.DeadParts++;
             SpriteOutlineManager.RemoveOutlineFromSprite(sprite, false);
             bodyPart.FlashesOnHit = false;
-            int deadParts = abomination.DeadParts;
-            switch (deadParts)
+            switch (abomination.DeadParts)
             {
                 case 1:
                     {
