@@ -827,8 +827,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             {
                 if (state == ShootBehavior.State.WaitingForTell)
                 {
-                    bool useVfx = this.UseVfx;
-                    if (useVfx)
+                    if (this.UseVfx)
                     {
                         if (!string.IsNullOrEmpty(this.TellVfx))
                         {
@@ -844,8 +843,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             }
             else
             {
-                bool useVfx2 = this.UseVfx;
-                if (useVfx2)
+                if (this.UseVfx)
                 {
                     if (!string.IsNullOrEmpty(this.ChargeVfx))
                     {
@@ -868,8 +866,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 {
                     if (state == ShootBehavior.State.Firing)
                     {
-                        bool useVfx = this.UseVfx;
-                        if (useVfx)
+                        if (this.UseVfx)
                         {
                             if (!string.IsNullOrEmpty(this.FireVfx))
                             {
@@ -880,16 +877,14 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 }
                 else
                 {
-                    bool useVfx2 = this.UseVfx;
-                    if (useVfx2)
+                    if (this.UseVfx)
                     {
                         if (!string.IsNullOrEmpty(this.TellVfx))
                         {
                             this.m_aiAnimator.StopVfx(this.TellVfx);
                         }
                     }
-                    bool overrideBaseAnims = this.OverrideBaseAnims;
-                    if (overrideBaseAnims)
+                    if (this.OverrideBaseAnims)
                     {
                         if (!string.IsNullOrEmpty(this.OverrideIdleAnim))
                         {
@@ -908,8 +903,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             }
             else
             {
-                bool useVfx3 = this.UseVfx;
-                if (useVfx3)
+                if (this.UseVfx)
                 {
                     if (!string.IsNullOrEmpty(this.ChargeVfx))
                     {
