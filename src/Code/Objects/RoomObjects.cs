@@ -279,11 +279,11 @@ namespace ExpandBosses.Code.Objects
             var Sprite = Prefab.AddComponent<tk2dSprite>();
             Sprite.SetSprite(StaticCollections.VoltigoonsCollection, StaticCollections.VoltigoonsCollection.GetSpriteIdByName(spriteName));
 
-            DebrisObject obj = null;
+            DebrisObject debrisObject = null;
             if (isWaft)
             {
-                obj = Prefab.AddComponent<WaftingDebrisObject>();
-                var Debris = obj as WaftingDebrisObject;
+                debrisObject = Prefab.AddComponent<WaftingDebrisObject>();
+                var Debris = debrisObject as WaftingDebrisObject;
                 Debris.angularVelocity = 60;
                 Debris.angularVelocityVariance = 30;
                 Debris.accurateDebris = false;
@@ -294,13 +294,13 @@ namespace ExpandBosses.Code.Objects
             }
             else
             {
-                obj = Prefab.AddComponent<DebrisObject>();
-                obj.angularVelocity = 600;
-                obj.angularVelocityVariance = 200;
-                obj.inertialMass = 1.2f;
+                debrisObject = Prefab.AddComponent<DebrisObject>();
+                debrisObject.angularVelocity = 600;
+                debrisObject.angularVelocityVariance = 200;
+                debrisObject.inertialMass = 1.2f;
             }
-            obj.audioEventName = ImpactSound;
-            return obj;
+            debrisObject.audioEventName = ImpactSound;
+            return debrisObject;
         }
 
 
