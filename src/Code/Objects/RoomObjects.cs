@@ -423,16 +423,16 @@ namespace ExpandBosses.Code.Objects
                 {
                     sniperInst.gameObject.transform.rotation = Quaternion.Euler(0, 0, CurrentAngle);
 
-                    bool flag = sniperInst.transform.localRotation.eulerAngles.z > 90 &&
+                    bool pointsLeft = sniperInst.transform.localRotation.eulerAngles.z > 90 &&
                                 sniperInst.transform.localRotation.eulerAngles.z < 270;
 
 
-                    if (flag && !sniperInst.sprite.FlipY)
+                    if (pointsLeft && !sniperInst.sprite.FlipY)
                     {
                         sniperInst.transform.localPosition += new Vector3(0, sniperInst.sprite.GetUntrimmedBounds().extents.y, 0); 
                         sniperInst.sprite.FlipY = true;
                     }
-                    else if(!flag && sniperInst.sprite.FlipY)
+                    else if(!pointsLeft && sniperInst.sprite.FlipY)
                     {
                         sniperInst.sprite.FlipY = false;
                         sniperInst.transform.localPosition -= new Vector3(0, sniperInst.sprite.GetUntrimmedBounds().extents.y, 0);
@@ -675,19 +675,19 @@ namespace ExpandBosses.Code.Objects
 
             public void DoRayCast(tk2dTiledSprite laserPointerTiledSprite)
             {
-                float num = float.MaxValue;
-                Func<SpeculativeRigidbody, bool> func = (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable;
+                float laserLength = float.MaxValue;
+                Func<SpeculativeRigidbody, bool> excludeMinorBreakables = (SpeculativeRigidbody otherRigidbody) => otherRigidbody.minorBreakable;
                 
                 RaycastResult raycastResult;
                 if (PhysicsEngine.Instance.Raycast(sniperInst.sprite.WorldCenter, Toolbox.GetUnitOnCircle(CurrentAngle, 1f),
                         100f, out raycastResult, true, true, CollisionMask.LayerToMask(CollisionLayer.EnemyHitBox,
                             CollisionLayer.EnemyCollider, CollisionLayer.Projectile),
-                        default, false, func, body))
+                        default, false, excludeMinorBreakables, body))
                     {
-                        num = raycastResult.Distance;
+                        laserLength = raycastResult.Distance;
                     }
                 RaycastResult.Pool.Free(ref raycastResult);
-                laserPointerTiledSprite.dimensions = new Vector2(num / 0.0625f, 1f);
+                laserPointerTiledSprite.dimensions = new Vector2(laserLength / 0.0625f, 1f);
                 laserPointerTiledSprite.ForceRotationRebuild();
                 laserPointerTiledSprite.UpdateZDepth();
             }
