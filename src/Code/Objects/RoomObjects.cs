@@ -636,19 +636,19 @@ namespace ExpandBosses.Code.Objects
 
                 for (int i = 0; i < 3; i++)
                 {
-                    GameObject gameObject = SpawnManager.SpawnProjectile(bank.Bullets[0].BulletObject, sniperInst.transform.position, Quaternion.Euler(0,0,CurrentAngle), true);
-                    Projectile component = gameObject.GetComponent<Projectile>();
+                    GameObject projectileObject = SpawnManager.SpawnProjectile(bank.Bullets[0].BulletObject, sniperInst.transform.position, Quaternion.Euler(0,0,CurrentAngle), true);
+                    Projectile projectile = projectileObject.GetComponent<Projectile>();
                     
-                    component.baseData.speed = 40 + 5 * i;
-                    component.UpdateSpeed();
+                    projectile.baseData.speed = 40 + 5 * i;
+                    projectile.UpdateSpeed();
 
-                    component.Shooter = base.GetComponent<SpeculativeRigidbody>();
-                    component.IgnoreTileCollisionsFor(0.1f);
-                    component.pierceMinorBreakables = true;
-                    component.collidesWithEnemies = false;
+                    projectile.Shooter = base.GetComponent<SpeculativeRigidbody>();
+                    projectile.IgnoreTileCollisionsFor(0.1f);
+                    projectile.pierceMinorBreakables = true;
+                    projectile.collidesWithEnemies = false;
                     
-                    SpawnManager.PoolManager.Remove(component.gameObject.transform);
-                    component.BulletScriptSettings.preventPooling = true;
+                    SpawnManager.PoolManager.Remove(projectile.gameObject.transform);
+                    projectile.BulletScriptSettings.preventPooling = true;
                 }
 
                 if (muzzleFlashPrefab != null)
@@ -1082,20 +1082,20 @@ namespace ExpandBosses.Code.Objects
 
             public void FireProjectile(int Pos, float Speed, float Angle)
             {
-                GameObject gameObject = SpawnManager.SpawnProjectile(bank.Bullets[Pos].BulletObject, sprite.WorldCenter + new Vector2(0.75f, -0.25f), Quaternion.Euler(0,0,PlayerAngle+Angle), true);
-                Projectile component = gameObject.GetComponent<Projectile>();
+                GameObject projectileObject = SpawnManager.SpawnProjectile(bank.Bullets[Pos].BulletObject, sprite.WorldCenter + new Vector2(0.75f, -0.25f), Quaternion.Euler(0,0,PlayerAngle+Angle), true);
+                Projectile projectile = projectileObject.GetComponent<Projectile>();
                     
-                component.baseData.speed = Speed;
-                component.UpdateSpeed();
+                projectile.baseData.speed = Speed;
+                projectile.UpdateSpeed();
 
-                component.Shooter = base.GetComponent<SpeculativeRigidbody>();
-                component.IgnoreTileCollisionsFor(0.1f);
-                component.pierceMinorBreakables = true;
-                component.collidesWithEnemies = false;
-                component.specRigidbody.RegisterSpecificCollisionException(body);
+                projectile.Shooter = base.GetComponent<SpeculativeRigidbody>();
+                projectile.IgnoreTileCollisionsFor(0.1f);
+                projectile.pierceMinorBreakables = true;
+                projectile.collidesWithEnemies = false;
+                projectile.specRigidbody.RegisterSpecificCollisionException(body);
                 
-                SpawnManager.PoolManager.Remove(component.gameObject.transform);
-                component.BulletScriptSettings.preventPooling = true;
+                SpawnManager.PoolManager.Remove(projectile.gameObject.transform);
+                projectile.BulletScriptSettings.preventPooling = true;
             }
             
             public float PlayerAngle
