@@ -171,10 +171,10 @@ namespace ExpandBosses.Code.Objects
                     ManualRightY = 0,
                 }
             };
-            var aiaanimatoor = Prefab.AddComponent<AIAnimator>();
-            aiaanimatoor.facingType = AIAnimator.FacingType.Static;
-            aiaanimatoor.HitType = AIAnimator.HitStateType.Basic;
-            aiaanimatoor.IdleAnimation = new DirectionalAnimation {
+            var aiAnimator = Prefab.AddComponent<AIAnimator>();
+            aiAnimator.facingType = AIAnimator.FacingType.Static;
+            aiAnimator.HitType = AIAnimator.HitStateType.Basic;
+            aiAnimator.IdleAnimation = new DirectionalAnimation {
                 AnimNames = new string[] {
                     "sniper_idle_back",
                     "sniper_idle_right",
@@ -185,8 +185,8 @@ namespace ExpandBosses.Code.Objects
                 Prefix = "idle",
                 Type = DirectionalAnimation.DirectionType.FourWayCardinal
             };
-            aiaanimatoor.LockFacingDirection = true;
-            aiaanimatoor.enabled = false;
+            aiAnimator.LockFacingDirection = true;
+            aiAnimator.enabled = false;
             var breakks = Prefab.AddComponent<MajorBreakable>();
             breakks.HitPoints = 15;
             breakks.HandlePathBlocking = true;
@@ -262,7 +262,7 @@ namespace ExpandBosses.Code.Objects
             bushController.animator = animator;
             bushController.body = abody;
             bushController.breakable = breakks;
-            bushController.aIAnimator = aiaanimatoor;
+            bushController.aIAnimator = aiAnimator;
             bushController.sniper = sniper;
             bushController.bank = bank;
             
@@ -1231,10 +1231,10 @@ namespace ExpandBosses.Code.Objects
                     ManualRightY = 0,
                 }
             };
-            var aiaanimatoor = Prefab.AddComponent<AIAnimator>();
-            aiaanimatoor.facingType = AIAnimator.FacingType.Static;
-            aiaanimatoor.HitType = AIAnimator.HitStateType.Basic;
-            aiaanimatoor.IdleAnimation = new DirectionalAnimation {
+            var aiAnimator = Prefab.AddComponent<AIAnimator>();
+            aiAnimator.facingType = AIAnimator.FacingType.Static;
+            aiAnimator.HitType = AIAnimator.HitStateType.Basic;
+            aiAnimator.IdleAnimation = new DirectionalAnimation {
                 AnimNames = new string[] {
                     "heavyidle"
                 },
@@ -1242,9 +1242,9 @@ namespace ExpandBosses.Code.Objects
                 Prefix = "idle",
                 Type = DirectionalAnimation.DirectionType.Single
             };
-            aiaanimatoor.LockFacingDirection = true;
-            aiaanimatoor.enabled = false;
-            aiaanimatoor.OtherAnimations = new List<AIAnimator.NamedDirectionalAnimation>
+            aiAnimator.LockFacingDirection = true;
+            aiAnimator.enabled = false;
+            aiAnimator.OtherAnimations = new List<AIAnimator.NamedDirectionalAnimation>
             {
                 new AIAnimator.NamedDirectionalAnimation
                 {
@@ -1367,7 +1367,7 @@ namespace ExpandBosses.Code.Objects
             TC.ExplosionPrefab = (PickupObjectDatabase.GetById(601) as Gun).DefaultModule.projectiles[0].GetComponent<ExplosiveModifier>().explosionData.effect;
             TC.Explosion = (PickupObjectDatabase.GetById(601) as Gun).DefaultModule.projectiles[0].GetComponent<ExplosiveModifier>().explosionData;
             TC.Muzzleflash = (PickupObjectDatabase.GetById(84) as Gun).muzzleFlashEffects.effects[0].effects[0].effect;
-            TC.aIAnimator = aiaanimatoor;
+            TC.aIAnimator = aiAnimator;
             
             StaticReferences.customObjects.Add("_tree", Prefab);
             
