@@ -187,13 +187,13 @@ namespace ExpandBosses.Code.Objects
             };
             aiAnimator.LockFacingDirection = true;
             aiAnimator.enabled = false;
-            var breakks = Prefab.AddComponent<MajorBreakable>();
-            breakks.HitPoints = 15;
-            breakks.HandlePathBlocking = true;
-            breakks.specRigidbody = abody;
-            breakks.breakVfxParent = Toolbox.GenerateTransformPoint(Prefab.gameObject, new Vector2(1f, 0f), "StumpSpawn");
-            breakks.spawnShards = true;
-            breakks.shardClusters = new ShardCluster[]
+            var breakable = Prefab.AddComponent<MajorBreakable>();
+            breakable.HitPoints = 15;
+            breakable.HandlePathBlocking = true;
+            breakable.specRigidbody = abody;
+            breakable.breakVfxParent = Toolbox.GenerateTransformPoint(Prefab.gameObject, new Vector2(1f, 0f), "StumpSpawn");
+            breakable.spawnShards = true;
+            breakable.shardClusters = new ShardCluster[]
             {
                 new ShardCluster {
                     clusterObjects = Branch_Unburnt_Debris.ToArray(),
@@ -210,14 +210,14 @@ namespace ExpandBosses.Code.Objects
                     forceMultiplier = 0.1f,
                 }
             };
-            breakks.shardBreakStyle  = MinorBreakable.BreakStyle.BURST;
-            breakks.distributeShards = true;
-            breakks.HitPoints = 45;
-            breakks.MinHits = 2;
-            breakks.EnemyDamageOverride = -1;
-            breakks.minShardPercentSpeed = 0.01f;
-            breakks.maxShardPercentSpeed = 0.03f;
-            breakks.breakVfx = new VFXPool() {
+            breakable.shardBreakStyle  = MinorBreakable.BreakStyle.BURST;
+            breakable.distributeShards = true;
+            breakable.HitPoints = 45;
+            breakable.MinHits = 2;
+            breakable.EnemyDamageOverride = -1;
+            breakable.minShardPercentSpeed = 0.01f;
+            breakable.maxShardPercentSpeed = 0.03f;
+            breakable.breakVfx = new VFXPool() {
                 type = VFXPoolType.All,
                 effects = new VFXComplex[]
                 {
@@ -261,7 +261,7 @@ namespace ExpandBosses.Code.Objects
             bushController.sprite = Sprite;
             bushController.animator = animator;
             bushController.body = abody;
-            bushController.breakable = breakks;
+            bushController.breakable = breakable;
             bushController.aIAnimator = aiAnimator;
             bushController.sniper = sniper;
             bushController.bank = bank;
@@ -1261,14 +1261,14 @@ namespace ExpandBosses.Code.Objects
                     name = "heavyattack"
                 }
             };
-            var breakks = Prefab.AddComponent<MajorBreakable>();
-            breakks.HitPoints = 15;
-            breakks.HandlePathBlocking = true;
-            breakks.specRigidbody = abody;
-            breakks.breakVfxParent = Toolbox.GenerateTransformPoint(Prefab.gameObject, new Vector2(1f, 0f), "TreeSpawn");
+            var breakable = Prefab.AddComponent<MajorBreakable>();
+            breakable.HitPoints = 15;
+            breakable.HandlePathBlocking = true;
+            breakable.specRigidbody = abody;
+            breakable.breakVfxParent = Toolbox.GenerateTransformPoint(Prefab.gameObject, new Vector2(1f, 0f), "TreeSpawn");
 
-            breakks.spawnShards = true;
-            breakks.shardClusters = new ShardCluster[]
+            breakable.spawnShards = true;
+            breakable.shardClusters = new ShardCluster[]
             {
                 new ShardCluster {
                     clusterObjects = Branch_Unburnt_Debris.ToArray(),
@@ -1285,15 +1285,15 @@ namespace ExpandBosses.Code.Objects
                     forceMultiplier = 0.1f,
                 }
             };
-            breakks.shardBreakStyle  = MinorBreakable.BreakStyle.BURST;
-            breakks.distributeShards = true;
-            breakks.HitPoints = 80;
-            breakks.MinHits = 5;
-            breakks.EnemyDamageOverride = 1;
-            breakks.minShardPercentSpeed = 0.02f;
-            breakks.maxShardPercentSpeed = 0.04f;
-            breakks.breakVfxParent = Toolbox.GenerateTransformPoint(Prefab.gameObject, new Vector2(0f, 0f), "FUCK");
-            breakks.breakVfx = new VFXPool() {
+            breakable.shardBreakStyle  = MinorBreakable.BreakStyle.BURST;
+            breakable.distributeShards = true;
+            breakable.HitPoints = 80;
+            breakable.MinHits = 5;
+            breakable.EnemyDamageOverride = 1;
+            breakable.minShardPercentSpeed = 0.02f;
+            breakable.maxShardPercentSpeed = 0.04f;
+            breakable.breakVfxParent = Toolbox.GenerateTransformPoint(Prefab.gameObject, new Vector2(0f, 0f), "FUCK");
+            breakable.breakVfx = new VFXPool() {
                 type = VFXPoolType.All,
                 effects = new VFXComplex[]
                 {
@@ -1362,7 +1362,7 @@ namespace ExpandBosses.Code.Objects
             TC.sprite = Sprite;
             TC.animator = animator;
             TC.body = abody;
-            TC.breakable = breakks;
+            TC.breakable = breakable;
             TC.bank = bank;
             TC.ExplosionPrefab = (PickupObjectDatabase.GetById(601) as Gun).DefaultModule.projectiles[0].GetComponent<ExplosiveModifier>().explosionData.effect;
             TC.Explosion = (PickupObjectDatabase.GetById(601) as Gun).DefaultModule.projectiles[0].GetComponent<ExplosiveModifier>().explosionData;
