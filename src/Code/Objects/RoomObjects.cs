@@ -74,12 +74,12 @@ namespace ExpandBosses.Code.Objects
             BurntStumpSprite.SetSprite(StaticCollections.VoltigoonsCollection, StaticCollections.VoltigoonsCollection.GetSpriteIdByName("burnt_tree_stump_001"));
 
             Bush_Stump = PrefabBuilder.BuildObject("Bush_Stump");
-            var BushStouSprite = Bush_Stump.AddComponent<tk2dSprite>();
-            BushStouSprite.SetSprite(StaticCollections.VoltigoonsCollection, StaticCollections.VoltigoonsCollection.GetSpriteIdByName("bush_stump_001"));
+            var BushStumpSprite = Bush_Stump.AddComponent<tk2dSprite>();
+            BushStumpSprite.SetSprite(StaticCollections.VoltigoonsCollection, StaticCollections.VoltigoonsCollection.GetSpriteIdByName("bush_stump_001"));
             
             Bush_Stump_Burnt = PrefabBuilder.BuildObject("Bush_Stump_Burnt");
-            var BurntBushStouSprite = Bush_Stump_Burnt.AddComponent<tk2dSprite>();
-            BurntBushStouSprite.SetSprite(StaticCollections.VoltigoonsCollection, StaticCollections.VoltigoonsCollection.GetSpriteIdByName("burnt_bush_stump_001"));
+            var BurntBushStumpSprite = Bush_Stump_Burnt.AddComponent<tk2dSprite>();
+            BurntBushStumpSprite.SetSprite(StaticCollections.VoltigoonsCollection, StaticCollections.VoltigoonsCollection.GetSpriteIdByName("burnt_bush_stump_001"));
         }
         
         public static void InitPotentialPositionObjects()
@@ -1080,9 +1080,9 @@ namespace ExpandBosses.Code.Objects
                 aIAnimator.Play("heavyidle");
             }
 
-            public void FireProjectile(int Pos, float Speed, float Angle)
+            public void FireProjectile(int bulletIndex, float Speed, float Angle)
             {
-                GameObject projectileObject = SpawnManager.SpawnProjectile(bank.Bullets[Pos].BulletObject, sprite.WorldCenter + new Vector2(0.75f, -0.25f), Quaternion.Euler(0,0,PlayerAngle+Angle), true);
+                GameObject projectileObject = SpawnManager.SpawnProjectile(bank.Bullets[bulletIndex].BulletObject, sprite.WorldCenter + new Vector2(0.75f, -0.25f), Quaternion.Euler(0,0,PlayerAngle+Angle), true);
                 Projectile projectile = projectileObject.GetComponent<Projectile>();
                     
                 projectile.baseData.speed = Speed;
@@ -1393,8 +1393,8 @@ namespace ExpandBosses.Code.Objects
             light.LightRadius = 3.5f;
             light.LightIntensity = 5;
 
-            var comp = Prefab.gameObject.AddComponent<CampfireController>();
-            comp.Fire = animator;
+            var campfireController = Prefab.gameObject.AddComponent<CampfireController>();
+            campfireController.Fire = animator;
             
             StaticReferences.customObjects.Add("bonfire", Prefab);
             Prefab.SetActive(false);
