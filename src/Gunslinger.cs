@@ -203,10 +203,10 @@ namespace ExpandBosses
 
                 var speculator = prefab.GetComponent<BehaviorSpeculator>();
                 var visibility = prefab.GetComponent<ObjectVisibilityManager>();
-                var shootBehavior = EnemyDatabase.GetOrLoadByGuid("43426a2e39584871b287ac31df04b544").behaviorSpeculator; //Shotgun kin behavior
+                var templateSpeculator = EnemyDatabase.GetOrLoadByGuid("43426a2e39584871b287ac31df04b544").behaviorSpeculator; //Shotgun kin behavior
 
 
-                speculator.OtherBehaviors = shootBehavior.OtherBehaviors;
+                speculator.OtherBehaviors = templateSpeculator.OtherBehaviors;
                 speculator.TargetBehaviors = new List<TargetBehaviorBase>()
                 {
                      new TargetPlayerBehavior
@@ -236,7 +236,7 @@ namespace ExpandBosses
                     },
                 };
 
-                var gun = behav.gameObject.GenerateTransformPoint(new Vector2(0.25f, 0.5f), "L");            
+                var gunAttachPoint = behav.gameObject.GenerateTransformPoint(new Vector2(0.25f, 0.5f), "L");            
 
                 speculator.AttackBehaviorGroup.AttackBehaviors = new List<AttackBehaviorGroup.AttackGroupItem>()
                 {
@@ -322,13 +322,13 @@ namespace ExpandBosses
                 behav.aiShooter.gunAttachPoint = gunPoint.transform;
                 behav.aiShooter.overallGunAttachOffset = new IntVector2(0,0);
 
-                speculator.InstantFirstTick = shootBehavior.InstantFirstTick;
-                speculator.TickInterval = shootBehavior.TickInterval;
-                speculator.PostAwakenDelay = shootBehavior.PostAwakenDelay;
-                speculator.RemoveDelayOnReinforce = shootBehavior.RemoveDelayOnReinforce;
-                speculator.OverrideStartingFacingDirection = shootBehavior.OverrideStartingFacingDirection;
-                speculator.StartingFacingDirection = shootBehavior.StartingFacingDirection;
-                speculator.SkipTimingDifferentiator = shootBehavior.SkipTimingDifferentiator;
+                speculator.InstantFirstTick = templateSpeculator.InstantFirstTick;
+                speculator.TickInterval = templateSpeculator.TickInterval;
+                speculator.PostAwakenDelay = templateSpeculator.PostAwakenDelay;
+                speculator.RemoveDelayOnReinforce = templateSpeculator.RemoveDelayOnReinforce;
+                speculator.OverrideStartingFacingDirection = templateSpeculator.OverrideStartingFacingDirection;
+                speculator.StartingFacingDirection = templateSpeculator.StartingFacingDirection;
+                speculator.SkipTimingDifferentiator = templateSpeculator.SkipTimingDifferentiator;
 
                 #endregion
 
