@@ -397,7 +397,7 @@ namespace ExpandBosses
                 float timeInFlight = arc.GetTimeInFlight();
                 Debug.Log(timeInFlight);
                 Vector2 to = BulletManager.PlayerPosition() + BulletManager.PlayerVelocity() * timeInFlight;
-                this.m_playerDist = new float?(Vector2.Distance(Position, to));
+                this.m_playerDist = Vector2.Distance(Position, to);
                 arc.AdjustSpeedToHit(to);
                 arc.baseData.speed = 11f;
                 arc.UpdateSpeed();
@@ -443,14 +443,14 @@ namespace ExpandBosses
                     if (preventSpawningProjectiles) return;
 
                     var mutex = (PickupObjectDatabase.GetById(601) as Gun);
-                    GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(mutex.DefaultModule.projectiles[0].GetComponent<ExplosiveModifier>().explosionData.effect, Projectile.transform.position, Quaternion.identity);
-                    UnityEngine.Object.Destroy(gameObject.gameObject, 2f);
+                    GameObject explosionEffect = UnityEngine.Object.Instantiate<GameObject>(mutex.DefaultModule.projectiles[0].GetComponent<ExplosiveModifier>().explosionData.effect, Projectile.transform.position, Quaternion.identity);
+                    UnityEngine.Object.Destroy(explosionEffect, 2f);
 
                     for (int i = 0; i < 10; i++)
                     {
                         string type = UnityEngine.Random.value > 0.33f ? "spore2" : "spore1";
 
-                        Fire(new Direction((float)UnityEngine.Random.Range(-180, 180), DirectionType.Aim, -1f), new Speed((float)UnityEngine.Random.Range(5, 11)), new ShatterBullet(type));
+                        Fire(new Direction(UnityEngine.Random.Range(-180, 180), DirectionType.Aim, -1f), new Speed(UnityEngine.Random.Range(5, 11)), new ShatterBullet(type));
                     }
 
                     PostWwiseEvent("Play_WPN_smallrocket_impact_01");
@@ -459,16 +459,16 @@ namespace ExpandBosses
 
             private class ShatterBullet : Bullet
             {
-                public ShatterBullet(string Bank) : base(Bank, true) { }
+                public ShatterBullet(string bankName) : base(bankName, true) { }
 
                 public override IEnumerator Top()
                 {
-                    int t = UnityEngine.Random.Range(15, 60);
-                    int t1 = UnityEngine.Random.Range(15, 60);
-                    int t2 = UnityEngine.Random.Range(15, 60);
-                    yield return Wait(t);
-                    ChangeSpeed(new Speed(0), t1);
-                    yield return Wait(t1 + t2);
+                    int flyFrames = UnityEngine.Random.Range(15, 60);
+                    int slowFrames = UnityEngine.Random.Range(15, 60);
+                    int stillFrames = UnityEngine.Random.Range(15, 60);
+                    yield return Wait(flyFrames);
+                    ChangeSpeed(new Speed(0), slowFrames);
+                    yield return Wait(slowFrames + stillFrames);
                     Projectile.DieInAir();
                     yield break;
                 }
