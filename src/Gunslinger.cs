@@ -510,7 +510,7 @@ namespace ExpandBosses
                 ExpandBosses.Code.GlobalMessageRadio.RegisterObjectToRadio(
                     this.gameObject,
                     new List<string> { "TheWorldBurns" },
-                    new Action<GameObject, string>(this.OnBurn)
+                    this.OnBurn
                     );
 
                 m_StartRoom = this.aiActor.GetAbsoluteParentRoom();
@@ -557,8 +557,8 @@ namespace ExpandBosses
             public IEnumerator DoWait(Gun gun)
             {
                 float t = 0f;
-                float t2 = UnityEngine.Random.Range(0.25f, 1.5f);
-                while (t < t2)
+                float waitTime = UnityEngine.Random.Range(0.25f, 1.5f);
+                while (t < waitTime)
                 {
                     t += BraveTime.DeltaTime;
                     yield return null;
@@ -592,9 +592,9 @@ namespace ExpandBosses
 
                 AkSoundEngine.PostEvent("Play_OBJ_weapon_pickup_01", aiActor.gameObject);
                 equippedGun.gameObject.SetActive(true);
-                GameObject gameObjectTwo = SpawnManager.SpawnVFX((PickupObjectDatabase.GetById(665) as MachoBraceItem).DustUpVFX, false);
-                gameObjectTwo.transform.position = aiActor.transform.position - new Vector3(1.25f, 1.25f);
-                UnityEngine.Object.Destroy(gameObjectTwo, 2f);
+                GameObject dustVfx = SpawnManager.SpawnVFX((PickupObjectDatabase.GetById(665) as MachoBraceItem).DustUpVFX, false);
+                dustVfx.transform.position = aiActor.transform.position - new Vector3(1.25f, 1.25f);
+                UnityEngine.Object.Destroy(dustVfx, 2f);
 
                 aiShooter.ToggleGunAndHandRenderers(true, "phaseChange");
 
