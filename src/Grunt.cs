@@ -22,13 +22,13 @@ namespace ExpandBosses
 
         public static void BuildPrefab()
         {
-            var data = StaticCollections.VoltigoonsCollection;
+            var spriteCollection = StaticCollections.VoltigoonsCollection;
             if (prefab == null || !EnemyBuilder.Dictionary.ContainsKey(guid))
             {
-                prefab = EnemyBuilder.BuildPrefabBundle("Grunt", guid, data, 71, new IntVector2(0, 0), new IntVector2(8, 9), true, true);
+                prefab = EnemyBuilder.BuildPrefabBundle("Grunt", guid, spriteCollection, 71, new IntVector2(0, 0), new IntVector2(8, 9), true, true);
 
                 var behavior = prefab.AddComponent<GunslingerBehavior>();
-                behavior.sprite.collection = data;
+                behavior.sprite.collection = spriteCollection;
                 behavior.aiActor.spriteAnimator.Library = StaticCollections.VoltigoonGruntAnimation;
                 behavior.aiActor.spriteAnimator.library = StaticCollections.VoltigoonGruntAnimation;
                 behavior.aiAnimator.spriteAnimator = behavior.aiActor.spriteAnimator;
@@ -115,11 +115,11 @@ namespace ExpandBosses
                         { 9, "Play_WPN_dartgun_reload_01" }
                     });
 
-                var _behavior = prefab.GetComponent<BehaviorSpeculator>();
+                var speculator = prefab.GetComponent<BehaviorSpeculator>();
                 prefab.GetComponent<ObjectVisibilityManager>();
-                var leader = EnemyDatabase.GetOrLoadByGuid("43426a2e39584871b287ac31df04b544").behaviorSpeculator;
-                _behavior.OtherBehaviors = leader.OtherBehaviors;
-                _behavior.TargetBehaviors = new List<TargetBehaviorBase>
+                var templateSpeculator = EnemyDatabase.GetOrLoadByGuid("43426a2e39584871b287ac31df04b544").behaviorSpeculator;
+                speculator.OtherBehaviors = templateSpeculator.OtherBehaviors;
+                speculator.TargetBehaviors = new List<TargetBehaviorBase>
                 {
                     new TargetPlayerBehavior()
                     {
@@ -131,7 +131,7 @@ namespace ExpandBosses
                         PauseTime = 0.25f,
                     }
                 };
-                _behavior.MovementBehaviors = new List<MovementBehaviorBase>()
+                speculator.MovementBehaviors = new List<MovementBehaviorBase>()
                 {
                     new SeekTargetBehavior()
                     {
@@ -148,7 +148,7 @@ namespace ExpandBosses
                     },
                 };
                 var gunAttachPoint = Toolbox.GenerateTransformPoint(behavior.gameObject, new Vector2(0.25f, 0.5f), "L");
-                _behavior.AttackBehaviorGroup.AttackBehaviors = new List<AttackBehaviorGroup.AttackGroupItem>()
+                speculator.AttackBehaviorGroup.AttackBehaviors = new List<AttackBehaviorGroup.AttackGroupItem>()
                 {
                     new AttackBehaviorGroup.AttackGroupItem
                     {
@@ -203,8 +203,8 @@ namespace ExpandBosses
                         },                       
                     },
                 };
-                _behavior.OtherBehaviors = new List<BehaviorBase>();
-                _behavior.OverrideBehaviors = new List<OverrideBehaviorBase>();
+                speculator.OtherBehaviors = new List<BehaviorBase>();
+                speculator.OverrideBehaviors = new List<OverrideBehaviorBase>();
                 var hand = PrefabBuilder.BuildObject("VoltigunnerHand").AddComponent<PlayerHandController>();
                 var handSprite = hand.gameObject.AddComponent<tk2dSprite>();
                 handSprite.collection = StaticCollections.VoltigunnerCollection;
@@ -225,13 +225,13 @@ namespace ExpandBosses
                 EnemyBuilder.DuplicateAIShooterAndAIBulletBank(behavior.gameObject, EnemyDatabase.GetOrLoadByGuid(Alexandria.EnemyGUIDs.Bullet_Kin_GUID).aiShooter, behavior.GetComponent<AIBulletBank>(), WeedWhacker.ID, gunAttach.transform, null, hand);
                 behavior.aiShooter.gunAttachPoint = gunAttach.transform;
 
-                _behavior.InstantFirstTick = leader.InstantFirstTick;
-                _behavior.TickInterval = leader.TickInterval;
-                _behavior.PostAwakenDelay = leader.PostAwakenDelay;
-                _behavior.RemoveDelayOnReinforce = leader.RemoveDelayOnReinforce;
-                _behavior.OverrideStartingFacingDirection = leader.OverrideStartingFacingDirection;
-                _behavior.StartingFacingDirection = leader.StartingFacingDirection;
-                _behavior.SkipTimingDifferentiator = leader.SkipTimingDifferentiator;
+                speculator.InstantFirstTick = templateSpeculator.InstantFirstTick;
+                speculator.TickInterval = templateSpeculator.TickInterval;
+                speculator.PostAwakenDelay = templateSpeculator.PostAwakenDelay;
+                speculator.RemoveDelayOnReinforce = templateSpeculator.RemoveDelayOnReinforce;
+                speculator.OverrideStartingFacingDirection = templateSpeculator.OverrideStartingFacingDirection;
+                speculator.StartingFacingDirection = templateSpeculator.StartingFacingDirection;
+                speculator.SkipTimingDifferentiator = templateSpeculator.SkipTimingDifferentiator;
                 Gungeon.Game.Enemies.Add("exb:grunt_goon", behavior.aiActor);
 
                 ETGMod.Databases.Strings.Enemies.Set("#GRUNT_NAME_EXB", "Gunslinger");
@@ -431,9 +431,9 @@ namespace ExpandBosses
                 elapsed = 0f;
                 AkSoundEngine.PostEvent("Play_OBJ_weapon_pickup_01", this.aiActor.gameObject);
                 gunPopper.gameObject.SetActive(true);
-                GameObject gameObjectTwo = SpawnManager.SpawnVFX((PickupObjectDatabase.GetById(665) as MachoBraceItem).DustUpVFX, false);
-                gameObjectTwo.transform.position = (base.transform.position - new Vector3(1.25f, 1.25f));
-                Destroy(gameObjectTwo, 2f);
+                GameObject dustVfx = SpawnManager.SpawnVFX((PickupObjectDatabase.GetById(665) as MachoBraceItem).DustUpVFX, false);
+                dustVfx.transform.position = (base.transform.position - new Vector3(1.25f, 1.25f));
+                Destroy(dustVfx, 2f);
                 aiShooter.ToggleGunAndHandRenderers(true, "phaseChange");
                 while (elapsed < 0.5f)
                 {
