@@ -114,8 +114,8 @@ namespace ExpandBosses
                 controller.aiActor.CollisionKnockbackStrength = 0f;
                 controller.aiActor.procedurallyOutlined = false;
                 controller.aiActor.CanTargetPlayers = true;
-                ObjectVisibilityManager orAddComponent = controller.gameObject.GetOrAddComponent<ObjectVisibilityManager>();
-                orAddComponent.currentVisibility = RoomHandler.VisibilityStatus.CURRENT;
+                ObjectVisibilityManager visibilityManager = controller.gameObject.GetOrAddComponent<ObjectVisibilityManager>();
+                visibilityManager.currentVisibility = RoomHandler.VisibilityStatus.CURRENT;
                 controller.aiActor.healthHaver.SetHealthMaximum(630f, null);
                 controller.aiActor.specRigidbody.PixelColliders.Clear();
                 controller.aiActor.specRigidbody.PixelColliders.Add(new PixelCollider
@@ -674,11 +674,11 @@ namespace ExpandBosses
 
                 UnityEngine.Object.DontDestroyOnLoad(Hand.gameObject);
 
-                tk2dSprite component = Hand.gameObject.AddComponent<tk2dSprite>();
+                tk2dSprite handSprite = Hand.gameObject.AddComponent<tk2dSprite>();
 
-                component.collection = data;
+                handSprite.collection = data;
 
-                component.SetSprite(data.GetSpriteIdByName("all_voltigunner_hand_001"));
+                handSprite.SetSprite(data.GetSpriteIdByName("all_voltigunner_hand_001"));
 
                 Hand.ForceRenderersOff = false;
 
@@ -693,17 +693,17 @@ namespace ExpandBosses
                 Hand.sprite.renderer.material.EnableKeyword("BRIGHTNESS_CLAMP_ON");
 
 
-                GameObject gameObject = controller.transform.Find("GunAttachPoint").gameObject;
+                GameObject gunAttachPoint = controller.transform.Find("GunAttachPoint").gameObject;
 
-                gameObject.transform.position = controller.aiActor.transform.position;
+                gunAttachPoint.transform.position = controller.aiActor.transform.position;
 
-                gameObject.transform.localPosition = new Vector2(0.125f, 0.375f);
+                gunAttachPoint.transform.localPosition = new Vector2(0.125f, 0.375f);
 
                 controller.aiActor.sprite.usesOverrideMaterial = true;
 
                 Toolbox.DestroyUnnecessaryHandObjects(controller.transform);
 
-                EnemyBuilder.DuplicateAIShooterAndAIBulletBank(controller.gameObject, EnemyDatabase.GetOrLoadByGuid(EnemyGUIDs.Bullet_Kin_GUID).aiShooter, controller.GetComponent<AIBulletBank>(), LeafShotgun.ID, gameObject.transform, null, Hand);
+                EnemyBuilder.DuplicateAIShooterAndAIBulletBank(controller.gameObject, EnemyDatabase.GetOrLoadByGuid(EnemyGUIDs.Bullet_Kin_GUID).aiShooter, controller.GetComponent<AIBulletBank>(), LeafShotgun.ID, gunAttachPoint.transform, null, Hand);
 
                 //Ammonomicon
 
