@@ -1098,31 +1098,31 @@ namespace ExpandBosses
 
                 yield return Wait(20);
 
-                var loser = 2;
+                var rocketCount = 2;
 
-                for (int i = 0; i < loser; i++)
+                for (int i = 0; i < rocketCount; i++)
 
                 {
 
-                    GameObject gameObject = SpawnManager.SpawnVFX((GameObject)BraveResources.Load("Global VFX/VFX_BlackPhantomDeath", ".prefab"), base.BulletBank.aiActor.sprite.WorldCenter + new Vector2(i * 0.625f, 1f), Quaternion.identity, false);
+                    GameObject vfx = SpawnManager.SpawnVFX((GameObject)BraveResources.Load("Global VFX/VFX_BlackPhantomDeath", ".prefab"), base.BulletBank.aiActor.sprite.WorldCenter + new Vector2(i * 0.625f, 1f), Quaternion.identity, false);
 
-                    UnityEngine.Object.Destroy(gameObject, 3f);
+                    UnityEngine.Object.Destroy(vfx, 3f);
 
                     AkSoundEngine.PostEvent("Play_ENM_cannonball_blast_01", base.BulletBank.aiActor.gameObject);
 
                     var missile = SpawnManager.SpawnProjectile(base.BulletBank.aiActor.GetComponent<VoltigunnerController>().rocket, base.BulletBank.aiActor.sprite.WorldCenter + new Vector2(i * 0.625f, 1f), Quaternion.identity, true);
 
-                    var m_rocket = missile.GetComponent<SkyRocket>();
+                    var skyRocket = missile.GetComponent<SkyRocket>();
 
-                    m_rocket.Target = base.BulletBank.aiActor.TargetRigidbody;
+                    skyRocket.Target = base.BulletBank.aiActor.TargetRigidbody;
 
-                    var component = m_rocket.GetComponentInChildren<tk2dSprite>();
+                    var rocketSprite = skyRocket.GetComponentInChildren<tk2dSprite>();
 
-                    m_rocket.transform.position = m_rocket.transform.position.WithY(m_rocket.transform.position.y - component.transform.localPosition.y);
+                    skyRocket.transform.position = skyRocket.transform.position.WithY(skyRocket.transform.position.y - rocketSprite.transform.localPosition.y);
 
-                    m_rocket.ExplosionData.ignoreList.Add(base.BulletBank.aiActor.specRigidbody);
+                    skyRocket.ExplosionData.ignoreList.Add(base.BulletBank.aiActor.specRigidbody);
 
-                    base.BulletBank.aiActor.sprite.AttachRenderer(m_rocket.GetComponentInChildren<tk2dSprite>());
+                    base.BulletBank.aiActor.sprite.AttachRenderer(skyRocket.GetComponentInChildren<tk2dSprite>());
                     yield return Wait(30);
 
                 }
@@ -1135,9 +1135,9 @@ namespace ExpandBosses
         {
             public override IEnumerator Top()
             {
-                GameObject gameObject = SpawnManager.SpawnVFX((GameObject)BraveResources.Load("Global VFX/VFX_BlackPhantomDeath", ".prefab"), base.BulletBank.aiActor.sprite.WorldCenter, Quaternion.identity, false);
+                GameObject vfx = SpawnManager.SpawnVFX((GameObject)BraveResources.Load("Global VFX/VFX_BlackPhantomDeath", ".prefab"), base.BulletBank.aiActor.sprite.WorldCenter, Quaternion.identity, false);
 
-                UnityEngine.Object.Destroy(gameObject, 3f);
+                UnityEngine.Object.Destroy(vfx, 3f);
 
                 AkSoundEngine.PostEvent("Play_obj_katana_slash_01", base.BulletBank.aiActor.gameObject);
 
@@ -1165,9 +1165,9 @@ namespace ExpandBosses
 
             {
 
-                GameObject gameObject = SpawnManager.SpawnVFX((GameObject)BraveResources.Load("Global VFX/VFX_BlackPhantomDeath", ".prefab"), base.BulletBank.aiActor.sprite.WorldCenter, Quaternion.identity, false);
+                GameObject vfx = SpawnManager.SpawnVFX((GameObject)BraveResources.Load("Global VFX/VFX_BlackPhantomDeath", ".prefab"), base.BulletBank.aiActor.sprite.WorldCenter, Quaternion.identity, false);
 
-                UnityEngine.Object.Destroy(gameObject, 3f);
+                UnityEngine.Object.Destroy(vfx, 3f);
 
                 AkSoundEngine.PostEvent("Play_obj_katana_slash_01", base.BulletBank.aiActor.gameObject);
 
@@ -1353,11 +1353,11 @@ namespace ExpandBosses
 
                 {
 
-                    string s = UnityEngine.Random.value > 0.4f ? Grunt.guid : Gunslinger.guid;
+                    string enemyGuid = UnityEngine.Random.value > 0.4f ? Grunt.guid : Gunslinger.guid;
 
-                    AIActor Enemy = EnemyDatabase.GetOrLoadByGuid(s);
+                    AIActor enemyPrefab = EnemyDatabase.GetOrLoadByGuid(enemyGuid);
 
-                    AIActor actor = AIActor.Spawn(Enemy.aiActor, Volt.PrepareSpawn(s, base.BulletBank.aiActor).Value, GameManager.Instance.PrimaryPlayer.CurrentRoom, true, AIActor.AwakenAnimationType.Default);
+                    AIActor actor = AIActor.Spawn(enemyPrefab.aiActor, Volt.PrepareSpawn(enemyGuid, base.BulletBank.aiActor).Value, GameManager.Instance.PrimaryPlayer.CurrentRoom, true, AIActor.AwakenAnimationType.Default);
 
                     actor.HandleReinforcementFallIntoRoom(0f);
 
@@ -1385,9 +1385,9 @@ namespace ExpandBosses
 
                 }
 
-                AIActor Enemy2 = EnemyDatabase.GetOrLoadByGuid(BurntSniperGoon.guid);
+                AIActor sniperPrefab = EnemyDatabase.GetOrLoadByGuid(BurntSniperGoon.guid);
 
-                AIActor actor2 = AIActor.Spawn(Enemy2.aiActor, Volt.PrepareSpawn(BurntSniperGoon.guid, base.BulletBank.aiActor).Value, GameManager.Instance.PrimaryPlayer.CurrentRoom, true, AIActor.AwakenAnimationType.Spawn);
+                AIActor actor2 = AIActor.Spawn(sniperPrefab.aiActor, Volt.PrepareSpawn(BurntSniperGoon.guid, base.BulletBank.aiActor).Value, GameManager.Instance.PrimaryPlayer.CurrentRoom, true, AIActor.AwakenAnimationType.Spawn);
 
             }
 
@@ -1450,9 +1450,9 @@ namespace ExpandBosses
 
 
 
-                    GameObject gameObject = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(480) as Gun).DefaultModule.chargeProjectiles[0].Projectile.hitEffects.enemy.effects[0].effects[0].effect, p.transform.position, Quaternion.identity);
+                    GameObject blast = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(480) as Gun).DefaultModule.chargeProjectiles[0].Projectile.hitEffects.enemy.effects[0].effects[0].effect, p.transform.position, Quaternion.identity);
 
-                    UnityEngine.Object.Destroy(gameObject.gameObject, 2f);
+                    UnityEngine.Object.Destroy(blast, 2f);
 
                 }
 
@@ -1462,13 +1462,13 @@ namespace ExpandBosses
 
                 var amount = 2;
 
-                var num = Volt.CombatBushes.Count();
+                var bushCount = Volt.CombatBushes.Count();
 
-                if (num > 0)
+                if (bushCount > 0)
 
                 {
 
-                    if (num >= 4)
+                    if (bushCount >= 4)
 
                     {
                         for (int j = 0; j < 2; j++)
@@ -1551,13 +1551,13 @@ namespace ExpandBosses
 
                 }
 
-                string s = UnityEngine.Random.value > 0.33f ? Grunt.guid : Gunslinger.guid;
+                string enemyGuid = UnityEngine.Random.value > 0.33f ? Grunt.guid : Gunslinger.guid;
 
 
 
-                AIActor Enemy = EnemyDatabase.GetOrLoadByGuid(s);
+                AIActor enemyPrefab = EnemyDatabase.GetOrLoadByGuid(enemyGuid);
 
-                AIActor actor = AIActor.Spawn(Enemy.aiActor, voltigunnerController.PrepareSpawn(s, base.BulletBank.aiActor).Value, GameManager.Instance.PrimaryPlayer.CurrentRoom, true, AIActor.AwakenAnimationType.Default, false);
+                AIActor actor = AIActor.Spawn(enemyPrefab.aiActor, voltigunnerController.PrepareSpawn(enemyGuid, base.BulletBank.aiActor).Value, GameManager.Instance.PrimaryPlayer.CurrentRoom, true, AIActor.AwakenAnimationType.Default, false);
 
                 actor.HandleReinforcementFallIntoRoom(0f);
 
@@ -1592,9 +1592,9 @@ namespace ExpandBosses
 
                     AkSoundEngine.PostEvent("Play_OBJ_nuke_blast_01", base.BulletBank.aiActor.gameObject);
 
-                    GameObject gameObject = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(601) as Gun).DefaultModule.projectiles[0].GetComponent<ExplosiveModifier>().explosionData.effect, this.Projectile.transform.position, Quaternion.identity);
+                    GameObject explosion = UnityEngine.Object.Instantiate((PickupObjectDatabase.GetById(601) as Gun).DefaultModule.projectiles[0].GetComponent<ExplosiveModifier>().explosionData.effect, this.Projectile.transform.position, Quaternion.identity);
 
-                    UnityEngine.Object.Destroy(gameObject.gameObject, 2f);
+                    UnityEngine.Object.Destroy(explosion, 2f);
 
                     this.Projectile.DieInAir(false, true, true, false);
 
