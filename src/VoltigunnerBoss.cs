@@ -1016,11 +1016,11 @@ namespace ExpandBosses
 
                         UnityEngine.Object.Destroy(particle, 2);
 
-                        var com2 = Campfire.GetComponentInChildren<AdditionalBraveLight>();
+                        var campfireLight = Campfire.GetComponentInChildren<AdditionalBraveLight>();
 
-                        com2.LightRadius = 0;
+                        campfireLight.LightRadius = 0;
 
-                        com2.LightIntensity = 0;
+                        campfireLight.LightIntensity = 0;
 
                     }
 
@@ -1070,11 +1070,11 @@ namespace ExpandBosses
 
                     FlameController.Fire.spriteAnimator.Play("newBonfire_putOut"); 
                     
-                    var com2 = Campfire.GetComponentInChildren<AdditionalBraveLight>();
+                    var campfireLight = Campfire.GetComponentInChildren<AdditionalBraveLight>();
 
-                    com2.LightRadius = 0;
+                    campfireLight.LightRadius = 0;
 
-                    com2.LightIntensity = 0;
+                    campfireLight.LightIntensity = 0;
 
                 }
 
@@ -1678,7 +1678,7 @@ namespace ExpandBosses
 
                 }
 
-                aiActor.healthHaver.OnPreDeath += (IV) =>
+                aiActor.healthHaver.OnPreDeath += (finalDamageDirection) =>
 
                 {
 
@@ -1898,14 +1898,14 @@ namespace ExpandBosses
                 {
                     AkSoundEngine.PostEvent("Play_OBJ_nuke_blast_01", this.aiActor.gameObject);
 
-                    GameObject gameObject = UnityEngine.Object.Instantiate(LargeExplosion, this.aiActor.sprite.WorldCenter, Quaternion.identity);
+                    GameObject explosion = UnityEngine.Object.Instantiate(LargeExplosion, this.aiActor.sprite.WorldCenter, Quaternion.identity);
 
-                    tk2dSpriteAnimator objanimator = gameObject.GetComponent<tk2dSpriteAnimator>();
+                    tk2dSpriteAnimator objanimator = explosion.GetComponent<tk2dSpriteAnimator>();
                     objanimator.ignoreTimeScale = true;
                     objanimator.AlwaysIgnoreTimeScale = true;
                     objanimator.AnimateDuringBossIntros = true;
                     objanimator.playAutomatically = true;
-                    UnityEngine.Object.Destroy(gameObject, 2f);
+                    UnityEngine.Object.Destroy(explosion, 2f);
 
                     Toolbox.SpawnDebris(this.aiActor, new ShardCluster[] { new ShardCluster { clusterObjects = Metal_Gib_Debris.ToArray(), forceMultiplier =5f, minFromCluster = 12, maxFromCluster = 20 }
                 , new ShardCluster { clusterObjects = Leaves_Burnt_Debris.ToArray(), forceMultiplier =5f, minFromCluster = 12, maxFromCluster = 20 } }, new Vector2(0, 0), -35, 35, 2, 5f, 10, -2f);
@@ -2001,15 +2001,15 @@ namespace ExpandBosses
 
                 GameUIBossHealthController bossController = GameUIRoot.Instance.bossController;
 
-                int num = bossController.m_healthHavers.IndexOf(healthHaver);
+                int barIndex = bossController.m_healthHavers.IndexOf(healthHaver);
 
-                if (num >= 0)
+                if (barIndex >= 0)
 
                 {
 
-                    bossController.UpdateBossHealth(bossController.barSprites[num], 0f);
+                    bossController.UpdateBossHealth(bossController.barSprites[barIndex], 0f);
 
-                    bossController.m_healthHavers[num] = null;
+                    bossController.m_healthHavers[barIndex] = null;
 
                 }
 
@@ -2110,9 +2110,9 @@ namespace ExpandBosses
 
                 AkSoundEngine.PostEvent("Stop_MUS_All", GameManager.Instance.gameObject);
 
-                GameObject gameObject = UnityEngine.Object.Instantiate(LargeExplosion, ai.sprite.WorldCenter, Quaternion.identity);
+                GameObject explosion = UnityEngine.Object.Instantiate(LargeExplosion, ai.sprite.WorldCenter, Quaternion.identity);
 
-                tk2dSpriteAnimator objanimator = gameObject.GetComponent<tk2dSpriteAnimator>();
+                tk2dSpriteAnimator objanimator = explosion.GetComponent<tk2dSpriteAnimator>();
 
                 objanimator.ignoreTimeScale = true;
 
@@ -2124,7 +2124,7 @@ namespace ExpandBosses
 
 
 
-                UnityEngine.Object.Destroy(gameObject, 2f);
+                UnityEngine.Object.Destroy(explosion, 2f);
 
 
                 while (Duration < 2f)
@@ -2252,15 +2252,15 @@ namespace ExpandBosses
                 AkSoundEngine.PostEvent("Play_OBJ_weapon_pickup_01", aiActor.gameObject);
 
                 equippedGun.gameObject.SetActive(true);
-                GameObject gameObjectTwo = SpawnManager.SpawnVFX((PickupObjectDatabase.GetById(665) as MachoBraceItem).DustUpVFX, false);
+                GameObject dustUp = SpawnManager.SpawnVFX((PickupObjectDatabase.GetById(665) as MachoBraceItem).DustUpVFX, false);
 
-                gameObjectTwo.transform.position = aiActor.transform.position - new Vector3(1.25f, 1.25f);
+                dustUp.transform.position = aiActor.transform.position - new Vector3(1.25f, 1.25f);
 
                 aiActor.behaviorSpeculator.enabled = true;
 
                 aiActor.healthHaver.minimumHealth = 0;
 
-                Destroy(gameObjectTwo, 2);
+                Destroy(dustUp, 2);
                 while (Duration < .6f)
 
                 {
@@ -2281,21 +2281,21 @@ namespace ExpandBosses
 
             {
                 {
-                    IntVector2 m_enemyClearance = new IntVector2(0, 0);
-                    AIActor theEnemyClearance = EnemyDatabase.GetOrLoadByGuid(EnemyGUID);
+                    IntVector2 enemyClearance = new IntVector2(0, 0);
+                    AIActor enemyPrefab = EnemyDatabase.GetOrLoadByGuid(EnemyGUID);
 
-                    PixelCollider groundPixelCollider = theEnemyClearance.specRigidbody.GroundPixelCollider;
+                    PixelCollider groundPixelCollider = enemyPrefab.specRigidbody.GroundPixelCollider;
                     if (groundPixelCollider != null && groundPixelCollider.ColliderGenerationMode == PixelCollider.PixelColliderGeneration.Manual)
                     {
-                        m_enemyClearance = new Vector2((float)groundPixelCollider.ManualWidth / 16f, (float)groundPixelCollider.ManualHeight / 16f).ToIntVector2(VectorConversions.Floor);
+                        enemyClearance = new Vector2((float)groundPixelCollider.ManualWidth / 16f, (float)groundPixelCollider.ManualHeight / 16f).ToIntVector2(VectorConversions.Floor);
                     }
                     else
                     {
                         Debug.LogFormat("Enemy type {0} does not have a manually defined ground collider!", new object[]
                         {
-                        theEnemyClearance.name
+                        enemyPrefab.name
                         });
-                        m_enemyClearance = IntVector2.One;
+                        enemyClearance = IntVector2.One;
                     }
                     Vector2 worldpoint = BraveUtility.ViewportToWorldpoint(new Vector2(0f, 0f), ViewportType.Gameplay);
                     Vector2 worldpoint2 = BraveUtility.ViewportToWorldpoint(new Vector2(1f, 1f), ViewportType.Gameplay);
@@ -2307,10 +2307,10 @@ namespace ExpandBosses
                     Pathfinding.CellValidator cellValidator = delegate (IntVector2 c)
                     {
                         int i = 0;
-                        while (i < m_enemyClearance.x)
+                        while (i < enemyClearance.x)
                         {
                             int j = 0;
-                            while (j < m_enemyClearance.y)
+                            while (j < enemyClearance.y)
                             {
                                 if (GameManager.Instance.Dungeon.data.isTopWall(c.x + i, c.y + j))
                                 {
@@ -2320,12 +2320,12 @@ namespace ExpandBosses
                             }
                             i++;
                         }
-                        float num3 = c.x + 0.5f - center.x;
-                        float num4 = c.y + 0.5f - center.y;
-                        float num5 = num3 * num3 + num4 * num4;
-                        return num5 >= minDistanceSquared && num5 <= maxDistanceSquared;
+                        float dx = c.x + 0.5f - center.x;
+                        float dy = c.y + 0.5f - center.y;
+                        float distanceSquared = dx * dx + dy * dy;
+                        return distanceSquared >= minDistanceSquared && distanceSquared <= maxDistanceSquared;
                     };
-                    return enemy.ParentRoom.GetRandomAvailableCell(new IntVector2?(m_enemyClearance), new CellTypes?(theEnemyClearance.PathableTiles), true, cellValidator);
+                    return enemy.ParentRoom.GetRandomAvailableCell(new IntVector2?(enemyClearance), new CellTypes?(enemyPrefab.PathableTiles), true, cellValidator);
                 }
 
             }
