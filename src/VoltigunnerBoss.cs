@@ -2026,19 +2026,18 @@ namespace ExpandBosses
 
                 var movement = this.aiActor.behaviorSpeculator.MovementBehaviors;
 
-                MovementBehaviorBase[] array = movement.ToArray();
+                MovementBehaviorBase[] behaviors = movement.ToArray();
 
-                MovementBehaviorBase[] array2 = array;
 
                 checked
 
                 {
 
-                    for (int i = 0; i < array2.Length; i++)
+                    for (int i = 0; i < behaviors.Length; i++)
 
                     {
 
-                        SeekTargetBehavior seekTargetBehavior = array2[i] as SeekTargetBehavior;
+                        SeekTargetBehavior seekTargetBehavior = behaviors[i] as SeekTargetBehavior;
 
                         if (seekTargetBehavior != null)
 
@@ -2064,19 +2063,18 @@ namespace ExpandBosses
 
             {
 
-                var Behavior = this.aiActor.behaviorSpeculator.OverrideBehaviors;
+                var overrideBehaviors = this.aiActor.behaviorSpeculator.OverrideBehaviors;
 
-                OverrideBehaviorBase[] array = Behavior.ToArray();
+                OverrideBehaviorBase[] behaviors = overrideBehaviors.ToArray();
 
-                OverrideBehaviorBase[] array2 = array;
 
                 checked
 
                 {
 
-                    for (int i = 0; i < array2.Length; i++)
+                    for (int i = 0; i < behaviors.Length; i++)
                     {
-                        ModifySpeedBehavior overrideSpeedBehavior = array2[i] as ModifySpeedBehavior;
+                        ModifySpeedBehavior overrideSpeedBehavior = behaviors[i] as ModifySpeedBehavior;
 
                         if (overrideSpeedBehavior != null)
                         {
