@@ -1141,15 +1141,15 @@ namespace ExpandBosses
 
                 AkSoundEngine.PostEvent("Play_obj_katana_slash_01", base.BulletBank.aiActor.gameObject);
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)70, 90, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", 70f, 90, -1, false));
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-20, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)90, 90, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-20, SpeedType.Absolute), new SpeedChangingBullet("dagger", 90f, 90, -1, false));
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-25, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)110, 90, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-25, SpeedType.Absolute), new SpeedChangingBullet("dagger", 110f, 90, -1, false));
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-30, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)130, 90, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-30, SpeedType.Absolute), new SpeedChangingBullet("dagger", 130f, 90, -1, false));
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-35, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)150, 90, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-35, SpeedType.Absolute), new SpeedChangingBullet("dagger", 150f, 90, -1, false));
 
                 yield break; 
 
@@ -1173,23 +1173,23 @@ namespace ExpandBosses
 
 
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)70, 90, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", 70f, 90, -1, false));
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-20, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)90, 90, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-20, SpeedType.Absolute), new SpeedChangingBullet("dagger", 90f, 90, -1, false));
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-25, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)100, 90, -1, false));
-
-
-
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(20, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)70, 120, -1, false));
-
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(-20, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)70, 120, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(0f, DirectionType.Aim, -1f), new Speed(-25, SpeedType.Absolute), new SpeedChangingBullet("dagger", 100f, 90, -1, false));
 
 
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(-32, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)70, 150, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(20, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", 70f, 120, -1, false));
 
-                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(32, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", (float)70, 150, -1, false));
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(-20, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", 70f, 120, -1, false));
+
+
+
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(-32, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", 70f, 150, -1, false));
+
+                base.Fire(Offset.OverridePosition(base.BulletBank.aiActor.sprite.WorldCenter), new Direction(32, DirectionType.Aim, -1f), new Speed(-15, SpeedType.Absolute), new SpeedChangingBullet("dagger", 70f, 150, -1, false));
                 yield break;
 
 
@@ -2285,7 +2285,7 @@ namespace ExpandBosses
                     PixelCollider groundPixelCollider = enemyPrefab.specRigidbody.GroundPixelCollider;
                     if (groundPixelCollider != null && groundPixelCollider.ColliderGenerationMode == PixelCollider.PixelColliderGeneration.Manual)
                     {
-                        enemyClearance = new Vector2((float)groundPixelCollider.ManualWidth / 16f, (float)groundPixelCollider.ManualHeight / 16f).ToIntVector2(VectorConversions.Floor);
+                        enemyClearance = new Vector2(groundPixelCollider.ManualWidth / 16f, groundPixelCollider.ManualHeight / 16f).ToIntVector2(VectorConversions.Floor);
                     }
                     else
                     {
@@ -2323,7 +2323,7 @@ namespace ExpandBosses
                         float distanceSquared = dx * dx + dy * dy;
                         return distanceSquared >= minDistanceSquared && distanceSquared <= maxDistanceSquared;
                     };
-                    return enemy.ParentRoom.GetRandomAvailableCell(new IntVector2?(enemyClearance), new CellTypes?(enemyPrefab.PathableTiles), true, cellValidator);
+                    return enemy.ParentRoom.GetRandomAvailableCell(enemyClearance, enemyPrefab.PathableTiles, true, cellValidator);
                 }
 
             }
