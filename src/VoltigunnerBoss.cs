@@ -1387,7 +1387,7 @@ namespace ExpandBosses
 
                 AIActor sniperPrefab = EnemyDatabase.GetOrLoadByGuid(BurntSniperGoon.guid);
 
-                AIActor actor2 = AIActor.Spawn(sniperPrefab.aiActor, Volt.PrepareSpawn(BurntSniperGoon.guid, base.BulletBank.aiActor).Value, GameManager.Instance.PrimaryPlayer.CurrentRoom, true, AIActor.AwakenAnimationType.Spawn);
+                AIActor.Spawn(sniperPrefab.aiActor, Volt.PrepareSpawn(BurntSniperGoon.guid, base.BulletBank.aiActor).Value, GameManager.Instance.PrimaryPlayer.CurrentRoom, true, AIActor.AwakenAnimationType.Spawn);
 
             }
 
