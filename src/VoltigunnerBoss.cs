@@ -760,7 +760,7 @@ namespace ExpandBosses
 
 
 
-                #region Adding In Bullets for Timing
+                #region Borrowed Bullets
 
                 controller.aiActor.bulletBank.Bullets.Add(EnemyDatabase.GetOrLoadByGuid("f905765488874846b7ff257ff81d6d0c").bulletBank.GetBullet("spore1"));
                 controller.aiActor.bulletBank.Bullets.Add(EnemyDatabase.GetOrLoadByGuid("f905765488874846b7ff257ff81d6d0c").bulletBank.GetBullet("spore2"));
