@@ -771,29 +771,29 @@ namespace ExpandBosses
 
                 #endregion
 
-                var intor = prefab.AddComponent<GenericIntroDoer>();
+                var introDoer = prefab.AddComponent<GenericIntroDoer>();
 
                 prefab.AddComponent<VoltigunnerBossIntro>();
 
-                intor.triggerType = GenericIntroDoer.TriggerType.PlayerEnteredRoom;
-                intor.initialDelay = 0.1f;
-                intor.cameraMoveSpeed = 40f;
-                intor.specifyIntroAiAnimator = aiAnimator;
-                intor.BossMusicEvent = "Play_Guerilla_Groove";
-                intor.PreventBossMusic = false;
-                intor.InvisibleBeforeIntroAnim = true;
-                intor.preIntroAnim = "preintro";
-                intor.preIntroDirectionalAnim = "preintro";
-                intor.introAnim = "intro";
-                intor.introDirectionalAnim = "intro";
-                intor.continueAnimDuringOutro = false;
-                intor.cameraFocus = null;
-                intor.roomPositionCameraFocus = Vector2.zero;
-                intor.restrictPlayerMotionToRoom = false;
-                intor.fusebombLock = false;
-                intor.AdditionalHeightOffset = 0f;
-                intor.HideGunAndHand = true;
-                intor.portraitSlideSettings = new PortraitSlideSettings()
+                introDoer.triggerType = GenericIntroDoer.TriggerType.PlayerEnteredRoom;
+                introDoer.initialDelay = 0.1f;
+                introDoer.cameraMoveSpeed = 40f;
+                introDoer.specifyIntroAiAnimator = aiAnimator;
+                introDoer.BossMusicEvent = "Play_Guerilla_Groove";
+                introDoer.PreventBossMusic = false;
+                introDoer.InvisibleBeforeIntroAnim = true;
+                introDoer.preIntroAnim = "preintro";
+                introDoer.preIntroDirectionalAnim = "preintro";
+                introDoer.introAnim = "intro";
+                introDoer.introDirectionalAnim = "intro";
+                introDoer.continueAnimDuringOutro = false;
+                introDoer.cameraFocus = null;
+                introDoer.roomPositionCameraFocus = Vector2.zero;
+                introDoer.restrictPlayerMotionToRoom = false;
+                introDoer.fusebombLock = false;
+                introDoer.AdditionalHeightOffset = 0f;
+                introDoer.HideGunAndHand = true;
+                introDoer.portraitSlideSettings = new PortraitSlideSettings()
                 {
                     bossNameString = "#VOLTIGUNNER_BOSSNAME",
                     bossSubtitleString = "#VOLTIGUNNER_SUBTITLE",
@@ -804,16 +804,16 @@ namespace ExpandBosses
                     bgColor = Color.cyan,
                 };
 
-                var losSprite = ExpandedModule.AssetBundle.LoadAsset<Texture2D>("bosscard_voltigunner_001");
+                var bossCardSprite = ExpandedModule.AssetBundle.LoadAsset<Texture2D>("bosscard_voltigunner_001");
 
-                if (losSprite)
+                if (bossCardSprite)
 
                 {
 
-                    intor.portraitSlideSettings.bossArtSprite = losSprite;
+                    introDoer.portraitSlideSettings.bossArtSprite = bossCardSprite;
 
 
-                    intor.SkipBossCard = false;
+                    introDoer.SkipBossCard = false;
 
                     controller.aiActor.healthHaver.bossHealthBar = HealthHaver.BossBarType.MainBar;
 
@@ -824,15 +824,15 @@ namespace ExpandBosses
 
                 {
 
-                    intor.SkipBossCard = true;
+                    introDoer.SkipBossCard = true;
 
                     controller.aiActor.healthHaver.bossHealthBar = HealthHaver.BossBarType.MainBar;
 
                 }
 
-                intor.SkipFinalizeAnimation = true;
+                introDoer.SkipFinalizeAnimation = true;
 
-                intor.RegenerateCache();
+                introDoer.RegenerateCache();
 
                 StaticReferenceManager.AllHealthHavers.Remove(controller.aiActor.healthHaver);
 
