@@ -1322,9 +1322,9 @@ namespace ExpandBosses
         {
             public override IEnumerator Top()
             {
-                List<ExpandBosses.Code.Objects.RoomObjects_ParasiticAbomination.PotentialFleshBallPosition> positions = ((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>().potentialFleshballs;
+                List<ExpandBosses.Code.Objects.RoomObjects_ParasiticAbomination.PotentialFleshBallPosition> positions = this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>().potentialFleshballs;
 
-                AkSoundEngine.PostEvent("Play_ParasiteGroan", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_ParasiteGroan", this.BulletBank.aiActor.gameObject);
                 yield return this.Wait(105);
                 var freePositions = positions.Where(self => !self.Occupied);
 
@@ -1334,7 +1334,7 @@ namespace ExpandBosses
                     BraveUtility.Shuffle(list);
 
 
-                    if (((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>().DeadParts == 2)
+                    if (this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>().DeadParts == 2)
                     {
 
                         for (int i = 0; i < Mathf.Min(6, list.Count); i++)
@@ -1363,7 +1363,7 @@ namespace ExpandBosses
                     {
 
 
-                        for (int i = 0; i < Mathf.Min(2 + ((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>().DeadParts * 2, list.Count); i++)
+                        for (int i = 0; i < Mathf.Min(2 + this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>().DeadParts * 2, list.Count); i++)
                         {
 
                             AkSoundEngine.PostEvent("Play_ENM_blobulord_bubble_01", this.BulletBank.aiActor.gameObject);
@@ -1459,13 +1459,13 @@ namespace ExpandBosses
         {
             public override IEnumerator Top()
             {
-                ParasiticAbomination.AbominationBehaviour behavior = ((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>();
+                ParasiticAbomination.AbominationBehaviour behavior = this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>();
 
 
 
-                AkSoundEngine.PostEvent("Play_ParasiteScream", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_ParasiteScream", this.BulletBank.aiActor.gameObject);
                 yield return this.Wait(75);
-                AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", this.BulletBank.aiActor.gameObject);
                 yield return this.Wait(30);
                 if (behavior.DeadParts == 2)
                 {
@@ -1561,14 +1561,14 @@ namespace ExpandBosses
         {
             public override IEnumerator Top()
             {
-                AkSoundEngine.PostEvent("Play_ParasiteTell", ((AIActor)this.BulletBank.aiActor).gameObject);
-                ParasiticAbomination.AbominationBehaviour behavior = ((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>();
+                AkSoundEngine.PostEvent("Play_ParasiteTell", this.BulletBank.aiActor.gameObject);
+                ParasiticAbomination.AbominationBehaviour behavior = this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>();
 
 
                 yield return this.Wait(60);
-                AkSoundEngine.PostEvent("Play_ENM_creecher_charge_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_ENM_creecher_charge_01", this.BulletBank.aiActor.gameObject);
                 yield return this.Wait(45);
-                AkSoundEngine.PostEvent("Play_ENM_creecher_burst_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_ENM_creecher_burst_01", this.BulletBank.aiActor.gameObject);
                 if (behavior.DeadParts == 2)
                 {
                     for (int i = 0; i < 5 + behavior.DeadParts; i++)
@@ -1672,12 +1672,12 @@ namespace ExpandBosses
         {
             public override IEnumerator Top()
             {
-                ParasiticAbomination.AbominationBehaviour behavior = ((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>();
+                ParasiticAbomination.AbominationBehaviour behavior = this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>();
 
 
 
 
-                AkSoundEngine.PostEvent("Play_ParasiteScream", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_ParasiteScream", this.BulletBank.aiActor.gameObject);
                 yield return this.Wait(105);
 
                 List<HandBullet> handBullets = new List<HandBullet>();
@@ -1720,7 +1720,7 @@ namespace ExpandBosses
 
             private HandBullet FireVolleySpecial(float speed, float angleOffset)
             {
-                AkSoundEngine.PostEvent("Play_BOSS_Rat_Tail_Whip_01", ((BraveBehaviour)this.BulletBank).aiActor.gameObject);
+                AkSoundEngine.PostEvent("Play_BOSS_Rat_Tail_Whip_01", this.BulletBank.aiActor.gameObject);
                 HandBullet handBullet = new HandBullet(this);
                 base.Fire(new Direction(base.AimDirection + angleOffset, DirectionType.Relative, -1f), new Speed(5f, SpeedType.Absolute), handBullet);
                 for (int i = 0; i < 50; i++)
@@ -1732,7 +1732,7 @@ namespace ExpandBosses
 
             private HandBullet FireVolley(float speed, float spread)
             {
-                AkSoundEngine.PostEvent("Play_BOSS_Rat_Tail_Whip_01", ((BraveBehaviour)this.BulletBank).aiActor.gameObject);
+                AkSoundEngine.PostEvent("Play_BOSS_Rat_Tail_Whip_01", this.BulletBank.aiActor.gameObject);
                 HandBullet handBullet = new HandBullet(this);
                 base.Fire(new Direction(base.AimDirection + UnityEngine.Random.Range(-spread, spread), DirectionType.Relative, -1f), new Speed(5f, SpeedType.Absolute), handBullet);
                 for (int i = 0; i < 50; i++)
@@ -1891,8 +1891,8 @@ namespace ExpandBosses
                     {
                         this.m_pullStarted = true;
                     }
-                    AkSoundEngine.PostEvent("Play_BOSS_lichA_stop_01", ((BraveBehaviour)base.BulletBank).gameObject);
-                    AkSoundEngine.PostEvent("Play_BOSS_doormimic_lick_02", ((BraveBehaviour)base.BulletBank).aiActor.gameObject);
+                    AkSoundEngine.PostEvent("Play_BOSS_lichA_stop_01", base.BulletBank.gameObject);
+                    AkSoundEngine.PostEvent("Play_BOSS_doormimic_lick_02", base.BulletBank.aiActor.gameObject);
                     if (!PlayerCollision)
                     {
                         yield return this.Wait(45);
@@ -1903,14 +1903,14 @@ namespace ExpandBosses
                     }
 
 
-                    AkSoundEngine.PostEvent("Play_ITM_Crisis_Stone_Impact_02", ((BraveBehaviour)base.BulletBank).aiActor.gameObject);
+                    AkSoundEngine.PostEvent("Play_ITM_Crisis_Stone_Impact_02", base.BulletBank.aiActor.gameObject);
                     Vector2 start = base.Position;
                     for (int i = 0; i < 45; i++)
                     {
                         base.Position = Vector2.Lerp(start, this.m_parentScript.Position, i / 45f);
                         yield return this.Wait(1);
                     }
-                    AkSoundEngine.PostEvent("Play_BOSS_dragun_blade_01", ((BraveBehaviour)base.BulletBank).aiActor.gameObject);
+                    AkSoundEngine.PostEvent("Play_BOSS_dragun_blade_01", base.BulletBank.aiActor.gameObject);
                     for (int i = 0; i < 16; i++)
                     {
                         base.Fire(Offset.OverridePosition(base.Position), new Direction(22.5f * i, DirectionType.Absolute, -1), new Speed(1, SpeedType.Absolute), new ParasiticAbomination.LeftEye_1.Teeth(20, 90));
@@ -1955,10 +1955,10 @@ namespace ExpandBosses
         {
             public override IEnumerator Top()
             {
-                ParasiticAbomination.AbominationBehaviour behavior = ((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>();
-                AkSoundEngine.PostEvent("Play_ParasiteTell", ((AIActor)this.BulletBank.aiActor).gameObject);
+                ParasiticAbomination.AbominationBehaviour behavior = this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>();
+                AkSoundEngine.PostEvent("Play_ParasiteTell", this.BulletBank.aiActor.gameObject);
 
-                AkSoundEngine.PostEvent("Play_CHR_muncher_chew_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_CHR_muncher_chew_01", this.BulletBank.aiActor.gameObject);
 
                 yield return this.Wait(60);
                 float startDirection = base.AimDirection;
@@ -1992,7 +1992,7 @@ namespace ExpandBosses
                     }
                 }
                 yield return this.Wait(150);
-                AkSoundEngine.PostEvent("Play_ENM_blobulord_leap_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_ENM_blobulord_leap_01", this.BulletBank.aiActor.gameObject);
                 yield break;
             }
 
@@ -2075,12 +2075,12 @@ namespace ExpandBosses
         {
             public override IEnumerator Top()
             {
-                ParasiticAbomination.AbominationBehaviour behavior = ((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>();
+                ParasiticAbomination.AbominationBehaviour behavior = this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>();
 
 
-                AkSoundEngine.PostEvent("Play_ParasiteScream", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_ParasiteScream", this.BulletBank.aiActor.gameObject);
                 yield return this.Wait(75);
-                AkSoundEngine.PostEvent("Play_BOSS_spacebaby_charge_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_BOSS_spacebaby_charge_01", this.BulletBank.aiActor.gameObject);
 
 
                 if (behavior.DeadParts == 2)
@@ -2173,13 +2173,13 @@ namespace ExpandBosses
 
             public override IEnumerator Top()
             {
-                ParasiticAbomination.AbominationBehaviour behavior = ((AIActor)this.BulletBank.aiActor).GetComponent<ParasiticAbomination.AbominationBehaviour>();
-                AkSoundEngine.PostEvent("Play_ParasiteTell", ((AIActor)this.BulletBank.aiActor).gameObject);
+                ParasiticAbomination.AbominationBehaviour behavior = this.BulletBank.aiActor.GetComponent<ParasiticAbomination.AbominationBehaviour>();
+                AkSoundEngine.PostEvent("Play_ParasiteTell", this.BulletBank.aiActor.gameObject);
                 yield return this.Wait(75);
-                AkSoundEngine.PostEvent("Play_BOSS_spacebaby_charge_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                AkSoundEngine.PostEvent("Play_BOSS_spacebaby_charge_01", this.BulletBank.aiActor.gameObject);
                 if (behavior.DeadParts == 2)
                 {
-                    AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                    AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", this.BulletBank.aiActor.gameObject);
                     for (int i = 0; i < 5; i++)
                     {
                         float angle = Vector2.right.ToAngle() + UnityEngine.Random.Range(-75, 75);
@@ -2188,7 +2188,7 @@ namespace ExpandBosses
 
                     for (int j = 0; j < 5; j++)
                     {
-                        AkSoundEngine.PostEvent("Play_ENM_blobulord_bubble_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                        AkSoundEngine.PostEvent("Play_ENM_blobulord_bubble_01", this.BulletBank.aiActor.gameObject);
                         for (int i = 0; i < 8; i++)
                         {
                             this.Fire(new Direction(45 * i + j * 22.5f, DirectionType.Relative, -1), new Speed(4f + j * 2, SpeedType.Absolute), new WaveBullet());
@@ -2198,7 +2198,7 @@ namespace ExpandBosses
                 }
                 else
                 {
-                    AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                    AkSoundEngine.PostEvent("Play_BOSS_doormimic_vomit_01", this.BulletBank.aiActor.gameObject);
                     for (int i = 0; i < 3 + behavior.DeadParts; i++)
                     {
                         float angle = Vector2.right.ToAngle() + UnityEngine.Random.Range(-60, 60);
@@ -2207,7 +2207,7 @@ namespace ExpandBosses
 
                     for (int j = 0; j < 2 + behavior.DeadParts; j++)
                     {
-                        AkSoundEngine.PostEvent("Play_ENM_blobulord_bubble_01", ((AIActor)this.BulletBank.aiActor).gameObject);
+                        AkSoundEngine.PostEvent("Play_ENM_blobulord_bubble_01", this.BulletBank.aiActor.gameObject);
                         for (int i = 0; i < 24; i++)
                         {
                             this.Fire(new Direction((15 * i) + (j) * 7.5f, DirectionType.Relative, -1), new Speed(6f + j * 3, SpeedType.Absolute), new WaveBullet());
