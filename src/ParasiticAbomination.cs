@@ -175,7 +175,7 @@ namespace ExpandBosses
                 GameObject leftEyeParticlePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(2.4375f, 3.625f), "Particle_LeftEyePoint");
                 GameObject rightEyeParticlePoint = Toolbox.GenerateTransformPoint(behaviour.gameObject, behaviour.sprite.WorldBottomLeft + new Vector2(5.75f, 3.625f), "Particle_RightEyePoint");
 
-                AbominationPart abominationPart, abominationPart2, abominationPart3;
+                AbominationPart centerEyePart, leftEyePart, rightEyePart;
 
                 //Center Eye
                 {
@@ -305,26 +305,26 @@ namespace ExpandBosses
                     centeyeBod.ownHealthHaver = healthHaver;
 
 
-                    abominationPart = centerEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
+                    centerEyePart = centerEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
 
-                    abominationPart.aIAnimator = centeyeaiAnimator;
-                    abominationPart.animator = centeyeAnimator;
-                    abominationPart.sprite = centeyeSprite;
-                    abominationPart.bodyPart = centeyeBod;
-                    abominationPart.abomination = behaviour;
-                    abominationPart.OverrideDeadAnimation = "centereyedead_idle";
-                    abominationPart.DefaultIdleAnimation = "centereyealive_idle";
-                    abominationPart.DeadSubmergeAnimation = "submerge_centerEyedead";
-                    abominationPart.DefaultSubmergeAnimation = "submerge_centerEyealive";
-                    abominationPart.DeadEmergeAnimation = "emerge_centerEyedead";
-                    abominationPart.DefaultEmergeAnimation = "emerge_centerEyealive";
-                    abominationPart.AttackAnimation = "centerEye_attack";
-                    abominationPart.Trans = centerEyeParticlePoint;
+                    centerEyePart.aIAnimator = centeyeaiAnimator;
+                    centerEyePart.animator = centeyeAnimator;
+                    centerEyePart.sprite = centeyeSprite;
+                    centerEyePart.bodyPart = centeyeBod;
+                    centerEyePart.abomination = behaviour;
+                    centerEyePart.OverrideDeadAnimation = "centereyedead_idle";
+                    centerEyePart.DefaultIdleAnimation = "centereyealive_idle";
+                    centerEyePart.DeadSubmergeAnimation = "submerge_centerEyedead";
+                    centerEyePart.DefaultSubmergeAnimation = "submerge_centerEyealive";
+                    centerEyePart.DeadEmergeAnimation = "emerge_centerEyedead";
+                    centerEyePart.DefaultEmergeAnimation = "emerge_centerEyealive";
+                    centerEyePart.AttackAnimation = "centerEye_attack";
+                    centerEyePart.ParticlePoint = centerEyeParticlePoint;
                     
 
-                    abominationPart.attackNickNames = new List<string>() { "Slopped", "Warhead", "CenterEye1", "CenterEye2" };
-                    abominationPart.type = PotentialAbominationPosition.Type.DOWN;
-                    behaviour.BodyParts.Add(abominationPart);
+                    centerEyePart.attackNickNames = new List<string>() { "Slopped", "Warhead", "CenterEye1", "CenterEye2" };
+                    centerEyePart.type = PotentialAbominationPosition.Type.DOWN;
+                    behaviour.BodyParts.Add(centerEyePart);
 
 
                 }
@@ -457,26 +457,26 @@ namespace ExpandBosses
                     lefteyeBod.ownHealthHaver = healthHaver2;
 
 
-                    abominationPart2 = leftEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
+                    leftEyePart = leftEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
 
-                    abominationPart2.aIAnimator = lefteyeAIAnimator;
-                    abominationPart2.animator = lefteyeAnimator;
-                    abominationPart2.sprite = lefteyeSprite;
-                    abominationPart2.bodyPart = lefteyeBod;
-                    abominationPart2.abomination = behaviour;
-                    abominationPart2.OverrideDeadAnimation = "lefteyedead_idle";
-                    abominationPart2.DefaultIdleAnimation = "centerleftalive_idle";
-                    abominationPart2.DeadSubmergeAnimation = "submerge_leftEyedead";
-                    abominationPart2.DefaultSubmergeAnimation = "submerge_leftEyealive";
-                    abominationPart2.DeadEmergeAnimation = "emerge_leftEyedead";
-                    abominationPart2.DefaultEmergeAnimation = "emerge_leftEyealive";
-                    abominationPart2.AttackAnimation = "leftEye_attack";
-                    abominationPart2.Trans = leftEyeParticlePoint;
-                    abominationPart2.type = PotentialAbominationPosition.Type.LEFT;
+                    leftEyePart.aIAnimator = lefteyeAIAnimator;
+                    leftEyePart.animator = lefteyeAnimator;
+                    leftEyePart.sprite = lefteyeSprite;
+                    leftEyePart.bodyPart = lefteyeBod;
+                    leftEyePart.abomination = behaviour;
+                    leftEyePart.OverrideDeadAnimation = "lefteyedead_idle";
+                    leftEyePart.DefaultIdleAnimation = "centerleftalive_idle";
+                    leftEyePart.DeadSubmergeAnimation = "submerge_leftEyedead";
+                    leftEyePart.DefaultSubmergeAnimation = "submerge_leftEyealive";
+                    leftEyePart.DeadEmergeAnimation = "emerge_leftEyedead";
+                    leftEyePart.DefaultEmergeAnimation = "emerge_leftEyealive";
+                    leftEyePart.AttackAnimation = "leftEye_attack";
+                    leftEyePart.ParticlePoint = leftEyeParticlePoint;
+                    leftEyePart.type = PotentialAbominationPosition.Type.LEFT;
 
-                    abominationPart2.attackNickNames = new List<string>() { "Slopped", "Warhead", "LeftEye1", "LeftEye2" };
+                    leftEyePart.attackNickNames = new List<string>() { "Slopped", "Warhead", "LeftEye1", "LeftEye2" };
                     
-                    behaviour.BodyParts.Add(abominationPart2);
+                    behaviour.BodyParts.Add(leftEyePart);
                 }
 
 
@@ -608,24 +608,24 @@ namespace ExpandBosses
                     righteyeBod.ownHealthHaver = healthHaver3;
 
 
-                    abominationPart3 = rightEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
-                    behaviour.BodyParts.Add(abominationPart3);
-                    abominationPart3.aIAnimator = righteyeAIAnimator;
-                    abominationPart3.animator = righteyeAnimator;
-                    abominationPart3.sprite = righteyeSprite;
-                    abominationPart3.bodyPart = righteyeBod;
-                    abominationPart3.abomination = behaviour;
-                    abominationPart3.OverrideDeadAnimation = "righteyedead_idle";
-                    abominationPart3.DefaultIdleAnimation = "centerrightalive_idle";
-                    abominationPart3.DeadSubmergeAnimation = "submerge_rightEyedead";
-                    abominationPart3.DefaultSubmergeAnimation = "submerge_rightEyealive";
-                    abominationPart3.DeadEmergeAnimation = "emerge_rightEyedead";
-                    abominationPart3.DefaultEmergeAnimation = "emerge_rightEyealive";
-                    abominationPart3.AttackAnimation = "rightEye_attack";
-                    abominationPart3.Trans = rightEyeParticlePoint;
+                    rightEyePart = rightEyeObject.AddComponent<ExpandBosses.Code.Enemies.Abomination.AbominationPart>();
+                    behaviour.BodyParts.Add(rightEyePart);
+                    rightEyePart.aIAnimator = righteyeAIAnimator;
+                    rightEyePart.animator = righteyeAnimator;
+                    rightEyePart.sprite = righteyeSprite;
+                    rightEyePart.bodyPart = righteyeBod;
+                    rightEyePart.abomination = behaviour;
+                    rightEyePart.OverrideDeadAnimation = "righteyedead_idle";
+                    rightEyePart.DefaultIdleAnimation = "centerrightalive_idle";
+                    rightEyePart.DeadSubmergeAnimation = "submerge_rightEyedead";
+                    rightEyePart.DefaultSubmergeAnimation = "submerge_rightEyealive";
+                    rightEyePart.DeadEmergeAnimation = "emerge_rightEyedead";
+                    rightEyePart.DefaultEmergeAnimation = "emerge_rightEyealive";
+                    rightEyePart.AttackAnimation = "rightEye_attack";
+                    rightEyePart.ParticlePoint = rightEyeParticlePoint;
 
-                    abominationPart3.attackNickNames = new List<string>() { "Slopped", "Warhead", "RightEye1", "RightEye2" };
-                    abominationPart3.type = PotentialAbominationPosition.Type.RIGHT;
+                    rightEyePart.attackNickNames = new List<string>() { "Slopped", "Warhead", "RightEye1", "RightEye2" };
+                    rightEyePart.type = PotentialAbominationPosition.Type.RIGHT;
                 }
 
 
@@ -707,7 +707,7 @@ namespace ExpandBosses
                       FireAnimation = "attackdud",
                       ShootPoint = centerEyePoint,
                       requiresPart = true,
-                      Part = abominationPart
+                      Part = centerEyePart
                   }
                 },
 
@@ -724,7 +724,7 @@ namespace ExpandBosses
                           FireAnimation = "attackdud",
                           ShootPoint = centerEyePoint,
                           requiresPart = true,
-                          Part = abominationPart
+                          Part = centerEyePart
                       }
                     },
 
@@ -740,7 +740,7 @@ namespace ExpandBosses
                           FireAnimation = "attackdud",
                           ShootPoint = leftEyePoint,
                           requiresPart = true,
-                          Part = abominationPart2
+                          Part = leftEyePart
                       }
                     },
 
@@ -756,7 +756,7 @@ namespace ExpandBosses
                           FireAnimation = "attackdud",
                           ShootPoint = leftEyePoint,
                           requiresPart = true,
-                          Part = abominationPart2
+                          Part = leftEyePart
                       }
                     },
 
@@ -772,7 +772,7 @@ namespace ExpandBosses
                           FireAnimation = "attackdud",
                           ShootPoint = rightEyePoint,
                           requiresPart = true,
-                          Part = abominationPart3
+                          Part = rightEyePart
                       }
                     },
 
@@ -788,7 +788,7 @@ namespace ExpandBosses
                           FireAnimation = "attackdud",
                           ShootPoint = rightEyePoint,
                           requiresPart = true,
-                          Part = abominationPart3
+                          Part = rightEyePart
                       }
                     },
 

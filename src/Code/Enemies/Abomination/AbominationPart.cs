@@ -91,7 +91,7 @@ namespace ExpandBosses.Code.Enemies.Abomination
             }
             float time = 0f;
             float burstTime = 0f;
-            GameObject goreEffect = UnityEngine.Object.Instantiate<GameObject>(ExpandedModule.AssetBundle.LoadAsset<GameObject>("EyeGore"), Trans.transform.position, Quaternion.identity);
+            GameObject goreEffect = UnityEngine.Object.Instantiate<GameObject>(ExpandedModule.AssetBundle.LoadAsset<GameObject>("EyeGore"), ParticlePoint.transform.position, Quaternion.identity);
             goreEffect.SetLayerRecursively(LayerMask.NameToLayer("Unoccluded"));
             goreEffect.transform.localScale *= 0.5f;
             Destroy(goreEffect, 4f);
@@ -193,7 +193,7 @@ namespace ExpandBosses.Code.Enemies.Abomination
 
         public float currentHealthbeforeDamage;
 
-        public GameObject Trans;
+        public GameObject ParticlePoint;
 
         public string DefaultSubmergeAnimation = "";
 
