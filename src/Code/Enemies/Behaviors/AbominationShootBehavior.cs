@@ -304,16 +304,14 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                     }
                     else
                     {
-                        bool useVfx = this.UseVfx;
-                        if (useVfx)
+                        if (this.UseVfx)
                         {
                             if (!string.IsNullOrEmpty(this.Vfx))
                             {
                                 this.m_aiAnimator.PlayVfx(this.Vfx, null, null, null);
                             }
                         }
-                        bool activeSelf = this.m_gameObject.activeSelf;
-                        if (!activeSelf)
+                        if (!this.m_gameObject.activeSelf)
                         {
                             this.m_gameObject.SetActive(true);
                             this.m_beganInactive = true;
@@ -322,8 +320,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                         {
                             this.m_cachedTargetCenter = this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox);
                         }
-                        bool clearGoop = this.ClearGoop;
-                        if (clearGoop)
+                        if (this.ClearGoop)
                         {
                             this.SetGoopClearing(true);
                         }
@@ -361,14 +358,12 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                             this.m_cachedMovementSpeed = this.m_aiActor.MovementSpeed;
                             this.m_aiActor.MovementSpeed *= this.MoveSpeedModifier;
                         }
-                        bool lockFacingDirection = this.LockFacingDirection;
-                        if (lockFacingDirection)
+                        if (this.LockFacingDirection)
                         {
                             this.m_aiAnimator.FacingDirection = (this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox) - this.m_specRigidbody.GetUnitCenter(ColliderType.HitBox)).ToAngle();
                             this.m_aiAnimator.LockFacingDirection = true;
                         }
-                        bool preventTargetSwitching = this.PreventTargetSwitching;
-                        if (preventTargetSwitching)
+                        if (this.PreventTargetSwitching)
                         {
                             if (this.m_aiActor)
                             {
@@ -376,8 +371,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                             }
                         }
                         this.m_updateEveryFrame = true;
-                        bool overrideBaseAnims = this.OverrideBaseAnims;
-                        if (overrideBaseAnims)
+                        if (this.OverrideBaseAnims)
                         {
                             if (this.m_aiAnimator)
                             {
@@ -447,8 +441,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 {
                     if (this.state == ShootBehavior.State.Firing)
                     {
-                        bool isBulletScriptEnded = this.IsBulletScriptEnded;
-                        if (isBulletScriptEnded)
+                        if (this.IsBulletScriptEnded)
                         {
                             tk2dSpriteAnimationClip.WrapMode wrapMode;
                             if (!string.IsNullOrEmpty(this.TellAnimation) && this.m_aiAnimator.IsPlaying(this.TellAnimation) && this.m_aiAnimator.GetWrapType(this.TellAnimation, out wrapMode) && wrapMode == tk2dSpriteAnimationClip.WrapMode.Once)
@@ -506,8 +499,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
         {
             base.EndContinuousUpdate();
             this.CeaseFire();
-            bool clearGoop = this.ClearGoop;
-            if (clearGoop)
+            if (this.ClearGoop)
             {
                 this.SetGoopClearing(false);
             }
@@ -527,8 +519,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             {
                 this.m_aiAnimator.EndAnimationIf(this.FireAnimation);
             }
-            bool useVfx = this.UseVfx;
-            if (useVfx)
+            if (this.UseVfx)
             {
                 if (!string.IsNullOrEmpty(this.Vfx))
                 {
@@ -554,8 +545,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                     this.EnabledDuringAttack[i].SetActive(false);
                 }
             }
-            bool beganInactive = this.m_beganInactive;
-            if (beganInactive)
+            if (this.m_beganInactive)
             {
                 this.m_gameObject.SetActive(false);
                 this.m_beganInactive = false;
@@ -572,21 +562,18 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             {
                 this.m_aiActor.knockbackDoer.SetImmobile(false, "ShootBulletScript");
             }
-            bool lockFacingDirection = this.LockFacingDirection;
-            if (lockFacingDirection)
+            if (this.LockFacingDirection)
             {
                 this.m_aiAnimator.LockFacingDirection = false;
             }
-            bool preventTargetSwitching = this.PreventTargetSwitching;
-            if (preventTargetSwitching)
+            if (this.PreventTargetSwitching)
             {
                 if (this.m_aiActor)
                 {
                     this.m_aiActor.SuppressTargetSwitch = false;
                 }
             }
-            bool overrideBaseAnims = this.OverrideBaseAnims;
-            if (overrideBaseAnims)
+            if (this.OverrideBaseAnims)
             {
                 if (this.m_aiAnimator)
                 {
@@ -646,8 +633,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
 					}
 				}
 			}
-            bool useVfx = this.UseVfx;
-            if (useVfx)
+            if (this.UseVfx)
             {
                 if (!string.IsNullOrEmpty(this.FireVfx))
                 {
@@ -701,8 +687,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                 {
                     this.m_behaviorSpeculator.PreventMovement = true;
                 }
-                bool immobileDuringStop = this.ImmobileDuringStop;
-                if (immobileDuringStop)
+                if (this.ImmobileDuringStop)
                 {
                     this.m_aiActor.knockbackDoer.SetImmobile(true, "ShootBulletScript");
                 }
@@ -725,8 +710,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
 
         private void SpawnProjectiles()
         {
-            bool isBulletScript = this.IsBulletScript;
-            if (isBulletScript)
+            if (this.IsBulletScript)
             {
                 if (!this.m_bulletSource)
                 {
@@ -738,8 +722,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
             }
             else
             {
-                bool isSingleBullet = this.IsSingleBullet;
-                if (isSingleBullet)
+                if (this.IsSingleBullet)
                 {
                     AIBulletBank.Entry bullet = this.m_bulletBank.GetBullet(this.BulletName);
                     GameObject bulletObject = bullet.BulletObject;
@@ -749,8 +732,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                         targetCenter = this.m_behaviorSpeculator.TargetRigidbody.GetUnitCenter(ColliderType.HitBox);
                     }
                     float fireAngle;
-                    bool shouldOverrideFireDirection = this.ShouldOverrideFireDirection;
-                    if (shouldOverrideFireDirection)
+                    if (this.ShouldOverrideFireDirection)
                     {
                         fireAngle = this.OverrideFireDirection;
                     }
