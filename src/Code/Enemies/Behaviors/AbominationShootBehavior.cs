@@ -747,7 +747,7 @@ namespace ExpandBosses.Code.Enemies.Behaviors
                             targetCenter = Vector2.Lerp(targetCenter, predictedTargetPosition, this.LeadAmount);
                         }
                         Vector2 toTarget = targetCenter - (Vector2)this.ShootPoint.transform.position;
-                        fireAngle = Mathf.Atan2(toTarget.y, toTarget.x) * 57.29578f;
+                        fireAngle = Mathf.Atan2(toTarget.y, toTarget.x) * Mathf.Rad2Deg;
                     }
                     GameObject projectileObject = this.m_bulletBank.CreateProjectileFromBank(this.ShootPoint.transform.position, fireAngle, this.BulletName, null, false, true, false);
                     if (this.m_bulletBank.OnProjectileCreatedWithSource != null)
